@@ -1,0 +1,142 @@
+using System;
+using System.Web;
+using System.Web.UI;
+using System.Web.UI.WebControls;
+
+using DevExpress.Web;
+using DevExpress.XtraCharts;
+
+using Rallatro.Administration;
+using Rallatro.Core;
+using Rallatro.Web.Client;
+
+namespace Rallatro.Web
+{
+    /// <summary>
+    /// Класс, представляющий страницу анализа нагрузок
+    /// </summary>
+    public partial class ContractAnalysis : BasePage
+    {
+        /// <summary>
+        /// Начальная дата анализа
+        /// </summary>
+        private DateTime startDate = DateTime.Today.AddYears(-1);
+
+        /// <summary>
+        /// Конечная дата анализа
+        /// </summary>
+        private DateTime endDate = DateTime.Today;
+
+        /// <summary>
+        /// Идентификатор рассматриваемой точки учета
+        /// </summary>
+        private int measurePointId;
+
+        /// <summary>
+        /// Событие, которое возникает после инициализации страницы
+        /// </summary>
+        /// <param name="sender">Объект, который вызвал событие</param>
+        /// <param name="e">Параметры, которые передаются в событие</param>
+        protected void Page_Init(object sender, EventArgs e)
+        {
+            if (!IsPostBack)
+            {
+                if (!ExistControlChecker.CheckExistAndRedirectToErrorPage(this, "exportMenu", "chartControl", "navBar")) return;
+            }
+        }
+
+        /// <summary>
+        /// Обработчик события, который возникает при загрузке данной страницы
+        /// </summary>
+        /// <param name="sender">Объект, который вызвал событие</param>
+        /// <param name="e">Параметры, которые передаются в событие</param>
+        protected void Page_Load(object sender, EventArgs e)
+        {
+            if (!SessionContext.Server.IsPermissionGranted(AccessRight.AnalyzeConsumption))
+            {
+                Redirect.ToErrorPage("Учетная запись не обладает разрешением \"Сравнение нагрузок\", обратитесь к администратору.");
+                return;
+            }
+
+            ParseInputParams();
+        }
+
+        /// <summary>
+        /// Обработчик события, который возникает перед отображением страницы
+        /// </summary>
+        /// <param name="sender">Объект, который вызвал событие</param>
+        /// <param name="e">Параметры, которые передаются в событие</param>
+        protected void Page_PreRender(object sender, EventArgs e)
+        {
+            MainMaster.RegisterIncludeScript("/Include/ContractAnalysis.js");
+            SetEnabledNavBarItems();
+        }
+
+        /// <summary>
+        /// Производит разбор входных параметров, передаваемых в string запроса
+        /// </summary>
+        private void ParseInputParams()
+        {
+            if (!Int32.TryParse(
+                    Server.UrlDecode(
+                        Request.QueryString["ObjectId"] ?? ""),
+                         out measurePointId
+                    )
+                )
+            {
+                Redirect.ToMainPage();
+                return;
+            }
+        }
+
+        /// <summary>
+        /// Устанавливает заголовок графика
+        /// </summary>
+        /// <param name="title">Текст заголовка</param>
+        private void SetTitle(string title)
+        {
+            ChartTitle titleText = new ChartTitle();
+            titleText.Text = title;
+            titleText.Font = new System.Drawing.Font("Arial", 15);
+            titleText.WordWrap = true;
+            chartControl.Titles.Add(titleText);
+        }
+
+        /// <summary>
+        /// Производит необходимые действия с пунктами панели навигации
+        /// </summary>
+        private void SetEnabledNavBarItems()
+        {
+            foreach (NavBarItem item in navBar.Groups[0].Items)
+            {
+                switch (item.Name)
+                {
+                    case "TableItem":
+                        item.Enabled = SessionContext.Server.IsPermissionGranted(AccessRight.ViewData);
+                        break;
+                    case "GraphItem":
+                        item.Enabled = SessionContext.Server.IsPermissionGranted(AccessRight.ViewData);
+                        break;
+                    case "LastConsumptionItem":
+                        item.Enabled = SessionContext.Server.IsPermissionGranted(AccessRight.ViewData);
+                        break;
+                    case "ReportItem":
+                        item.Enabled = SessionContext.Server.IsPermissionGranted(AccessRight.ViewDocuments);
+                        break;
+                    default:
+                        break;
+                }
+            }
+        }
+
+        /// <summary>
+        /// Формирование навбаров.
+        /// </summary>
+        /// <param name="source">Источник события.</param>
+        /// <param name="e">Значение события.</param>
+        protected void navBar_ItemClick(object source, NavBarItemEventArgs e)
+        {
+            throw new Exception(String.Format("Не реализована обработка на стороне сервера пункта панели навигации: \"{0}\"", e.Item.Name));
+        }
+    }
+}
