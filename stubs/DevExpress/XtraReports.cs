@@ -1,0 +1,7 @@
+// Заменитель DevExpress XtraReports (отчеты): только члены, которые вызывает проект.
+namespace DevExpress.XtraReports.UI
+{
+	public class XtraReport
+	{
+	}
+}
