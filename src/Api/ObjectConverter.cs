@@ -198,11 +198,11 @@ namespace Rallatro.Web.Api
         /// в объект интерфейса представления ТТ (MeasurePoint)
         /// </summary>
         /// <param name="measurePoint">Объект ТТ ядра MeasurePoint</param>
-        public static Api.MeasurePoint ConvertToApiMeasurePoint(Rallatro.Core.MeasurePoint measurePoint)
+        public static MeasurePoint ConvertToApiMeasurePoint(Rallatro.Core.MeasurePoint measurePoint)
         {
             if (measurePoint == null) throw new ArgumentNullException("measurePoint");
 
-            Api.MeasurePoint apiItem = new MeasurePoint();
+            MeasurePoint apiItem = new MeasurePoint();
             apiItem.Id = measurePoint.Id;
             apiItem.Title = measurePoint.Title;
             apiItem.FullTitle = measurePoint.FullTitle;
@@ -229,14 +229,14 @@ namespace Rallatro.Web.Api
         /// в объект инетерфейса устройтва сбора даннных (Device)
         /// </summary>
         /// <param name="device">Объект устройтсва сбора данных ядра (Device)</param>
-        public static Api.Device ConvertToApiDevice(Rallatro.Core.Device device)
+        public static Device ConvertToApiDevice(Rallatro.Core.Device device)
         {
             if (device == null) throw new ArgumentNullException("device");
 
-            Api.Device apiItem = new Device();
+            Device apiItem = new Device();
             apiItem.SerialNumber = device.SerialNumber;
 
-            Api.DeviceType deviceType = new DeviceType();
+            DeviceType deviceType = new DeviceType();
             deviceType.Model = device.DeviceType.Model;
             deviceType.Title = device.DeviceType.Title;
 
@@ -251,14 +251,14 @@ namespace Rallatro.Web.Api
         /// в объект представления оборудования узла (NodeEquipment)
         /// </summary>
         /// <param name="nodeEquipment">Объект ядра (NodeEquipment)</param>
-        public static Api.NodeEquipment ConvertToApiNodeEquipment(Rallatro.Core.NodeEquipment nodeEquipment)
+        public static NodeEquipment ConvertToApiNodeEquipment(Rallatro.Core.NodeEquipment nodeEquipment)
         {
             if (nodeEquipment == null) throw new ArgumentNullException("counter");
 
-            Api.NodeEquipment apiItem = new NodeEquipment();
+            NodeEquipment apiItem = new NodeEquipment();
             apiItem.SerialNumber = nodeEquipment.SerialNumber;
 
-            Api.EquipmentModel model = new EquipmentModel();
+            EquipmentModel model = new EquipmentModel();
             model.Id = nodeEquipment.Model.Id;
             model.Title = nodeEquipment.Model.Title;
 
@@ -272,11 +272,11 @@ namespace Rallatro.Web.Api
         /// Конвертировать объект ядра узла (Node) в объект представления узла (Node)
         /// </summary>
         /// <param name="node">Объект ядра узла (Node)</param>
-        public static Api.Node ConvertToApiNode(Rallatro.Core.Node node)
+        public static Node ConvertToApiNode(Rallatro.Core.Node node)
         {
             if (node == null) throw new ArgumentNullException("node");
 
-            Api.Node apiItem = new Api.Node();
+            Node apiItem = new Node();
             apiItem.Id = node.Id;
             apiItem.Title = node.Title;
             apiItem.Address = node.Address;
@@ -308,11 +308,11 @@ namespace Rallatro.Web.Api
         /// Конвертировать объект ядра помещения (Room) в объект представления помещения (Room)
         /// </summary>
         /// <param name="room">Объект ядра помещения (Room)</param>
-        public static Api.Room ConvertToApiRoom(Rallatro.Communal.Room room)
+        public static Room ConvertToApiRoom(Rallatro.Communal.Room room)
         {
             if (room == null) throw new ArgumentNullException("room");
 
-            Api.Room apiItem = new Api.Room();
+            Room apiItem = new Room();
 
             apiItem.Id = room.Id;
             apiItem.Title = room.Title;
@@ -348,11 +348,11 @@ namespace Rallatro.Web.Api
         /// Конвертировать объект ядра клиента (Customer) в объект представления клиента (Customer)
         /// </summary>
         /// <param name="customer">Объект ядра клиента (Customer)</param>
-        public static Api.Customer ConvertToApiCustomer(Rallatro.Core.Customer customer)
+        public static Customer ConvertToApiCustomer(Rallatro.Core.Customer customer)
         {
             if (customer == null) throw new ArgumentNullException("customer");
 
-            Api.Customer apiCustomer = new Api.Customer();
+            Customer apiCustomer = new Customer();
             apiCustomer.Id = customer.Id;
             apiCustomer.Title = customer.Title;
             apiCustomer.IsNaturalPerson = customer.IsNaturalPerson;
@@ -365,11 +365,11 @@ namespace Rallatro.Web.Api
         /// Конвертировать объект ядра ответственного лица (Serviceman) в объект представления ответственного лица (Serviceman)
         /// </summary>
         /// <param name="serviceman">Объект ядра ответственного лица (Serviceman)</param>
-        public static Api.Serviceman ConvertToApiServiceman(Rallatro.Core.Serviceman serviceman)
+        public static Serviceman ConvertToApiServiceman(Rallatro.Core.Serviceman serviceman)
         {
             if (serviceman == null) throw new ArgumentNullException("serviceman");
 
-            Api.Serviceman apiServiceman = new Serviceman();
+            Serviceman apiServiceman = new Serviceman();
             apiServiceman.Id = serviceman.Id;
             apiServiceman.Name = serviceman.Name;
 
@@ -380,11 +380,11 @@ namespace Rallatro.Web.Api
         /// Конвертировать объект ядра организации (ServiceCompany) в объект представления организации (ServiceCompany)
         /// </summary>
         /// <param name="serviceCompany">Объект ядра организации (ServiceCompany)</param>
-        public static Api.ServiceCompany ConvertToApiServiceCompany(Rallatro.Core.ServiceCompany serviceCompany)
+        public static ServiceCompany ConvertToApiServiceCompany(Rallatro.Core.ServiceCompany serviceCompany)
         {
             if (serviceCompany == null) throw new ArgumentNullException("serviceCompany");
 
-            Api.ServiceCompany apiServiceCompany = new ServiceCompany();
+            ServiceCompany apiServiceCompany = new ServiceCompany();
             apiServiceCompany.Id = serviceCompany.Id;
             apiServiceCompany.Title = serviceCompany.Title;
 

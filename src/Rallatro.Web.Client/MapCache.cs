@@ -7,7 +7,7 @@ using Rallatro.Common;
 using System.Drawing;
 using Rallatro.Core;
 using Rallatro.Serialization;
-using Map;
+using static Rallatro.Web.Map;
 
 namespace Rallatro.Web
 {

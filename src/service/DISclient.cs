@@ -122,7 +122,7 @@ namespace Rallatro.Web {
 
 		protected void Page_Load(object sender, EventArgs e)
 		{
-			if (!this.SessionContext.Server.IsPermissionGranted(AccessRight.ViewData))
+			if (!SessionContext.Server.IsPermissionGranted(AccessRight.ViewData))
 			{
 				Redirect.ToErrorPage("Учетная запись не обладает разрешением \"Просмотр данных\", обратитесь к администратору.");
 				return;
@@ -144,7 +144,7 @@ namespace Rallatro.Web {
 			}
 
 			// Получим точку учета по ее идентификатору
-			measurePoint = this.SessionContext.Server.MeasurePoints.GetById(objectId);
+			measurePoint = SessionContext.Server.MeasurePoints.GetById(objectId);
 			if (measurePoint == null)
 			{
 				Redirect.ToMainPage();
@@ -278,16 +278,16 @@ namespace Rallatro.Web {
 				switch (item.Name)
 				{
 					case "TableItem":
-						item.Enabled = this.SessionContext.Server.IsPermissionGranted(AccessRight.ViewData);
+						item.Enabled = SessionContext.Server.IsPermissionGranted(AccessRight.ViewData);
 						break;
 					case "GraphItem":
-						item.Enabled = this.SessionContext.Server.IsPermissionGranted(AccessRight.ViewData);
+						item.Enabled = SessionContext.Server.IsPermissionGranted(AccessRight.ViewData);
 						break;
 					case "LastConsumptionItem":
-						item.Enabled = this.SessionContext.Server.IsPermissionGranted(AccessRight.ViewData);
+						item.Enabled = SessionContext.Server.IsPermissionGranted(AccessRight.ViewData);
 						break;
 					case "ReportItem":
-						item.Enabled = this.SessionContext.Server.IsPermissionGranted(AccessRight.ViewReport);
+						item.Enabled = SessionContext.Server.IsPermissionGranted(AccessRight.ViewReport);
 						break;
 				}
 			}
@@ -354,7 +354,7 @@ namespace Rallatro.Web {
 		private void ExportXml80020()
 		{
 			// Получим точку учета по ее идентификатору
-			measurePoint = this.SessionContext.Server.MeasurePoints.GetById(objectId);
+			measurePoint = SessionContext.Server.MeasurePoints.GetById(objectId);
 			if (measurePoint == null)
 			{
 				Redirect.ToMainPage();
@@ -402,7 +402,7 @@ namespace Rallatro.Web {
 			// Формируем файл печати и отдаем его пользователю
 			if (e.Item.Name == "xml80020")
 			{
-				if (this.SessionContext.Server.IsPermissionGranted(AccessRight.ExportXml80020))
+				if (SessionContext.Server.IsPermissionGranted(AccessRight.ExportXml80020))
 					ExportXml80020();
 				else
 					MessageWindow.ShowWarningMessage("Учетная запись не обладает разрешением \"Экспорт данных в формат Xml80020\", обратитесь к администратору.");
@@ -566,7 +566,7 @@ namespace Rallatro.Web {
 
 		protected void Page_Load(object sender, EventArgs e)
 		{
-			if (!this.SessionContext.Server.IsPermissionGranted(AccessRight.ViewDeviceEventsArchive))
+			if (!SessionContext.Server.IsPermissionGranted(AccessRight.ViewDeviceEventsArchive))
 			{
 				Redirect.ToErrorPage("Учетная запись не обладает разрешением \"Просмотр архива событий устройства\", обратитесь к администратору.");
 				return;
@@ -584,7 +584,7 @@ namespace Rallatro.Web {
 			if (!this.IsPostBack) SetDefaultParams();
 
 			// Получим точку учета по ее идентификатору
-			measurePoint = this.SessionContext.Server.MeasurePoints.GetById(objectId, MeasurePointInfoFlags.Device);
+			measurePoint = SessionContext.Server.MeasurePoints.GetById(objectId, MeasurePointInfoFlags.Device);
 			if (measurePoint == null)
 			{
 				Redirect.ToMainPage();
@@ -694,16 +694,16 @@ namespace Rallatro.Web {
 				switch (item.Name)
 				{
 					case "TableItem":
-						item.Enabled = this.SessionContext.Server.IsPermissionGranted(AccessRight.ViewData);
+						item.Enabled = SessionContext.Server.IsPermissionGranted(AccessRight.ViewData);
 						break;
 					case "GraphItem":
-						item.Enabled = this.SessionContext.Server.IsPermissionGranted(AccessRight.ViewData);
+						item.Enabled = SessionContext.Server.IsPermissionGranted(AccessRight.ViewData);
 						break;
 					case "LastConsumptionItem":
-						item.Enabled = this.SessionContext.Server.IsPermissionGranted(AccessRight.ViewData);
+						item.Enabled = SessionContext.Server.IsPermissionGranted(AccessRight.ViewData);
 						break;
 					case "ReportItem":
-						item.Enabled = this.SessionContext.Server.IsPermissionGranted(AccessRight.ViewReport);
+						item.Enabled = SessionContext.Server.IsPermissionGranted(AccessRight.ViewReport);
 						break;
 				}
 			}

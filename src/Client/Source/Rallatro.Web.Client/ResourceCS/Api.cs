@@ -15,7 +15,7 @@ namespace Rallatro.Web.Api
     {
         public bool IsError { get { return ErrorCode != ErrorCode.None; } }
         public string ErrorMessage = "";
-        public ErrorCode ErrorCode = Api.ErrorCode.None;
+        public ErrorCode ErrorCode = ErrorCode.None;
 
         public Response() { }
         internal Response(string errorMessage, ErrorCode errorCode)

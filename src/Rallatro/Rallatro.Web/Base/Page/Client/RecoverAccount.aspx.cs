@@ -6,7 +6,6 @@ using System.Web.UI.WebControls;
 using Rallatro.Networking;
 using Rallatro.Security;
 using Rallatro.Web.Client;
-using Rallatro.Web.Notification;
 
 namespace Rallatro.Web
 {

@@ -1,0 +1,9 @@
+using System;
+
+namespace Rallatro.Web
+{
+    /// <summary>Страница сброса пароля.</summary>
+    public partial class PasswordReset : BasePage
+    {
+    }
+}

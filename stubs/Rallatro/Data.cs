@@ -1,0 +1,361 @@
+// Заменитель фреймворка Rallatro, пространство имен Rallatro.Data: типы данных приборов, измеряемые
+// параметры, единицы измерения и архивы потребления и показаний точек учета.
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Linq;
+using Rallatro.Core;
+
+namespace Rallatro.Data
+{
+	/// <summary>Тип данных прибора (архив). Имена-синонимы разных страниц имеют одно значение.</summary>
+	[Flags]
+	public enum DeviceDataType
+	{
+		None = 0,
+		Invalid = None,
+		[Description("Текущие")] Current = 1,
+		Halfhour = Current,
+		ConsumptionCurrent = Current,
+		[Description("Часовые")] Hour = 2,
+		Hourly = Hour,
+		ConsumptionInHours = Hour,
+		[Description("Суточные")] Day = 4,
+		Daily = Day,
+		ConsumptionInDays = Day,
+		[Description("Месячные")] Month = 8,
+		Monthly = Month,
+		ConsumptionInMonths = Month,
+		ElectricConsumption = 16,
+		GasConsumption = 32,
+		WaterConsumption = 64,
+		HeatEnergyConsumption = 128
+	}
+
+	/// <summary>Измеряемый параметр.</summary>
+	public enum MeasuredParameter
+	{
+		Default,
+		T, T_cw, T_outdoor, T_delta, M, Q, P, P_delta, P_cw, WorkTime, Ap, Rp, V, V_delta, V_std,
+		Temperature, TemperatureCw, TemperatureOutdoor, Volume, TimeWork, Pressure, PressureCw, PressureMgVus,
+		Mass, Heat, HeatMgVus, ElectricActive, ElectricReactive,
+		HeatEnergy, PrimitiveTimer, WorkingOff, TemperatureArctic1, TemperatureArctic2, PressureArctic1, PressureArctic2,
+		VolumeAccounting, EnergyActive, EnergyReactive,
+		Throughput, TemperatureCelsius, TemperatureCelsiusAfterCorrect, TemperatureCelsiusBeforeCorrect, KilogramsMass,
+		LitersVolume, Joules, JoulesAccumulated, KilogramsPerSquareCentimeter, KilogramsPerSquareCentimeterAbsolute,
+		KilogramsPerSquareCentimeterDifferential, WattsElectricActive, VoltAmperesReactive, CubeMetersDay, CubeMetersHour, Density,
+		Humidity, hvs_Vl, ColdWaterSupply, HotWaterSupply, hvs_P1, hvs_P3, SoundSpeed, Active_Plus, Reactive_Plus, WaterColumn, Time
+	}
+
+	/// <summary>Единица измерения.</summary>
+	public enum Unit
+	{
+		[Description("°C")] Celcium,
+		[Description("°C")] C,
+		[Description("°C")] CELSIUS,
+		[Description("т")] Ton,
+		[Description("т")] T,
+		[Description("кг")] KILOGRAMS,
+		[Description("Гкал")] GigaCalorie,
+		[Description("Гкал")] GIGA_CALORIE,
+		[Description("ккал")] KCal,
+		[Description("мбар")] MilliBar,
+		[Description("бар")] Bar,
+		[Description("кгс/см²")] KILOGRAMS_PER_SQUARE_CENTIMETER,
+		[Description("мин")] Minute,
+		[Description("ч")] Hour,
+		[Description("кВт·ч")] KiloWattHour,
+		[Description("кВт·ч")] KWh,
+		[Description("кВт·ч")] KILOWATT_HOUR,
+		[Description("квар·ч")] KiloVarHour,
+		[Description("квар·ч")] KVArh,
+		[Description("кА·ч")] KILOAMPERES_HOUR,
+		[Description("м³")] CubicMeter,
+		[Description("м³")] m3,
+		[Description("м³")] CUBE_METERS,
+		[Description("м³/ч")] CubicMeterPerHour,
+		[Description("м³/ч")] CUBE_METERS_HOUR,
+		[Description("м³/сут")] CUBE_METERS_DAY,
+		[Description("нм³")] NormalCubicMeter,
+		[Description("кг/м³")] KILOGRAMS_PER_CUBE_METER,
+		[Description("м/с")] ms,
+		[Description("м вод. ст.")] mWaterColumn
+	}
+
+	public enum ResourceKind
+	{
+		Water,
+		Gas,
+		Electricity
+	}
+
+	/// <summary>Вид данных электроэнергии: с учетом коэффициентов трансформации или исходные данные прибора.</summary>
+	public enum ElectricDataKind
+	{
+		Real,
+		Consumption = Real,
+		Raw
+	}
+
+	public enum ElectricPowerAveraging
+	{
+		NotSet,
+		ThirtyMinutes,
+		Hour,
+		Day
+	}
+
+	[Flags]
+	public enum ElectricRecordValues
+	{
+		Tariff1_A_Positive = 1 << 0, Tariff1_A_Negative = 1 << 1, Tariff1_R_Positive = 1 << 2, Tariff1_R_Negative = 1 << 3,
+		Tariff2_A_Positive = 1 << 4, Tariff2_A_Negative = 1 << 5, Tariff2_R_Positive = 1 << 6, Tariff2_R_Negative = 1 << 7,
+		Tariff3_A_Positive = 1 << 8, Tariff3_A_Negative = 1 << 9, Tariff3_R_Positive = 1 << 10, Tariff3_R_Negative = 1 << 11,
+		Tariff4_A_Positive = 1 << 12, Tariff4_A_Negative = 1 << 13, Tariff4_R_Positive = 1 << 14, Tariff4_R_Negative = 1 << 15,
+		All = (1 << 16) - 1
+	}
+
+	[Flags]
+	public enum GasRecordValues
+	{
+		Temperature = 1, Pressure = 2, Volume = 4, VolumeStd = 8, WorkTime = 16,
+		All = 31
+	}
+
+	[Flags]
+	public enum WaterRecordValues
+	{
+		Temperature_In = 1 << 0, Temperature_Out = 1 << 1, TemperatureCold = 1 << 2, TemperatureOutdoor = 1 << 3,
+		Mass_In = 1 << 4, Mass_Out = 1 << 5, Heat_In = 1 << 6, Heat_Out = 1 << 7, Heat_Delta = 1 << 8,
+		Pressure_In = 1 << 9, Pressure_Out = 1 << 10, Volume_In = 1 << 11, Volume_Out = 1 << 12, WorkTime = 1 << 13,
+		All = (1 << 14) - 1
+	}
+
+	/// <summary>Запись потребления точки учета за интервал архива.</summary>
+	public class MeasurePointConsumptionRecord
+	{
+		public DateTime DateTime { get; set; }
+		public ResourceKind ResourceKind { get; set; }
+		/// <summary>Маска недостоверных значений записи.</summary>
+		public int BadValues { get; set; }
+		public int BadValuesInt { get { return BadValues; } }
+		/// <summary>Маска расчетных значений записи.</summary>
+		public int CalculatedValues { get; set; }
+	}
+
+	public class MeasurePointConsumptionRecordElectricity : MeasurePointConsumptionRecord
+	{
+		public double? Ap1 { get; set; }
+		public double? An1 { get; set; }
+		public double? Rp1 { get; set; }
+		public double? Rn1 { get; set; }
+		public double? Ap2 { get; set; }
+		public double? An2 { get; set; }
+		public double? Rp2 { get; set; }
+		public double? Rn2 { get; set; }
+		public double? Ap3 { get; set; }
+		public double? An3 { get; set; }
+		public double? Rp3 { get; set; }
+		public double? Rn3 { get; set; }
+		public double? Ap4 { get; set; }
+		public double? An4 { get; set; }
+		public double? Rp4 { get; set; }
+		public double? Rn4 { get; set; }
+	}
+
+	public class MeasurePointConsumptionRecordGas : MeasurePointConsumptionRecord
+	{
+		public double? WorkTime { get; set; }
+		public double? T { get; set; }
+		public double? T_outdoor { get; set; }
+		public double? P { get; set; }
+		public double? V { get; set; }
+		public double? V_std { get; set; }
+	}
+
+	public class MeasurePointConsumptionRecordWater : MeasurePointConsumptionRecord
+	{
+		public double? WorkTime { get; set; }
+		public double? T_in { get; set; }
+		public double? T_out { get; set; }
+		public double? T_delta { get; set; }
+		public double? T_cw { get; set; }
+		public double? T_outdoor { get; set; }
+		public double? M_in { get; set; }
+		public double? M_out { get; set; }
+		public double? M_delta { get; set; }
+		public double? Q_in { get; set; }
+		public double? Q_out { get; set; }
+		public double? Q_delta { get; set; }
+		public double? P_in { get; set; }
+		public double? P_out { get; set; }
+		public double? P_delta { get; set; }
+		public double? V_in { get; set; }
+		public double? V_out { get; set; }
+		public double? V_delta { get; set; }
+	}
+
+	public class MeasurePointConsumptionRecordCollection : List<MeasurePointConsumptionRecord>
+	{
+		public MeasurePointConsumptionRecordCollection(IEnumerable<MeasurePointConsumptionRecord> records) : base(records) { }
+	}
+
+	/// <summary>Показания точки учета на момент времени.</summary>
+	public class MeasurePointTotalsRecord
+	{
+		public DateTime DateTime { get; set; }
+		public ResourceKind ResourceKind { get; set; }
+		public int BadValues { get; set; }
+		public int CalculatedValues { get; set; }
+	}
+
+	public class MeasurePointTotalsRecordElectricity : MeasurePointTotalsRecord
+	{
+		public double? Ap1 { get; set; }
+		public double? An1 { get; set; }
+		public double? Rp1 { get; set; }
+		public double? Rn1 { get; set; }
+		public double? Ap2 { get; set; }
+		public double? An2 { get; set; }
+		public double? Rp2 { get; set; }
+		public double? Rn2 { get; set; }
+		public double? Ap3 { get; set; }
+		public double? An3 { get; set; }
+		public double? Rp3 { get; set; }
+		public double? Rn3 { get; set; }
+		public double? Ap4 { get; set; }
+		public double? An4 { get; set; }
+		public double? Rp4 { get; set; }
+		public double? Rn4 { get; set; }
+	}
+
+	public class MeasurePointTotalsRecordGas : MeasurePointTotalsRecord
+	{
+		public double? WorkTime { get; set; }
+		public double? V_std { get; set; }
+		public double? V { get; set; }
+	}
+
+	public class MeasurePointTotalsRecordWater : MeasurePointTotalsRecord
+	{
+		public double? WorkTime { get; set; }
+		public double? M_in { get; set; }
+		public double? M_out { get; set; }
+		public double? Q_in { get; set; }
+		public double? Q_out { get; set; }
+		public double? Q_delta { get; set; }
+		public double? V_in { get; set; }
+		public double? V_out { get; set; }
+	}
+
+	public class MeasurePointTotalsRecordCollection : List<MeasurePointTotalsRecord>
+	{
+		public MeasurePointTotalsRecordCollection(IEnumerable<MeasurePointTotalsRecord> records) : base(records) { }
+	}
+
+	/// <summary>Последние данные точки учета: значения параметров по их именам.</summary>
+	public class MeasurePointLastConsumptionRecord
+	{
+		public DateTime DateTime { get; set; }
+		internal Dictionary<string, double?> Values = new Dictionary<string, double?>();
+
+		public double? GetValue(string parameter)
+		{
+			if (!Values.ContainsKey(parameter))
+				throw new ArgumentOutOfRangeException("parameter", parameter, "Параметр не поддерживается.");
+			return Values[parameter];
+		}
+	}
+
+	public class MeasurePointLastTotalsRecord : MeasurePointLastConsumptionRecord
+	{
+	}
+
+	/// <summary>Запись профиля мощности.</summary>
+	public class MeasurePointElectricPowerRecord
+	{
+		public DateTime DateTime { get; set; }
+		public double? P { get; set; }
+		public double? Q { get; set; }
+	}
+
+	public class MeasurePointElectricPowerRecordCollection : List<MeasurePointElectricPowerRecord>
+	{
+	}
+
+	public class MeasurePointGetConsumptionOptions
+	{
+		public DeviceDataType DataTypesMask { get; set; }
+		public bool IncludeAbsentRecords { get; set; }
+		public bool IncludeCalculatedRecords { get; set; }
+		public ElectricDataKind ElectricDataKind { get; set; }
+	}
+
+	public class MeasurePointGetTotalsOptions
+	{
+		public ElectricDataKind ElectricDataKind { get; set; }
+		public bool IncludeCalculatedRecords { get; set; }
+	}
+
+	/// <summary>Потребление точки учета по типам данных.</summary>
+	public class MeasurePointConsumption
+	{
+		internal Dictionary<DeviceDataType, MeasurePointConsumptionRecordCollection> Records = new Dictionary<DeviceDataType, MeasurePointConsumptionRecordCollection>();
+
+		public MeasurePointConsumptionRecordCollection Get(DeviceDataType dataType)
+		{
+			return Records[dataType];
+		}
+	}
+
+	/// <summary>Данные точки учета: архивы потребления, показания, последние данные.</summary>
+	public class MeasurePointData
+	{
+		internal MeasurePointData(MeasurePoint measurePoint)
+		{
+			this.measurePoint = measurePoint;
+		}
+
+		private readonly MeasurePoint measurePoint;
+
+		public MeasurePointConsumptionRecordCollection GetConsumption(DateTime start, DateTime end, DeviceDataType dataType)
+		{
+			throw new NotImplementedException();
+		}
+
+		public MeasurePointConsumption GetConsumption(DateTime start, DateTime end, MeasurePointGetConsumptionOptions options)
+		{
+			throw new NotImplementedException();
+		}
+
+		public MeasurePointTotalsRecordCollection GetTotals(DateTime start, DateTime end)
+		{
+			return GetTotals(start, end, new MeasurePointGetTotalsOptions());
+		}
+
+		public MeasurePointTotalsRecordCollection GetTotals(DateTime start, DateTime end, MeasurePointGetTotalsOptions options)
+		{
+			throw new NotImplementedException();
+		}
+
+		public MeasurePointLastConsumptionRecord GetLastConsumption()
+		{
+			throw new NotImplementedException();
+		}
+
+		public MeasurePointLastTotalsRecord GetLastTotals()
+		{
+			throw new NotImplementedException();
+		}
+
+		public MeasurePointElectricPowerRecordCollection GetElectricPower(DateTime start, DateTime end, ElectricDataKind kind, ElectricPowerAveraging averaging)
+		{
+			throw new NotImplementedException();
+		}
+
+		public byte[] ExportElectricPowerToXml80020(DateTime start, DateTime end, ElectricDataKind kind, ElectricPowerAveraging averaging)
+		{
+			throw new NotImplementedException();
+		}
+	}
+}
