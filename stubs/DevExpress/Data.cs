@@ -1,0 +1,34 @@
+// Заменитель DevExpress.Data, DevExpress.Utils и DevExpress.Web.Data: общие перечисления.
+namespace DevExpress.Data
+{
+	/// <summary>Направление сортировки колонки.</summary>
+	public enum ColumnSortOrder
+	{
+		Ascending
+	}
+
+	/// <summary>Тип значений колонки: Bound — из источника данных, иначе несвязанная колонка данного типа.</summary>
+	public enum UnboundColumnType
+	{
+		Bound,
+		String
+	}
+}
+
+namespace DevExpress.Utils
+{
+	/// <summary>Логическое значение с вариантом «по умолчанию».</summary>
+	public enum DefaultBoolean
+	{
+		Default,
+		False
+	}
+}
+
+namespace DevExpress.Web.Data
+{
+	// Пространство имен подключают директивы using проекта; его члены проект не вызывает.
+	internal static class NamespaceHolder
+	{
+	}
+}
