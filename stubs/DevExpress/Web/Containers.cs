@@ -1,5 +1,4 @@
 // Заменитель DevExpress.Web: контейнеры (панель, панель с заголовком, всплывающее окно, форма с разметкой).
-using System;
 using System.Collections.Specialized;
 using System.Web.UI;
 using System.Web.UI.WebControls;

@@ -136,19 +136,12 @@ namespace DevExpress.Web
 		protected override void RenderContents(HtmlTextWriter writer)
 		{
 			if (SelectedItem == null && ListSize == 0)
-			{
-				writer.AddAttribute(HtmlTextWriterAttribute.Value, "-1");
-				writer.RenderBeginTag(HtmlTextWriterTag.Option);
-				writer.RenderEndTag();
-			}
+				writer.Write("<option value=\"-1\"></option>");
 			for (int i = 0; i < Items.Count; i++)
 			{
-				writer.AddAttribute(HtmlTextWriterAttribute.Value, i.ToString(CultureInfo.InvariantCulture));
-				if (i == SelectedIndex)
-					writer.AddAttribute(HtmlTextWriterAttribute.Selected, "selected");
-				writer.RenderBeginTag(HtmlTextWriterTag.Option);
+				writer.Write("<option value=\"{0}\"{1}>", i.ToString(CultureInfo.InvariantCulture), i == SelectedIndex ? " selected=\"selected\"" : "");
 				writer.WriteEncodedText(Items[i].Text);
-				writer.RenderEndTag();
+				writer.Write("</option>");
 			}
 		}
 

@@ -1,5 +1,6 @@
 // Заменитель DevExpress.Web: меню (ASPxMenu, всплывающее ASPxPopupMenu) и его пункты.
 using System;
+using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Globalization;
 using System.Linq;
@@ -8,9 +9,9 @@ using System.Web.UI;
 namespace DevExpress.Web
 {
 	/// <summary>
-	/// Меню: список ul пунктов. Пункт с NavigateUrl — ссылка на адрес; пункт без него вызывает обратную отправку
-	/// и событие ItemClick (пункт становится выбранным). Шаблон пункта выводится внутри пункта.
-	/// Пункты, добавленные кодом, хранятся в ViewState.
+	/// Меню: список ul пунктов (подпункты — вложенный ul). Пункт с NavigateUrl — ссылка на адрес; пункт без адреса
+	/// и без подпунктов вызывает обратную отправку и событие ItemClick (пункт становится выбранным).
+	/// Шаблон пункта выводится внутри пункта. Пункты, добавленные кодом, хранятся в ViewState.
 	/// </summary>
 	public class ASPxMenu : ASPxWebControl, IPostBackEventHandler
 	{
@@ -144,7 +145,7 @@ namespace DevExpress.Web
 				writer.RenderBeginTag(HtmlTextWriterTag.Li);
 				if (item.Text.Length > 0 || item.Image.Url.Length > 0)
 				{
-					if (item.Enabled)
+					if (item.Enabled && (item.NavigateUrl.Length > 0 || item.Items.Count == 0))
 					{
 						writer.AddAttribute(HtmlTextWriterAttribute.Href, item.NavigateUrl.Length > 0
 							? ResolveClientUrl(item.NavigateUrl)
@@ -309,7 +310,7 @@ namespace DevExpress.Web
 			return this.FirstOrDefault(item => item.Name == name);
 		}
 
-		internal System.Collections.Generic.IEnumerable<MenuItem> Flatten()
+		internal IEnumerable<MenuItem> Flatten()
 		{
 			foreach (var item in this)
 			{
