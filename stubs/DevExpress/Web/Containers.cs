@@ -11,6 +11,16 @@ namespace DevExpress.Web
 	{
 	}
 
+	/// <summary>Панель ожидания: скрытый div, который показывают скрипты страницы.</summary>
+	public class ASPxLoadingPanel : ASPxWebControl
+	{
+		protected override void AddAttributesToRender(HtmlTextWriter writer)
+		{
+			base.AddAttributesToRender(writer);
+			writer.AddStyleAttribute(HtmlTextWriterStyle.Display, "none");
+		}
+	}
+
 	/// <summary>Панель с заголовком: div с заголовком HeaderText и содержимым.</summary>
 	[ParseChildren(false), PersistChildren(true)]
 	public class ASPxRoundPanel : ASPxWebControl
