@@ -30,6 +30,7 @@ setsid fastcgi-mono-server4 /applications=/:"$root/site" /socket=unix:"$run/fast
 echo $! > "$run/fastcgi.pid"
 
 cat > "$run/nginx.conf" <<CONF
+user $(id -un) $(id -gn);
 worker_processes 1;
 pid $run/nginx.pid;
 error_log $run/nginx-error.log;

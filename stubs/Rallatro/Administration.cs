@@ -87,6 +87,10 @@ namespace Rallatro.Administration
 		public string[] Groups { get; set; }
 		public bool TenantOfficeOnly { get; set; }
 		public StartPage StartPage { get; set; }
+		internal string Password { get; set; }
+		internal string Email { get; set; }
+		internal AccessRight Rights { get; set; }
+		internal int[] Operations { get; set; }
 
 		public bool IsMemberOf(SystemAccountGroup group)
 		{

@@ -50,7 +50,22 @@ namespace Rallatro.Core
 		/// <summary>Соединение с сервером и вход под учетной записью.</summary>
 		public void Connect(string address, int port, BasicAuthenticationInfo authenticationInfo)
 		{
-			throw new NotImplementedException();
+			ServerData.CheckAddress(address, port);
+			var serverVersion = new RallatroVersion(State.Version);
+			var clientVersion = new RallatroVersion(typeof(RallatroServer).Assembly.GetName().Version);
+			if (serverVersion.ToString() != clientVersion.ToString())
+			{
+				var args = new VersionMismatchEventArgs();
+				if (VersionMismatch != null)
+					VersionMismatch(this, args);
+				if (!args.Ignore)
+					throw new VersionMismatchException(string.Format("Версия сервера ({0}) не совпадает с версией клиента ({1}).", serverVersion, clientVersion), serverVersion, clientVersion);
+			}
+			string password = SecureStringHelper.ConvertToString(authenticationInfo.Password);
+			var account = State.Accounts.FirstOrDefault(a => string.Equals(a.Login, authenticationInfo.UserName, StringComparison.OrdinalIgnoreCase));
+			if (account == null || account.Password != password)
+				throw new AuthorizationFailedException("Неверное имя входа или пароль.");
+			CurrentAccount = account;
 		}
 
 		public void Disconnect(int timeout)
@@ -60,7 +75,7 @@ namespace Rallatro.Core
 
 		public bool IsPermissionGranted(AccessRight right)
 		{
-			throw new NotImplementedException();
+			return CurrentAccount != null && (CurrentAccount.Rights & right) == right;
 		}
 
 		public bool IsOperationAllowed(OperationID operation)
@@ -70,7 +85,18 @@ namespace Rallatro.Core
 
 		public bool IsOperationAllowed(int operation)
 		{
-			throw new NotImplementedException();
+			return CurrentAccount != null && CurrentAccount.Operations.Contains(operation);
+		}
+
+		/// <summary>Учетная запись соединения; без соединения — ошибка, как у сервера.</summary>
+		internal Account Connected
+		{
+			get
+			{
+				if (CurrentAccount == null)
+					throw new NoConnectionException("Соединение с сервером ЛЭРС УЧЕТ не установлено.");
+				return CurrentAccount;
+			}
 		}
 
 		/// <summary>Выполнение запроса к серверу по коду операции.</summary>
@@ -158,13 +184,13 @@ namespace Rallatro.Core
 	/// <summary>Состояние точки учета.</summary>
 	public enum MeasurePointState
 	{
-		[Description("Нет данных")] None = 0,
-		Exploitation = None,
-		[Description("Норма")] Normal = 1,
-		[Description("Предупреждение")] Warning = 2,
-		Stop = Warning,
-		[Description("Ошибка")] Error = 3,
-		Old = Error
+		[Description("Нет данных")] None,
+		[Description("Норма")] Normal,
+		[Description("Предупреждение")] Warning,
+		[Description("Ошибка")] Error,
+		[Description("Данные устарели")] Old,
+		[Description("Опрос остановлен")] Stop,
+		[Description("В эксплуатации")] Exploitation
 	}
 
 	public class NodeGroup
@@ -516,23 +542,8 @@ namespace Rallatro.Core
 
 		public Notification[] GetList()
 		{
-			throw new NotImplementedException();
+			var login = server.Connected.Login;
+			return server.State.Notifications.Where(n => n.Account == login).OrderByDescending(n => n.Date).ToArray();
 		}
-	}
-
-	/// <summary>Состояние сервера: данные, загруженные из файла данных.</summary>
-	internal class ServerData
-	{
-		internal static ServerData Current { get { throw new NotImplementedException(); } }
-
-		internal Version Version = new Version(4, 0, 1000, 0);
-		internal string Owner;
-		internal LicenseInfo License = new LicenseInfo();
-		internal List<Account> Accounts = new List<Account>();
-		internal List<NodeGroup> NodeGroups = new List<NodeGroup>();
-		internal List<Node> Nodes = new List<Node>();
-		internal List<MeasurePoint> MeasurePoints = new List<MeasurePoint>();
-		internal List<Incident> Incidents = new List<Incident>();
-		internal List<Room> Rooms = new List<Room>();
 	}
 }

@@ -8,28 +8,43 @@ using Rallatro.Core;
 
 namespace Rallatro.Data
 {
-	/// <summary>Тип данных прибора (архив). Имена-синонимы разных страниц имеют одно значение.</summary>
+	/// <summary>Тип данных прибора (архив). Страницы называют один архив по-разному; значения имен различны,
+	/// потому что веб-интерфейс передает перечисление на клиент по именам, а сервер приводит их к одному архиву (Normalize).</summary>
 	[Flags]
 	public enum DeviceDataType
 	{
 		None = 0,
-		Invalid = None,
-		[Description("Текущие")] Current = 1,
-		Halfhour = Current,
-		ConsumptionCurrent = Current,
-		[Description("Часовые")] Hour = 2,
-		Hourly = Hour,
-		ConsumptionInHours = Hour,
-		[Description("Суточные")] Day = 4,
-		Daily = Day,
-		ConsumptionInDays = Day,
-		[Description("Месячные")] Month = 8,
-		Monthly = Month,
-		ConsumptionInMonths = Month,
-		ElectricConsumption = 16,
-		GasConsumption = 32,
-		WaterConsumption = 64,
-		HeatEnergyConsumption = 128
+		[Description("Текущие")] Current = 1 << 0,
+		[Description("Часовые")] Hour = 1 << 1,
+		[Description("Суточные")] Day = 1 << 2,
+		[Description("Месячные")] Month = 1 << 3,
+		Halfhour = 1 << 4,
+		Hourly = 1 << 5,
+		Daily = 1 << 6,
+		Monthly = 1 << 7,
+		ConsumptionCurrent = 1 << 8,
+		ConsumptionInHours = 1 << 9,
+		ConsumptionInDays = 1 << 10,
+		ConsumptionInMonths = 1 << 11,
+		Invalid = 1 << 12,
+		ElectricConsumption = 1 << 13,
+		GasConsumption = 1 << 14,
+		WaterConsumption = 1 << 15,
+		HeatEnergyConsumption = 1 << 16
+	}
+
+	internal static class DeviceDataTypeExtensions
+	{
+		/// <summary>Архивы, названные именами типа данных: синонимы приводятся к Current, Hour, Day, Month.</summary>
+		internal static DeviceDataType Normalize(this DeviceDataType dataType)
+		{
+			var result = dataType & (DeviceDataType.Current | DeviceDataType.Hour | DeviceDataType.Day | DeviceDataType.Month);
+			if ((dataType & (DeviceDataType.Halfhour | DeviceDataType.ConsumptionCurrent)) != 0) result |= DeviceDataType.Current;
+			if ((dataType & (DeviceDataType.Hourly | DeviceDataType.ConsumptionInHours)) != 0) result |= DeviceDataType.Hour;
+			if ((dataType & (DeviceDataType.Daily | DeviceDataType.ConsumptionInDays)) != 0) result |= DeviceDataType.Day;
+			if ((dataType & (DeviceDataType.Monthly | DeviceDataType.ConsumptionInMonths)) != 0) result |= DeviceDataType.Month;
+			return result;
+		}
 	}
 
 	/// <summary>Измеряемый параметр.</summary>

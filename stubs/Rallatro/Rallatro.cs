@@ -21,15 +21,15 @@ namespace Rallatro
 	/// <summary>Тип системы учета (ресурса).</summary>
 	public enum SystemType
 	{
-		None = 0,
-		Heat = 1,
-		HotWater = 2,
-		ColdWater = 3,
-		Steam = 4,
-		Gas = 5,
+		[System.ComponentModel.Description("Нет")] None = 0,
+		[System.ComponentModel.Description("Отопление")] Heat = 1,
+		[System.ComponentModel.Description("Горячее водоснабжение")] HotWater = 2,
+		[System.ComponentModel.Description("Холодное водоснабжение")] ColdWater = 3,
+		[System.ComponentModel.Description("Пар")] Steam = 4,
+		[System.ComponentModel.Description("Газ")] Gas = 5,
 		GasSupply = Gas,
 		Cold = Gas,
-		Electricity = 6,
+		[System.ComponentModel.Description("Электроэнергия")] Electricity = 6,
 		ElectricitySupply = Electricity,
 		Electro = Electricity,
 		ElectroSnt = Electricity
@@ -54,6 +54,7 @@ namespace Rallatro
 		public Importance Importance { get; set; }
 		public string Text { get; set; }
 		public DateTime Date { get; set; }
+		internal string Account { get; set; }
 	}
 
 	/// <summary>Сведения о версии клиентской библиотеки.</summary>

@@ -46,7 +46,7 @@ namespace Rallatro.Reports
 
 		public ReportTemplate[] GetReportTemplateList(ReportType type, ReportEntity entity)
 		{
-			throw new NotImplementedException();
+			return server.State.ReportTemplates.Where(t => t.Type == type && t.Entity == entity).ToArray();
 		}
 
 		public XtraReport GenerateReport(int entityId, ReportEntity entity, int reportId, DeviceDataType dataType, DateTime startDate, DateTime endDate)

@@ -6,17 +6,20 @@ using System.Collections;
 using System.ComponentModel;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Text;
 
 namespace Rallatro.Utils
 {
 	public static class EnumUtils
 	{
-		/// <summary>Описание значения перечисления из атрибута Description; если его нет — имя значения.</summary>
+		/// <summary>Описание значения перечисления из атрибута Description любого из его имен; если его нет — имя значения.</summary>
 		public static string GetDescription(this Enum value)
 		{
-			var field = value.GetType().GetField(value.ToString());
-			var attribute = field == null ? null : (DescriptionAttribute)Attribute.GetCustomAttribute(field, typeof(DescriptionAttribute));
+			var attribute = value.GetType().GetFields(BindingFlags.Public | BindingFlags.Static)
+				.Where(f => Equals(f.GetValue(null), value))
+				.Select(f => (DescriptionAttribute)Attribute.GetCustomAttribute(f, typeof(DescriptionAttribute)))
+				.FirstOrDefault(a => a != null);
 			return attribute == null ? value.ToString() : attribute.Description;
 		}
 	}

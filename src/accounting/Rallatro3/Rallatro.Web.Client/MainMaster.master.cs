@@ -102,7 +102,7 @@ namespace Rallatro.Web.Client {
                 return;
 
             if (Page.GetType().BaseType != typeof(Error)) {
-                var tempDir = Environment.GetEnvironmentVariable("TEMP", EnvironmentVariableTarget.Machine);
+                var tempDir = Path.GetTempPath();
                 //проверка есть ли права на чтение системной временной папки
                 if (!CheckListDirectoryRigths(tempDir)) {
                     AppLogger.LogError(
@@ -375,7 +375,7 @@ namespace Rallatro.Web.Client {
                     return;
                 }
 
-            var urlPath = System.Web.HttpContext.Current.Server.UrlDecode(System.Web.HttpContext.Current.Request.RawUrl);  
+            var urlPath = System.Web.HttpContext.Current.Server.UrlEncode(System.Web.HttpContext.Current.Request.RawUrl);  
             Redirect.ToUrl("/Default.aspx?NoAutoLogin=1&ReturnUrl=" + urlPath); 
         }
 

@@ -242,7 +242,7 @@ namespace Rallatro.Web
             string redirectUrl = "";
 
             if ( HttpContext.Current != null )
-                redirectUrl = HttpContext.Current.Server.UrlDecode(HttpContext.Current.Request.RawUrl);
+                redirectUrl = HttpContext.Current.Server.UrlEncode(HttpContext.Current.Request.RawUrl);
             
             Redirect.ToUrl( string.Format("/Default.aspx?NoAutoLogin=1&ReturnUrl={0}", redirectUrl) );
         }
@@ -277,7 +277,7 @@ namespace Rallatro.Web
         {
             AppLogger.LogWarning(exception.Message, CLASS_NAME);
 
-            string redirectUrl = HttpContext.Current.Server.UrlDecode(HttpContext.Current.Request.RawUrl);
+            string redirectUrl = HttpContext.Current.Server.UrlEncode(HttpContext.Current.Request.RawUrl);
             Redirect.ToUrl("/Default.aspx?NoAutoLogin=1&ReturnUrl=" + redirectUrl);
         }
 
