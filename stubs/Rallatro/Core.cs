@@ -187,10 +187,7 @@ namespace Rallatro.Core
 		[Description("Нет данных")] None,
 		[Description("Норма")] Normal,
 		[Description("Предупреждение")] Warning,
-		[Description("Ошибка")] Error,
-		[Description("Данные устарели")] Old,
-		[Description("Опрос остановлен")] Stop,
-		[Description("В эксплуатации")] Exploitation
+		[Description("Ошибка")] Error
 	}
 
 	public class NodeGroup

@@ -112,6 +112,14 @@ namespace Rallatro.Core
 				Date = ParseDate((string)e.Attribute("date")),
 				Text = e.Value
 			}));
+			data.NodeGroups.AddRange(root.Elements("NodeGroup").Select(e => new NodeGroup
+			{
+				Id = (int)e.Attribute("id"),
+				Title = (string)e.Attribute("title"),
+				NodeIds = Split((string)e.Attribute("nodes")).Select(int.Parse).ToArray()
+			}));
+			foreach (XElement e in root.Elements().Where(e => e.Name == "Node" || e.Name == "House"))
+				data.LoadNode(e);
 			data.ReportTemplates.AddRange(root.Elements("ReportTemplate").Select(e => new Reports.ReportTemplate
 			{
 				Id = (int)e.Attribute("id"),
@@ -120,6 +128,96 @@ namespace Rallatro.Core
 				Entity = ParseEnum<Reports.ReportEntity>((string)e.Attribute("entity"))
 			}));
 			return data;
+		}
+
+		private void LoadNode(XElement e)
+		{
+			var house = e.Name == "House" ? new House { Type = NodeType.MultiApartment } : null;
+			Node node = house ?? new Node();
+			node.Id = (int)e.Attribute("id");
+			node.Title = (string)e.Attribute("title");
+			node.Address = (string)e.Attribute("address");
+			node.Number = (int?)e.Attribute("number");
+			node.Comment = (string)e.Attribute("comment") ?? "";
+			node.ResponsibleName = (string)e.Attribute("responsibleName") ?? "";
+			node.ResponsiblePhone = (string)e.Attribute("responsiblePhone") ?? "";
+			node.Customer = Read(e.Element("Customer"), c => new Customer { Id = (int)c.Attribute("id"), Title = (string)c.Attribute("title"), IsNaturalPerson = (bool?)c.Attribute("isNaturalPerson") ?? false, VatId = (string)c.Attribute("vatId") });
+			node.Serviceman = Read(e.Element("Serviceman"), c => new Serviceman { Id = (int)c.Attribute("id"), Name = (string)c.Attribute("name") });
+			node.ServiceCompany = Read(e.Element("ServiceCompany"), c => new ServiceCompany { Id = (int)c.Attribute("id"), Title = (string)c.Attribute("title") });
+			Nodes.Add(node);
+			foreach (XElement p in e.Elements("MeasurePoint"))
+				node.MeasurePoints.Add(LoadMeasurePoint(p, new RegularMeasurePoint { Type = MeasurePointType.Regular, Node = node }, node.Title, node.Address));
+			if (house == null)
+				return;
+			foreach (XElement r in e.Elements("Room"))
+			{
+				var room = new Room
+				{
+					Id = (int)r.Attribute("id"),
+					Title = (string)r.Attribute("title"),
+					PersonalAccountNumber = (string)r.Attribute("personalAccountNumber"),
+					ResidentCount = (int?)r.Attribute("residentCount") ?? 0,
+					Area = (double?)r.Attribute("area") ?? 0,
+					Type = ParseEnum<RoomType>((string)r.Attribute("type")),
+					House = house
+				};
+				room.Counters = r.Elements("Counter").Select(LoadEquipment).ToArray();
+				room.MeasurePoints = r.Elements("MeasurePoint")
+					.Select(p => LoadMeasurePoint(p, new CommunalMeasurePoint { Type = MeasurePointType.Individual, Room = room }, house.Title + ", " + room.Title, house.Address))
+					.ToArray();
+				house.Rooms.Add(room);
+				Rooms.Add(room);
+			}
+		}
+
+		private MeasurePoint LoadMeasurePoint(XElement e, MeasurePoint point, string ownerTitle, string address)
+		{
+			point.Id = (int)e.Attribute("id");
+			point.Title = (string)e.Attribute("title");
+			point.FullTitle = ownerTitle + " — " + point.Title;
+			point.Address = (string)e.Attribute("address") ?? address;
+			point.SystemType = ParseEnum<SystemType>((string)e.Attribute("systemType"));
+			point.Number = (int?)e.Attribute("number");
+			point.Comment = (string)e.Attribute("comment") ?? "";
+			point.State = ParseEnum<MeasurePointState>((string)e.Attribute("state"));
+			point.AutoPoll.CommLinkType = ParseEnum<Poll.CommunicationLink>((string)e.Attribute("commLink"));
+			point.IsDoublePipeHotWaterSystem = (bool?)e.Attribute("doublePipe") ?? false;
+			point.IsTwoChannels = (bool?)e.Attribute("twoChannels") ?? false;
+			point.ReportingHour = (int?)e.Attribute("reportingHour") ?? 0;
+			point.ReportingDay = (int?)e.Attribute("reportingDay") ?? 1;
+			point.ShowBadValues = (bool?)e.Attribute("showBadValues") ?? false;
+			point.ShowCalculatedData = (bool?)e.Attribute("showCalculatedData") ?? false;
+			point.DataParameters = Split((string)e.Attribute("parameters"));
+			point.Device = Read(e.Element("Device"), d => new Device
+			{
+				SerialNumber = (string)d.Attribute("serialNumber"),
+				DeviceType = new DeviceType { Model = (string)d.Attribute("model"), Title = (string)d.Attribute("title") }
+			});
+			point.Counter = Read(e.Element("Counter"), LoadEquipment);
+			MeasurePoints.Add(point);
+			return point;
+		}
+
+		private static NodeEquipment LoadEquipment(XElement e)
+		{
+			var equipment = new NodeEquipment
+			{
+				Id = (int)e.Attribute("id"),
+				SerialNumber = (string)e.Attribute("serialNumber"),
+				Model = new EquipmentModel
+				{
+					Id = (int?)e.Attribute("modelId") ?? 0,
+					Title = (string)e.Attribute("model"),
+					SystemTypes = ParseEnum<SystemType>((string)e.Attribute("systemType"))
+				}
+			};
+			equipment.Totals.AddRange(e.Elements("Totals").Select(t => new CounterTotals
+			{
+				Date = ParseDate((string)t.Attribute("date")),
+				Value1 = (double)t.Attribute("value1"),
+				Value2 = (double?)t.Attribute("value2") ?? 0
+			}));
+			return equipment;
 		}
 
 		private static T Read<T>(XElement element, Func<XElement, T> read) where T : class

@@ -16,11 +16,11 @@ namespace Rallatro.Web
     {
       switch (state)
       {
-        case MeasurePointState.Old:
+        case MeasurePointState.Error:
           return Color.FromArgb(255, 155, 155);
-        case MeasurePointState.Stop:
+        case MeasurePointState.Warning:
           return Color.FromArgb(255, 245, 125);
-        case MeasurePointState.Exploitation:
+        case MeasurePointState.None:
           return Color.FromArgb(230, 230, 230);
         default:
           return Color.Empty;
