@@ -672,28 +672,4 @@ namespace DevExpress.Web
 	}
 
 	#endregion
-
-	/// <summary>Экспорт таблицы в файл, отдаваемый в ответ.</summary>
-	public class ASPxGridViewExporter : Control
-	{
-		public void WritePdfToResponse(string fileName)
-		{
-			throw new NotImplementedException("ASPxGridViewExporter.WritePdfToResponse: экспорт в PDF еще не сделан.");
-		}
-
-		public void WriteXlsToResponse(string fileName)
-		{
-			throw new NotImplementedException("ASPxGridViewExporter.WriteXlsToResponse: экспорт в XLS еще не сделан.");
-		}
-
-		public void WriteXlsxToResponse(string fileName)
-		{
-			throw new NotImplementedException("ASPxGridViewExporter.WriteXlsxToResponse: экспорт в XLSX еще не сделан.");
-		}
-
-		public void WriteRtfToResponse(string fileName)
-		{
-			throw new NotImplementedException("ASPxGridViewExporter.WriteRtfToResponse: экспорт в RTF еще не сделан.");
-		}
-	}
 }
