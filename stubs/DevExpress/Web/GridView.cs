@@ -33,7 +33,7 @@ namespace DevExpress.Web
 	/// Таблица данных: table с заголовками колонок (полоса — общая ячейка над своими колонками), строкой на запись
 	/// источника данных, шаблонами ячеек и строками детализации; страницы, сортировка щелчком по заголовку, фильтр
 	/// списком в заголовке. Записи (значения нужных полей) и состояние (колонки, сортировка, страница, раскрытые,
-	/// выбранные и текущая строки, фильтры, состояние вложенных таблиц) хранятся в ViewState.
+	/// выбранные и текущая строки, фильтры, состояние вложенных таблиц) хранятся в ControlState.
 	/// Действия пользователя — обратные отправки корневой таблице (__doPostBack(корень, "путь|действие|параметр"));
 	/// они выполняются после LoadComplete страницы, как обратные вызовы DevExpress, когда страница заново связала данные.
 	/// </summary>
@@ -90,7 +90,7 @@ namespace DevExpress.Web
 			set { ViewState["AutoGenerateColumns"] = value; }
 		}
 
-		/// <summary>Хранить записи в ViewState, чтобы выводить их без повторного связывания данных.</summary>
+		/// <summary>Хранить записи в состоянии таблицы, чтобы выводить их без повторного связывания данных.</summary>
 		public bool EnableRowsCache
 		{
 			get { return (bool?)ViewState["EnableRowsCache"] ?? true; }
@@ -658,19 +658,24 @@ namespace DevExpress.Web
 
 		#region Состояние между запросами
 
-		/// <summary>Вложенная таблица строки детализации берет свое состояние у главной таблицы.</summary>
+		/// <summary>
+		/// Состояние таблицы хранится в ControlState (и при EnableViewState="false"); таблица, вложенная в строку
+		/// детализации, берет свое состояние у главной таблицы (по ключу строки и ID), где бы ее ни создали заново.
+		/// </summary>
 		protected override void OnInit(EventArgs e)
 		{
-			for (var control = Parent; control != null; control = control.Parent)
+			var container = Parent;
+			while (container != null && !(container is GridViewDetailRowTemplateContainer))
+				container = container.Parent;
+			if (container != null)
 			{
-				var container = control as GridViewDetailRowTemplateContainer;
-				if (container == null)
-					continue;
-				var state = container.Grid.nestedStates[container.RowId + "|" + ID];
+				var detail = (GridViewDetailRowTemplateContainer)container;
+				var state = detail.Grid.nestedStates[detail.RowId + "|" + ID];
 				if (state != null)
 					LoadOwnState(state);
-				break;
 			}
+			else if (Page != null)
+				Page.RegisterRequiresControlState(this);
 			base.OnInit(e);
 		}
 
@@ -680,6 +685,8 @@ namespace DevExpress.Web
 			base.OnLoad(e);
 			if (Page == null)
 				return;
+			if (!rowsLive && rows != null)
+				rows.ForEach(SetKey); // ключ поля из ViewState известен только теперь
 			if (Page.IsPostBack)
 			{
 				var focused = Page.Request.Form[ClientID + "_FK"];
@@ -689,21 +696,18 @@ namespace DevExpress.Web
 			Page.LoadComplete += (sender, args) => ProcessPendingAction();
 		}
 
-		protected override object SaveViewState()
+		protected override object SaveControlState()
 		{
-			return new object[] { base.SaveViewState(), SaveOwnState() };
+			return new Pair(base.SaveControlState(), SaveOwnState());
 		}
 
-		protected override void LoadViewState(object savedState)
+		protected override void LoadControlState(object savedState)
 		{
-			var state = savedState as object[];
-			if (state == null || state.Length != 2)
-			{
-				base.LoadViewState(savedState);
+			var state = savedState as Pair;
+			if (state == null)
 				return;
-			}
-			base.LoadViewState(state[0]);
-			LoadOwnState(state[1]);
+			base.LoadControlState(state.First);
+			LoadOwnState(state.Second);
 		}
 
 		private object SaveOwnState()
@@ -766,7 +770,15 @@ namespace DevExpress.Web
 				values[0] = rows[i].ListIndex;
 				for (int j = 0; j < fields.Length; j++)
 				{
-					var value = Value(rows[i], fields[j], false);
+					object value;
+					try
+					{
+						value = Value(rows[i], fields[j], false);
+					}
+					catch (Exception)
+					{
+						value = null; // свойство записи, которое нельзя прочесть, в кэш не попадает
+					}
 					values[j + 1] = value is DBNull ? new Pair() : value != null && IsSimple(value.GetType()) ? value : null;
 				}
 				data[i] = values;
@@ -1697,7 +1709,7 @@ namespace DevExpress.Web
 		[PersistenceMode(PersistenceMode.InnerProperty)]
 		public GridViewCellStyle HeaderStyle { get; } = new GridViewCellStyle();
 
-		/// <summary>Состояние колонки для ViewState: тип, свойства, вложенные колонки.</summary>
+		/// <summary>Состояние колонки между запросами: тип, свойства, вложенные колонки.</summary>
 		internal virtual List<object> SaveState()
 		{
 			return new List<object> { GetType().FullName, Caption, Name, Width.ToString(CultureInfo.InvariantCulture), VisibleIndex, Visible };
