@@ -144,7 +144,7 @@ namespace DevExpress.Web
 		}
 
 		/// <summary>Число страниц.</summary>
-		public int PageCount
+		private int PageCount
 		{
 			get { return PageSize == int.MaxValue || VisibleRows.Count == 0 ? 1 : (VisibleRows.Count + PageSize - 1) / PageSize; }
 		}
@@ -341,7 +341,7 @@ namespace DevExpress.Web
 				int result;
 				if (column.Settings.SortMode == ColumnSortMode.Custom)
 				{
-					var e = new CustomColumnSortEventArgs(column, value1, value2, a.ListIndex, b.ListIndex, column.SortOrder);
+					var e = new CustomColumnSortEventArgs(column, value1, value2);
 					OnCustomColumnSort(e);
 					result = e.Handled ? e.Result : CompareValues(value1, value2);
 				}
@@ -588,7 +588,7 @@ namespace DevExpress.Web
 				foreach (var view in pageRows)
 				{
 					foreach (var cell in view.Cells)
-						OnHtmlDataCellPrepared(new ASPxGridViewTableDataCellEventArgs(this, view.Row, cell.Cell, cell.Column, view.VisibleIndex));
+						OnHtmlDataCellPrepared(new ASPxGridViewTableDataCellEventArgs(this, view.Row, cell.Cell, cell.Column));
 					OnHtmlRowPrepared(new ASPxGridViewTableRowEventArgs(this, view.Row, view.DataRow, GridViewRowType.Data, view.VisibleIndex));
 				}
 			}
@@ -603,7 +603,7 @@ namespace DevExpress.Web
 			var view = new RowView { Row = row, VisibleIndex = visibleIndex, DataRow = new TableRow() };
 			if (SettingsDetail.ShowDetailRow && SettingsDetail.ShowDetailButtons)
 			{
-				var e = new ASPxGridViewDetailRowButtonEventArgs(visibleIndex, row.Key) { ButtonState = GridViewDetailRowButtonState.Visible };
+				var e = new ASPxGridViewDetailRowButtonEventArgs(visibleIndex) { ButtonState = GridViewDetailRowButtonState.Visible };
 				OnDetailRowGetButtonVisibility(e);
 				view.ShowButton = e.ButtonState != GridViewDetailRowButtonState.Hidden;
 			}
@@ -1009,21 +1009,6 @@ namespace DevExpress.Web
 			}
 		}
 
-		internal bool IsSelected(int visibleIndex)
-		{
-			var row = RowAt(visibleIndex);
-			return row != null && selectedRows.Contains(row.Id);
-		}
-
-		internal void UnselectAll()
-		{
-			selectedRows.Clear();
-		}
-
-		internal int SelectedCount
-		{
-			get { return selectedRows.Count; }
-		}
 
 		#endregion
 
@@ -1564,25 +1549,6 @@ namespace DevExpress.Web
 			grid.SetSelected(visibleIndex, true);
 		}
 
-		public void UnselectRow(int visibleIndex)
-		{
-			grid.SetSelected(visibleIndex, false);
-		}
-
-		public bool IsRowSelected(int visibleIndex)
-		{
-			return grid.IsSelected(visibleIndex);
-		}
-
-		public void UnselectAll()
-		{
-			grid.UnselectAll();
-		}
-
-		public int Count
-		{
-			get { return grid.SelectedCount; }
-		}
 	}
 
 	/// <summary>Раскрытые строки детализации (хранятся по ключу строки).</summary>
@@ -1598,11 +1564,6 @@ namespace DevExpress.Web
 		public void ExpandRow(int visibleIndex)
 		{
 			SetExpanded(visibleIndex, true);
-		}
-
-		public void CollapseRow(int visibleIndex)
-		{
-			SetExpanded(visibleIndex, false);
 		}
 
 		public bool IsVisible(int visibleIndex)
@@ -1962,8 +1923,7 @@ namespace DevExpress.Web
 	public enum GridViewRowType
 	{
 		Data,
-		Detail,
-		Header
+		Detail
 	}
 
 	public enum GridViewPagerMode
@@ -2046,13 +2006,12 @@ namespace DevExpress.Web
 		private readonly ASPxGridView grid;
 		private readonly ASPxGridView.GridRow gridRow;
 
-		internal ASPxGridViewTableDataCellEventArgs(ASPxGridView grid, ASPxGridView.GridRow gridRow, TableCell cell, GridViewDataColumn dataColumn, int visibleIndex)
+		internal ASPxGridViewTableDataCellEventArgs(ASPxGridView grid, ASPxGridView.GridRow gridRow, TableCell cell, GridViewDataColumn dataColumn)
 		{
 			this.grid = grid;
 			this.gridRow = gridRow;
 			Cell = cell;
 			DataColumn = dataColumn;
-			VisibleIndex = visibleIndex;
 		}
 
 		/// <summary>Ячейка таблицы (ее стиль, атрибуты и Text выводятся).</summary>
@@ -2060,17 +2019,6 @@ namespace DevExpress.Web
 
 		public GridViewDataColumn DataColumn { get; }
 
-		public int VisibleIndex { get; }
-
-		public object KeyValue
-		{
-			get { return gridRow.Key; }
-		}
-
-		public object CellValue
-		{
-			get { return grid.Value(gridRow, DataColumn.FieldName, false); }
-		}
 
 		/// <summary>Значение поля записи строки.</summary>
 		public object GetValue(string fieldName)
@@ -2124,14 +2072,11 @@ namespace DevExpress.Web
 	/// <summary>Данные события CustomColumnSort: сравнение двух значений (для порядка по возрастанию).</summary>
 	public class CustomColumnSortEventArgs : EventArgs
 	{
-		internal CustomColumnSortEventArgs(GridViewDataColumn column, object value1, object value2, int listSourceRowIndex1, int listSourceRowIndex2, ColumnSortOrder sortOrder)
+		internal CustomColumnSortEventArgs(GridViewDataColumn column, object value1, object value2)
 		{
 			Column = column;
 			Value1 = value1;
 			Value2 = value2;
-			ListSourceRowIndex1 = listSourceRowIndex1;
-			ListSourceRowIndex2 = listSourceRowIndex2;
-			SortOrder = sortOrder;
 		}
 
 		public GridViewDataColumn Column { get; }
@@ -2139,12 +2084,6 @@ namespace DevExpress.Web
 		public object Value1 { get; }
 
 		public object Value2 { get; }
-
-		public int ListSourceRowIndex1 { get; }
-
-		public int ListSourceRowIndex2 { get; }
-
-		public ColumnSortOrder SortOrder { get; }
 
 		/// <summary>Результат сравнения (меньше нуля, ноль, больше нуля).</summary>
 		public int Result { get; set; }
@@ -2195,15 +2134,12 @@ namespace DevExpress.Web
 	/// <summary>Данные события DetailRowGetButtonVisibility: показ кнопки раскрытия детализации.</summary>
 	public class ASPxGridViewDetailRowButtonEventArgs : EventArgs
 	{
-		internal ASPxGridViewDetailRowButtonEventArgs(int visibleIndex, object keyValue)
+		internal ASPxGridViewDetailRowButtonEventArgs(int visibleIndex)
 		{
 			VisibleIndex = visibleIndex;
-			KeyValue = keyValue;
 		}
 
 		public int VisibleIndex { get; }
-
-		public object KeyValue { get; }
 
 		public GridViewDetailRowButtonState ButtonState { get; set; }
 	}
