@@ -1,1 +1,8 @@
-// ReportWindow.js: скрипты этой группы появятся вместе со страницами, которым они нужны.
+// Окно формирования отчетов (reportWindow).
+
+// Открывает окно формирования отчета по объектам (entity — ReportEntity, ids — их идентификаторы).
+function showReportWindow(entity, ids) {
+    reportWindow.entity = entity;
+    reportWindow.ids = ids;
+    showPopup(reportWindow);
+}

@@ -4,7 +4,9 @@ namespace DevExpress.Data
 	/// <summary>Направление сортировки колонки.</summary>
 	public enum ColumnSortOrder
 	{
-		Ascending
+		None,
+		Ascending,
+		Descending
 	}
 
 	/// <summary>Тип значений колонки: Bound — из источника данных, иначе несвязанная колонка данного типа.</summary>
@@ -21,6 +23,7 @@ namespace DevExpress.Utils
 	public enum DefaultBoolean
 	{
 		Default,
+		True,
 		False
 	}
 }
