@@ -78,6 +78,12 @@ namespace Rallatro.Web.Tests
 			return WebUtility.HtmlDecode(Regex.Match(Html, "name=\"([^\"]*\\$" + id + ")\"").Groups[1].Value);
 		}
 
+		/// <summary>Имя элемента управления с заданным ID в вызовах __doPostBack страницы.</summary>
+		public string Target(string id)
+		{
+			return Regex.Match(Html, "__doPostBack\\((?:&#39;|&quot;)([^&]*\\$" + id + ")(?:&#39;|&quot;)").Groups[1].Value;
+		}
+
 		/// <summary>Текст сообщения окна сообщений, если оно показано.</summary>
 		public string Message
 		{
