@@ -69,7 +69,24 @@ namespace Rallatro.Web.Tests
 					continue;
 				form[name] = WebUtility.HtmlDecode(Attribute(input.Value, "value") ?? "");
 			}
+			foreach (Match select in Regex.Matches(Html, "<select [^>]*name=\"([^\"]+)\"[^>]*>(.*?)</select>", RegexOptions.Singleline))
+			{
+				var option = Regex.Match(select.Groups[2].Value, "<option [^>]*selected=\"selected\"[^>]*>");
+				if (!option.Success)
+					option = Regex.Match(select.Groups[2].Value, "<option [^>]*>");
+				form[WebUtility.HtmlDecode(select.Groups[1].Value)] = WebUtility.HtmlDecode(Attribute(option.Value, "value") ?? "");
+			}
 			return form;
+		}
+
+		/// <summary>Строки данных таблицы: ключ строки и тексты ее ячеек (без разметки).</summary>
+		public List<KeyValuePair<string, string[]>> Rows(string gridId)
+		{
+			var table = Regex.Match(Html, "id=\"[^\"]*" + gridId + "_T\".*?</table>", RegexOptions.Singleline).Value;
+			return Regex.Matches(table, "<tr class=\"dxgvDataRow[^\"]*\"[^>]*data-key=\"([^\"]*)\"[^>]*>(.*?)</tr>", RegexOptions.Singleline).Cast<Match>()
+				.Select(row => new KeyValuePair<string, string[]>(row.Groups[1].Value, Regex.Matches(row.Groups[2].Value, "<td[^>]*>(.*?)</td>", RegexOptions.Singleline).Cast<Match>()
+					.Select(cell => WebUtility.HtmlDecode(Regex.Replace(cell.Groups[1].Value, "<[^>]+>", "")).Trim()).ToArray()))
+				.ToList();
 		}
 
 		/// <summary>Имя поля формы элемента управления с заданным ID.</summary>
