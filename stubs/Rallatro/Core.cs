@@ -102,7 +102,15 @@ namespace Rallatro.Core
 		/// <summary>Выполнение запроса к серверу по коду операции.</summary>
 		public PropertyBag ExecuteRequest(int operation, PropertyBag request, int timeout)
 		{
-			throw new NotImplementedException();
+			switch ((Interop.Operation)operation)
+			{
+				case Interop.Operation.NodeConsumption:
+					return Interop.NodeConsumptionRequest.Execute(this, request);
+				case Interop.Operation.GetMap:
+					return Interop.MapRequest.Execute(this, request);
+				default:
+					return new PropertyBag { ["Message"] = "Операция не поддерживается сервером: " + operation };
+			}
 		}
 
 		/// <summary>Подписка на уведомления сервера с кодом операции.</summary>
@@ -309,6 +317,7 @@ namespace Rallatro.Core
 		public MeasurePointData Data { get; private set; }
 		internal Node Node { get; set; }
 		internal List<IncidentLogRecord> IncidentLog = new List<IncidentLogRecord>();
+		internal PointArchive Archive;
 
 		public IncidentLogRecord[] GetIncidentLog(DateTime start, DateTime end)
 		{

@@ -120,6 +120,7 @@ namespace Rallatro.Data
 		Day
 	}
 
+	/// <summary>Значения записи электроэнергии (маска недостоверных и расчетных значений). Имена полей записи — синонимы.</summary>
 	[Flags]
 	public enum ElectricRecordValues
 	{
@@ -127,22 +128,32 @@ namespace Rallatro.Data
 		Tariff2_A_Positive = 1 << 4, Tariff2_A_Negative = 1 << 5, Tariff2_R_Positive = 1 << 6, Tariff2_R_Negative = 1 << 7,
 		Tariff3_A_Positive = 1 << 8, Tariff3_A_Negative = 1 << 9, Tariff3_R_Positive = 1 << 10, Tariff3_R_Negative = 1 << 11,
 		Tariff4_A_Positive = 1 << 12, Tariff4_A_Negative = 1 << 13, Tariff4_R_Positive = 1 << 14, Tariff4_R_Negative = 1 << 15,
+		Ap1 = Tariff1_A_Positive, An1 = Tariff1_A_Negative, Rp1 = Tariff1_R_Positive, Rn1 = Tariff1_R_Negative,
+		Ap2 = Tariff2_A_Positive, An2 = Tariff2_A_Negative, Rp2 = Tariff2_R_Positive, Rn2 = Tariff2_R_Negative,
+		Ap3 = Tariff3_A_Positive, An3 = Tariff3_A_Negative, Rp3 = Tariff3_R_Positive, Rn3 = Tariff3_R_Negative,
+		Ap4 = Tariff4_A_Positive, An4 = Tariff4_A_Negative, Rp4 = Tariff4_R_Positive, Rn4 = Tariff4_R_Negative,
 		All = (1 << 16) - 1
 	}
 
+	/// <summary>Значения записи газа. Имена полей записи — синонимы.</summary>
 	[Flags]
 	public enum GasRecordValues
 	{
 		Temperature = 1, Pressure = 2, Volume = 4, VolumeStd = 8, WorkTime = 16,
+		T = Temperature, P = Pressure, V = Volume, V_std = VolumeStd,
 		All = 31
 	}
 
+	/// <summary>Значения записи воды и тепла. Имена полей записи — синонимы.</summary>
 	[Flags]
 	public enum WaterRecordValues
 	{
 		Temperature_In = 1 << 0, Temperature_Out = 1 << 1, TemperatureCold = 1 << 2, TemperatureOutdoor = 1 << 3,
 		Mass_In = 1 << 4, Mass_Out = 1 << 5, Heat_In = 1 << 6, Heat_Out = 1 << 7, Heat_Delta = 1 << 8,
 		Pressure_In = 1 << 9, Pressure_Out = 1 << 10, Volume_In = 1 << 11, Volume_Out = 1 << 12, WorkTime = 1 << 13,
+		T_in = Temperature_In, T_out = Temperature_Out, T_cw = TemperatureCold, T_outdoor = TemperatureOutdoor,
+		M_in = Mass_In, M_out = Mass_Out, Q_in = Heat_In, Q_out = Heat_Out, Q_delta = Heat_Delta,
+		P_in = Pressure_In, P_out = Pressure_Out, V_in = Volume_In, V_out = Volume_Out,
 		All = (1 << 14) - 1
 	}
 
@@ -160,6 +171,12 @@ namespace Rallatro.Data
 
 	public class MeasurePointConsumptionRecordElectricity : MeasurePointConsumptionRecord
 	{
+		/// <summary>Сумма значений по тарифам; пусто, если пусты все.</summary>
+		internal static double? Sum(params double?[] values)
+		{
+			return values.All(v => v == null) ? null : values.Sum();
+		}
+
 		public double? Ap1 { get; set; }
 		public double? An1 { get; set; }
 		public double? Rp1 { get; set; }
@@ -176,6 +193,10 @@ namespace Rallatro.Data
 		public double? An4 { get; set; }
 		public double? Rp4 { get; set; }
 		public double? Rn4 { get; set; }
+		public double? Ap { get { return Sum(Ap1, Ap2, Ap3, Ap4); } }
+		public double? An { get { return Sum(An1, An2, An3, An4); } }
+		public double? Rp { get { return Sum(Rp1, Rp2, Rp3, Rp4); } }
+		public double? Rn { get { return Sum(Rn1, Rn2, Rn3, Rn4); } }
 	}
 
 	public class MeasurePointConsumptionRecordGas : MeasurePointConsumptionRecord
@@ -226,6 +247,11 @@ namespace Rallatro.Data
 
 	public class MeasurePointTotalsRecordElectricity : MeasurePointTotalsRecord
 	{
+		private static double? Sum(params double?[] values)
+		{
+			return MeasurePointConsumptionRecordElectricity.Sum(values);
+		}
+
 		public double? Ap1 { get; set; }
 		public double? An1 { get; set; }
 		public double? Rp1 { get; set; }
@@ -242,6 +268,10 @@ namespace Rallatro.Data
 		public double? An4 { get; set; }
 		public double? Rp4 { get; set; }
 		public double? Rn4 { get; set; }
+		public double? Ap { get { return Sum(Ap1, Ap2, Ap3, Ap4); } }
+		public double? An { get { return Sum(An1, An2, An3, An4); } }
+		public double? Rp { get { return Sum(Rp1, Rp2, Rp3, Rp4); } }
+		public double? Rn { get { return Sum(Rn1, Rn2, Rn3, Rn4); } }
 	}
 
 	public class MeasurePointTotalsRecordGas : MeasurePointTotalsRecord
@@ -333,14 +363,29 @@ namespace Rallatro.Data
 
 		private readonly MeasurePoint measurePoint;
 
+		private PointArchive Archive { get { return measurePoint.Archive ?? new PointArchive { From = DateTime.MaxValue }; } }
+
+		/// <summary>Потребление за период по архиву типа данных (архивы ресурсов — суточные).</summary>
 		public MeasurePointConsumptionRecordCollection GetConsumption(DateTime start, DateTime end, DeviceDataType dataType)
 		{
-			throw new NotImplementedException();
+			var archive = dataType.Normalize();
+			return Consumption(start, end, archive == DeviceDataType.None ? DeviceDataType.Day : archive, false, false, 1);
 		}
 
 		public MeasurePointConsumption GetConsumption(DateTime start, DateTime end, MeasurePointGetConsumptionOptions options)
 		{
-			throw new NotImplementedException();
+			var result = new MeasurePointConsumption();
+			double ratio = options.ElectricDataKind == ElectricDataKind.Raw ? Archive.Ratio : 1;
+			foreach (DeviceDataType dataType in new[] { DeviceDataType.Current, DeviceDataType.Hour, DeviceDataType.Day, DeviceDataType.Month })
+				if ((options.DataTypesMask.Normalize() & dataType) != 0)
+					result.Records[dataType] = Consumption(start, end, dataType, options.IncludeAbsentRecords, options.IncludeCalculatedRecords, ratio);
+			return result;
+		}
+
+		private MeasurePointConsumptionRecordCollection Consumption(DateTime start, DateTime end, DeviceDataType dataType, bool absent, bool calculated, double ratio)
+		{
+			return new MeasurePointConsumptionRecordCollection(Archive.Records(measurePoint.Id, dataType, start, end, measurePoint.ReportingHour, measurePoint.ReportingDay, absent, calculated)
+				.Select(r => r.ToConsumption(measurePoint.SystemType, ratio)));
 		}
 
 		public MeasurePointTotalsRecordCollection GetTotals(DateTime start, DateTime end)
@@ -348,19 +393,40 @@ namespace Rallatro.Data
 			return GetTotals(start, end, new MeasurePointGetTotalsOptions());
 		}
 
+		/// <summary>Показания на начало каждых суток периода.</summary>
 		public MeasurePointTotalsRecordCollection GetTotals(DateTime start, DateTime end, MeasurePointGetTotalsOptions options)
 		{
-			throw new NotImplementedException();
+			double ratio = options.ElectricDataKind == ElectricDataKind.Raw ? Archive.Ratio : 1;
+			return new MeasurePointTotalsRecordCollection(Archive.Totals(measurePoint.Id, start, end).Select(r => r.ToTotals(measurePoint.SystemType, ratio)));
 		}
 
+		/// <summary>Последняя часовая запись архива; null, если архива нет.</summary>
 		public MeasurePointLastConsumptionRecord GetLastConsumption()
 		{
-			throw new NotImplementedException();
+			var last = Archive.Records(measurePoint.Id, DeviceDataType.Hour, DateTime.Now.AddHours(-2), DateTime.Now, 0, 1, false, false).LastOrDefault();
+			if (last == null)
+				return null;
+			var record = new MeasurePointLastConsumptionRecord { DateTime = last.DateTime };
+			foreach (var value in last.Values)
+				record.Values[value.Key] = value.Value;
+			// мощность за последний час: энергия за час, кВт·ч / 1 ч
+			foreach (var power in new[] { "Pp:Ap", "Pn:An", "Qp:Rp", "Qn:Rn" }.Select(p => p.Split(':')))
+				if (last.Values.ContainsKey(power[1] + "1"))
+					record.Values[power[0]] = Enumerable.Range(1, 4).Sum(i => last.Values[power[1] + i]);
+			return record;
 		}
 
+		/// <summary>Показания на текущий час; null, если архива нет.</summary>
 		public MeasurePointLastTotalsRecord GetLastTotals()
 		{
-			throw new NotImplementedException();
+			if (Archive.From > DateTime.Now)
+				return null;
+			var now = DateTime.Now;
+			var totals = Archive.TotalsAt(measurePoint.Id, new DateTime(now.Year, now.Month, now.Day, now.Hour, 0, 0));
+			var record = new MeasurePointLastTotalsRecord { DateTime = totals.DateTime };
+			foreach (var value in totals.Values)
+				record.Values[value.Key] = value.Value;
+			return record;
 		}
 
 		public MeasurePointElectricPowerRecordCollection GetElectricPower(DateTime start, DateTime end, ElectricDataKind kind, ElectricPowerAveraging averaging)

@@ -46,6 +46,7 @@ namespace Rallatro.Core
 			}
 		}
 
+		private DateTime archiveFrom;
 		internal Version Version;
 		internal string Owner;
 		internal LicenseInfo License;
@@ -118,8 +119,11 @@ namespace Rallatro.Core
 				Title = (string)e.Attribute("title"),
 				NodeIds = Split((string)e.Attribute("nodes")).Select(int.Parse).ToArray()
 			}));
+			data.archiveFrom = ParseDate((string)root.Attribute("archiveFrom") ?? "-0d");
 			foreach (XElement e in root.Elements().Where(e => e.Name == "Node" || e.Name == "House"))
 				data.LoadNode(e);
+			foreach (XElement e in root.Elements("Incident"))
+				data.LoadIncident(e);
 			data.ReportTemplates.AddRange(root.Elements("ReportTemplate").Select(e => new Reports.ReportTemplate
 			{
 				Id = (int)e.Attribute("id"),
@@ -193,9 +197,67 @@ namespace Rallatro.Core
 				SerialNumber = (string)d.Attribute("serialNumber"),
 				DeviceType = new DeviceType { Model = (string)d.Attribute("model"), Title = (string)d.Attribute("title") }
 			});
+			if (point.Device != null)
+				point.Device.EventsData.Records.AddRange(e.Element("Device").Elements("Event").Select(v => new DeviceEventRecord
+				{
+					StartDateTime = ParseDate((string)v.Attribute("start")),
+					EndDateTime = v.Attribute("end") == null ? (DateTime?)null : ParseDate((string)v.Attribute("end")),
+					Code = (int)v.Attribute("code"),
+					ArchiveType = ParseEnum<DeviceEventArchiveType>((string)v.Attribute("archive")),
+					HeatLeadInNumber = (int?)v.Attribute("leadIn") ?? 0,
+					Description = v.Value
+				}));
+			if (e.Attribute("values") != null)
+				point.Archive = LoadArchive(e);
 			point.Counter = Read(e.Element("Counter"), LoadEquipment);
 			MeasurePoints.Add(point);
 			return point;
+		}
+
+		/// <summary>Архив точки учета: параметры "имя=среднее~размах", показания на начало архива "имя=значение",
+		/// недостоверные значения (Bad) и пропущенные часы (Missing).</summary>
+		private Data.PointArchive LoadArchive(XElement e)
+		{
+			var archive = new Data.PointArchive { From = archiveFrom, Ratio = (double?)e.Attribute("ratio") ?? 1 };
+			foreach (var value in Split((string)e.Attribute("values")).Select(v => v.Split('=', '~')))
+				archive.Parameters[value[0]] = Tuple.Create(double.Parse(value[1], CultureInfo.InvariantCulture), value.Length > 2 ? double.Parse(value[2], CultureInfo.InvariantCulture) : 0);
+			foreach (var value in Split((string)e.Attribute("totals")).Select(v => v.Split('=')))
+				archive.StartTotals[value[0]] = double.Parse(value[1], CultureInfo.InvariantCulture);
+			foreach (XElement bad in e.Elements("Bad"))
+				archive.BadHours.Add(Tuple.Create(ParseDate((string)bad.Attribute("date")), Split((string)bad.Attribute("values"))));
+			foreach (XElement missing in e.Elements("Missing"))
+				archive.MissingHours.AddRange(Enumerable.Range(0, (int?)missing.Attribute("hours") ?? 1).Select(h => ParseDate((string)missing.Attribute("date")).AddHours(h)));
+			return archive;
+		}
+
+		private void LoadIncident(XElement e)
+		{
+			var node = Nodes.First(n => n.Id == (int)e.Attribute("node"));
+			var point = MeasurePoints.FirstOrDefault(p => p.Id == (int?)e.Attribute("measurePoint"));
+			var incident = new Incident
+			{
+				Id = (int)e.Attribute("id"),
+				NodeId = node.Id,
+				MeasurePointId = point == null ? (int?)null : point.Id,
+				ObjectTitle = point == null ? node.Title : point.FullTitle,
+				Address = point == null ? node.Address : point.Address,
+				Type = ParseEnum<IncidentType>((string)e.Attribute("type")),
+				Importance = ParseEnum<IncidentImportance>((string)e.Attribute("importance")),
+				IsClosed = (bool?)e.Attribute("closed") ?? false,
+				IsNew = (bool?)e.Attribute("new") ?? false,
+				StartDateTime = ParseDate((string)e.Attribute("start")),
+				EndDateTime = ParseDate((string)e.Attribute("end")),
+				Description = (string)e.Attribute("description"),
+				Log = e.Elements("Log").Select(l => new IncidentLogRecord
+				{
+					DateTime = ParseDate((string)l.Attribute("date")),
+					Type = ParseEnum<IncidentType>((string)e.Attribute("type")),
+					ShortMessage = l.Value
+				}).ToArray()
+			};
+			Incidents.Add(incident);
+			if (point != null)
+				point.IncidentLog.AddRange(incident.Log);
 		}
 
 		private static NodeEquipment LoadEquipment(XElement e)
