@@ -365,11 +365,19 @@ namespace Rallatro.Data
 
 		private PointArchive Archive { get { return measurePoint.Archive ?? new PointArchive { From = DateTime.MaxValue }; } }
 
-		/// <summary>Потребление за период по архиву типа данных (архивы ресурсов — суточные).</summary>
+		/// <summary>Потребление за период по архиву типа данных. Типы данных ресурсов — суточное потребление ресурса,
+		/// пустое для точки учета другой системы.</summary>
 		public MeasurePointConsumptionRecordCollection GetConsumption(DateTime start, DateTime end, DeviceDataType dataType)
 		{
 			var archive = dataType.Normalize();
-			return Consumption(start, end, archive == DeviceDataType.None ? DeviceDataType.Day : archive, false, false, 1);
+			if (archive != DeviceDataType.None)
+				return Consumption(start, end, archive, false, false, 1);
+			var system = measurePoint.SystemType;
+			bool resource = dataType == DeviceDataType.ElectricConsumption ? system == SystemType.Electricity
+				: dataType == DeviceDataType.GasConsumption ? system == SystemType.Gas
+				: dataType == DeviceDataType.WaterConsumption ? system == SystemType.HotWater || system == SystemType.ColdWater
+				: dataType == DeviceDataType.HeatEnergyConsumption && (system == SystemType.Heat || system == SystemType.Steam);
+			return resource ? Consumption(start, end, DeviceDataType.Day, false, false, 1) : new MeasurePointConsumptionRecordCollection(new MeasurePointConsumptionRecord[0]);
 		}
 
 		public MeasurePointConsumption GetConsumption(DateTime start, DateTime end, MeasurePointGetConsumptionOptions options)

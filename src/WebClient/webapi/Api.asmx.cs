@@ -574,7 +574,7 @@ namespace Rallatro.Web.Api
           }
           catch (Exception ex)
           {
-            var result = ApiExceptionHandler.Handle(ex, "Ошибка получения показаний по точке учета.");
+            var result = ApiExceptionHandler.Handle(ex, "Ошибка экспорта данных потребления по точке учета в формат Xml 80020.");
             return new ResponseExportMeasurePointDataToXml80020() { ErrorMessage = result.ErrorMessage, ErrorCode = result.ErrorCode };
           }
         }
