@@ -68,7 +68,7 @@ namespace Rallatro.Diag
 
 		public Incident[] GetListNew()
 		{
-			return server.State.Incidents.Where(i => i.IsNew).ToArray();
+			return Incidents().Where(i => i.IsNew).ToArray();
 		}
 
 		public Incident[] GetListNewByNodeGroup(int nodeGroupId)
@@ -78,7 +78,7 @@ namespace Rallatro.Diag
 
 		public Incident[] GetList(DateTime start, DateTime end)
 		{
-			return server.State.Incidents.Where(i => i.StartDateTime <= end && i.EndDateTime >= start).ToArray();
+			return Incidents().Where(i => i.StartDateTime <= end && i.EndDateTime >= start).ToArray();
 		}
 
 		public Incident[] GetListByNodeGroup(DateTime start, DateTime end, int nodeGroupId)
@@ -88,7 +88,15 @@ namespace Rallatro.Diag
 
 		public Incident GetById(int id, IncidentInfoFlags flags)
 		{
-			return server.State.Incidents.FirstOrDefault(i => i.Id == id);
+			return Incidents().FirstOrDefault(i => i.Id == id);
+		}
+
+		/// <summary>Нештатные ситуации сервера; без разрешения на их просмотр сервер отказывает.</summary>
+		private IEnumerable<Incident> Incidents()
+		{
+			if (!server.IsOperationAllowed(OperationID.DataBrowserView))
+				throw new Networking.PermissionDeniedException("Нет разрешения на просмотр нештатных ситуаций.");
+			return server.State.Incidents;
 		}
 
 		private Incident[] InNodeGroup(IEnumerable<Incident> incidents, int nodeGroupId)

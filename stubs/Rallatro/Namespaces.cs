@@ -7,7 +7,6 @@ namespace Rallatro.Data.AttributeExtensions { internal static class Namespace { 
 namespace Rallatro.Data.DataValueOperations { internal static class Namespace { } }
 namespace Rallatro.Data.ConversionFormulas { internal static class Namespace { } }
 namespace Rallatro.Localization { internal static class Namespace { } }
-namespace Rallatro.Debugging { internal static class Namespace { } }
 namespace Rallatro.Controls { internal static class Namespace { } }
 namespace Rallatro.Security { internal static class Namespace { } }
 namespace Rallatro.Exchange { internal static class Namespace { } }

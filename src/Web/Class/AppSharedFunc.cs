@@ -455,7 +455,7 @@ namespace Rallatro.Web
             // Version.Major = 4 and Version.Build = 950 is Windows 95
 
             SYSTEM_INFO si = new SYSTEM_INFO();
-            GetNativeSystemInfo(ref si);
+            try { GetNativeSystemInfo(ref si); } catch (EntryPointNotFoundException) { si.wProcessorArchitecture = ushort.MaxValue; }
             PROCESSOR_ARCHITECTURE pArch = (PROCESSOR_ARCHITECTURE)si.wProcessorArchitecture;
 
 			return string.Format("{0} {1} {2}", System.Environment.OSVersion.Version.ToString(), 
@@ -500,6 +500,7 @@ namespace Rallatro.Web
 				ulong freeVirtualMem = 0;
 				ulong totalVirtualMem = 0;
 				DateTime startDate = DateTime.MinValue;
+				try {
 				using (System.Management.ManagementClass mc =
 					new System.Management.ManagementClass("Win32_OperatingSystem"))
 				{
@@ -517,6 +518,7 @@ namespace Rallatro.Web
 						}
 					}
 				}
+				} catch (NotImplementedException) { }
                 str.AppendLine(string.Format("Свободной физической памяти: {0} из {1} Мб",
 					freePhysicalMem, totalPhysicalMem));
                 str.AppendLine(string.Format("Свободной виртуальной памяти: {0} из {1} Мб",
@@ -540,15 +542,19 @@ namespace Rallatro.Web
                 str.AppendLine("Список IP адресов: " + GetIpAddressList());
 
                 // http://msdn.microsoft.com/en-us/library/system.windows.forms.screen.allscreens.aspx
+				try {
 				for (int i = 0; i < System.Windows.Forms.Screen.AllScreens.Length; i++)
 				{
                     str.AppendLine(string.Format("Разрешение экрана {0}: {1}x{2}", i,
 						System.Windows.Forms.Screen.AllScreens[i].Bounds.Width,
 						System.Windows.Forms.Screen.AllScreens[i].Bounds.Height));
 				}
+				} catch (TypeInitializationException) { }
 
+                try {
                 str.AppendLine(string.Format("Объекты USER: {0}, GDI: {1}", GetGuiResourcesUserCount(),
 					GetGuiResourcesGDICount()));
+                } catch (EntryPointNotFoundException) { }
 
 				try
 				{

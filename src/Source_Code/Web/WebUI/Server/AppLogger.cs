@@ -3,7 +3,8 @@ using System.IO;
 
 namespace Rallatro.Web
 {
-    /// <summary>Журнал веб-интерфейса: файлы в папке журналов RALLATRO\Logs общих данных приложений.</summary>
+    /// <summary>Журнал веб-интерфейса: файлы в папке журналов RALLATRO\Logs общих данных приложений;
+    /// ошибки и сообщения пишутся также в журнал событий (EventLogger).</summary>
     internal static class AppLogger
     {
         private static readonly object syncRoot = new object();
@@ -17,6 +18,7 @@ namespace Rallatro.Web
         internal static void LogError(string message, string className)
         {
             Write("Ошибка", message, className);
+            EventLogger.LogError(message);
         }
 
         internal static void LogWarning(string message, string className)
@@ -27,6 +29,7 @@ namespace Rallatro.Web
         internal static void LogMessage(string message, string className)
         {
             Write("Сообщение", message, className);
+            EventLogger.LogMessage(message);
         }
 
         /// <summary>Отладочное сообщение; пишется только если включена настройка DebugLog.</summary>

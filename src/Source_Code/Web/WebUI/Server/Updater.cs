@@ -16,7 +16,7 @@ namespace Rallatro.Web
             Success
         }
 
-        /// <summary>Текущее состояние обновления.</summary>
+        /// <summary>Текущее состояние обновления: без установленного агента обновления оно отключено.</summary>
         internal static UpdateState State
         {
             get { return UpdateState.Disabled; }
@@ -25,7 +25,7 @@ namespace Rallatro.Web
         /// <summary>Запускает агент обновления.</summary>
         internal static void RunUpdateAgent()
         {
-            throw new NotImplementedException();
+            throw new InvalidOperationException("Агент обновления ЛЭРС УЧЕТ не установлен.");
         }
     }
 }

@@ -61,7 +61,7 @@ namespace Rallatro.Web
         private bool IsRallatroException( Exception exception )
         {
             string exceptionDump = ExceptionUtils.Dump(exception).ToLower();
-            Regex rallatroPattern = new Regex(@"\blers\.|\bdevexpress\.");
+            Regex rallatroPattern = new Regex(@"\brallatro\.|\bdevexpress\.");
             if ( rallatroPattern.IsMatch(exceptionDump) )
                 return true;
             return false;

@@ -1,0 +1,103 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Xml.Linq;
+using Xunit;
+
+namespace Rallatro.Web.Tests
+{
+	[Collection("Site")]
+	public class ErrorHandlingTests
+	{
+		private static readonly string Data = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);
+		private readonly SiteFixture site;
+
+		public ErrorHandlingTests(SiteFixture site)
+		{
+			this.site = site;
+		}
+
+		/// <summary>Выполняет действие с измененной настройкой Web.config сайта и возвращает настройку.</summary>
+		private static void WithSetting(string key, string value, Action action)
+		{
+			var path = Path.Combine(SiteFixture.Root, "site", "Web.config");
+			var original = File.ReadAllText(path);
+			var config = XDocument.Parse(original);
+			config.Descendants("add").Single(a => (string)a.Attribute("key") == key).SetAttributeValue("value", value);
+			config.Save(path);
+			try
+			{
+				action();
+			}
+			finally
+			{
+				File.WriteAllText(path, original);
+			}
+		}
+
+		private static string[] Files(string folder, string pattern)
+		{
+			var path = Path.Combine(Data, "RALLATRO", folder);
+			return Directory.Exists(path) ? Directory.GetFiles(path, pattern) : new string[0];
+		}
+
+		private static string Log()
+		{
+			return File.ReadAllText(Files("Logs", "*.log").OrderBy(File.GetLastWriteTime).Last());
+		}
+
+		[Fact]
+		public void KnownErrors_ShowTheirMessages()
+		{
+			var browser = new Browser(site);
+			Assert.Contains("Запрашиваемая страница не найдена.", browser.Get("/Main/NoSuchPage.aspx").Html);
+
+			var page = browser.Get("/Default.aspx");
+			var refused = browser.Post("/Default.aspx", page, new Dictionary<string, string> { [page.Name("userNameTextBox")] = "<b>admin</b>", [page.Name("enterButton")] = "Войти" });
+			Assert.Contains("A potentially dangerous Request.Form value was detected", refused.Html);
+		}
+
+		/// <summary>Необработанная ошибка кода страницы: пункт панели навигации без обработки на сервере.</summary>
+		private void UnhandledError()
+		{
+			var browser = new Browser(site);
+			browser.SignIn("admin", "admin");
+			var page = browser.Get("/Main/MeasurePointList.aspx");
+			browser.Post("/Main/MeasurePointList.aspx", page, new Dictionary<string, string> { ["__EVENTTARGET"] = page.Target("navBar"), ["__EVENTARGUMENT"] = "0.1" });
+		}
+
+		[Fact]
+		public void UnhandledError_IsLoggedWithFullInfo_AndReportedOnlyWithSendBugReport()
+		{
+			int reports = Files("BugReports", "*.txt").Length;
+			UnhandledError();
+			Assert.Equal(reports, Files("BugReports", "*.txt").Length);
+			Assert.Contains("Необработанное исключение в приложении.", Log());
+
+			WithSetting("SendBugReport", "true", UnhandledError);
+
+			var report = File.ReadAllText(Files("BugReports", "*.txt").OrderBy(File.GetLastWriteTime).Last());
+			foreach (var part in new[] { "Необработанное исключение в приложении.", "TableItem", "SessionID", "Адрес сервера ЛЭРС УЧЕТ", "Имя компьютера", "Rallatro.Web," })
+				Assert.Contains(part, report);
+		}
+
+		[Fact]
+		public void Log_HoldsMessagesWithClassNames_AndDebugLinesOnlyWithDebugLog()
+		{
+			Action call = () =>
+			{
+				using (var client = new System.Net.Http.HttpClient())
+					client.PostAsync("http://127.0.0.1:" + site.Port + "/Api.asmx/GetMeasurePointList", new System.Net.Http.StringContent("{}", System.Text.Encoding.UTF8, "application/json")).Wait();
+			};
+			call();
+			new Browser(site).SignIn("admin", "admin");
+			Assert.DoesNotContain("[Отладка]", Log());
+			Assert.Contains("[Сообщение] Rallatro.Web.Authorization: Вход в систему под именем: admin", Log());
+
+			WithSetting("DebugLog", "true", call);
+
+			Assert.Contains("[Отладка] Rallatro.Web.Api.Api: RALLATRO API. Получение списка точек учета.", Log());
+		}
+	}
+}
