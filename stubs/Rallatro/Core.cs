@@ -418,14 +418,30 @@ namespace Rallatro.Core
 			SetTotals(value1, 0);
 		}
 
+		/// <summary>Ввод показаний на текущий момент; показание меньше предыдущего сервер не принимает.</summary>
 		public void SetTotals(float value1, float value2)
 		{
-			throw new NotImplementedException();
+			lock (Totals)
+			{
+				var last = Totals.OrderBy(t => t.Date).LastOrDefault();
+				if (last != null && value1 < last.Value1)
+					throw new RallatroException(string.Format("Показание {0} меньше предыдущего показания {1}, введенного {2:dd.MM.yyyy HH:mm}.", value1, last.Value1, last.Date));
+				if (last != null && value2 < last.Value2)
+					throw new RallatroException(string.Format("Показание тарифа 2 {0} меньше предыдущего показания {1}, введенного {2:dd.MM.yyyy HH:mm}.", value2, last.Value2, last.Date));
+				Totals.Add(new CounterTotals { Date = DateTime.Now, Value1 = value1, Value2 = value2 });
+			}
 		}
 
+		/// <summary>Показания на начало отчетного месяца (последние до его начала) и на конец (последние в этом месяце).</summary>
 		public CounterReportingMonthTotals GetTotalsForReportingMonth(int year, int month)
 		{
-			throw new NotImplementedException();
+			var start = new DateTime(year, month, 1);
+			lock (Totals)
+				return new CounterReportingMonthTotals
+				{
+					StartTotals = Totals.Where(t => t.Date < start).OrderBy(t => t.Date).LastOrDefault(),
+					EndTotals = Totals.Where(t => t.Date >= start && t.Date < start.AddMonths(1)).OrderBy(t => t.Date).LastOrDefault()
+				};
 		}
 
 		public override string ToString()

@@ -1,7 +1,9 @@
 // Заменитель фреймворка Rallatro, пространство имен Rallatro.Networking: соединение с сервером ЛЭРС УЧЕТ,
-// его исключения и данные входа. Исключения соединения не наследуют RallatroException: веб-интерфейс
-// перехватывает их после RallatroException.
+// его исключения, данные входа и восстановление доступа к учетной записи. Исключения соединения
+// не наследуют RallatroException: веб-интерфейс перехватывает их после RallatroException.
 using System;
+using System.IO;
+using System.Linq;
 using System.Security;
 
 namespace Rallatro.Networking
@@ -123,17 +125,43 @@ namespace Rallatro.Networking
 		}
 	}
 
-	/// <summary>Восстановление доступа к учетной записи: письмо со сбросом пароля на ее адрес электронной почты.</summary>
+	/// <summary>
+	/// Восстановление доступа к учетной записи: письмо со сбросом пароля на ее адрес электронной почты.
+	/// Почтовой службы сервера здесь нет: каждое письмо записывается файлом в папку MailFolder.
+	/// </summary>
 	public class AccountRecovery
 	{
-		public void ConnectServer(string address, int port)
+		/// <summary>Папка писем: RALLATRO/Mail в общей папке данных программ (рядом с журналами веб-интерфейса).</summary>
+		private static string MailFolder
 		{
-			throw new NotImplementedException();
+			get { return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "RALLATRO", "Mail"); }
 		}
 
+		/// <summary>Соединение с сервером без входа под учетной записью.</summary>
+		public void ConnectServer(string address, int port)
+		{
+			Core.ServerData.CheckAddress(address, port);
+		}
+
+		/// <summary>Отправка письма для сброса пароля на адрес электронной почты учетной записи.</summary>
 		public void RecoverAccount(string login)
 		{
-			throw new NotImplementedException();
+			var account = Core.ServerData.Current.Accounts.FirstOrDefault(a => string.Equals(a.Login, login, StringComparison.OrdinalIgnoreCase));
+			if (account == null)
+				throw new RallatroException(string.Format("Учетная запись с именем входа \"{0}\" не найдена.", login));
+			if (string.IsNullOrEmpty(account.Email))
+				throw new RallatroException("В параметрах учетной записи не указан адрес электронной почты. Обратитесь к администратору.");
+			Directory.CreateDirectory(MailFolder);
+			var now = DateTime.Now;
+			File.WriteAllText(Path.Combine(MailFolder, string.Format("{0:yyyyMMdd-HHmmss-fff}-{1}.eml", now, account.Login)),
+				"To: " + account.Email + "\r\n" +
+				"Date: " + now.ToUniversalTime().ToString("R") + "\r\n" +
+				"Subject: ЛЭРС УЧЕТ: сброс пароля\r\n" +
+				"Content-Type: text/plain; charset=utf-8\r\n\r\n" +
+				string.Format("Здравствуйте, {0}!\r\n\r\nПолучен запрос на сброс пароля учетной записи \"{1}\" ({2:dd.MM.yyyy HH:mm}).\r\n" +
+					"Чтобы задать новый пароль, обратитесь к администратору ЛЭРС УЧЕТ. Если вы не запрашивали сброс пароля, не отвечайте на это письмо.\r\n",
+					account.DisplayName, account.Login, now),
+				new System.Text.UTF8Encoding(false));
 		}
 	}
 }

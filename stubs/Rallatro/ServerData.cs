@@ -298,13 +298,15 @@ namespace Rallatro.Core
 			return string.IsNullOrWhiteSpace(value) ? default(T) : (T)Enum.Parse(typeof(T), string.Join(",", Split(value)), true);
 		}
 
-		/// <summary>Дата файла данных: абсолютная (yyyy-MM-dd HH:mm) или относительно сегодняшнего дня ("-3d 10:00").</summary>
+		/// <summary>Дата файла данных: абсолютная (yyyy-MM-dd HH:mm) или относительно сегодняшнего дня ("-3d 10:00", "-1m 12:00").</summary>
 		internal static DateTime ParseDate(string value)
 		{
 			if (value.StartsWith("-") || value.StartsWith("+"))
 			{
 				var parts = value.Split(' ');
-				var date = DateTime.Today.AddDays(int.Parse(parts[0].TrimEnd('d'), CultureInfo.InvariantCulture));
+				var date = parts[0].EndsWith("m")
+					? DateTime.Today.AddMonths(int.Parse(parts[0].TrimEnd('m'), CultureInfo.InvariantCulture))
+					: DateTime.Today.AddDays(int.Parse(parts[0].TrimEnd('d'), CultureInfo.InvariantCulture));
 				return parts.Length > 1 ? date.Add(TimeSpan.Parse(parts[1], CultureInfo.InvariantCulture)) : date;
 			}
 			return DateTime.Parse(value, CultureInfo.InvariantCulture);

@@ -123,7 +123,7 @@ namespace Rallatro.Web
             cell = new TableCell();
             if (counter.Model.SystemTypes == SystemType.ElectroSnt)
                 cell.Text = "<div class='totals_text'>" + counter.SerialNumber +
-                    "<br/>&nbsp;<br/>&nbsp;</div></div>";
+                    "<br/>&nbsp;<br/>&nbsp;</div>";
             else
                 cell.Text = counter.SerialNumber;
             row.Cells.Add(cell);

@@ -10,7 +10,7 @@ namespace DevExpress.Web
 {
 	/// <summary>
 	/// Меню: список ul пунктов (подпункты — вложенный ul). Пункт с NavigateUrl — ссылка на адрес; пункт без адреса
-	/// и без подпунктов вызывает обратную отправку и событие ItemClick (пункт становится выбранным).
+	/// и без подпунктов вызывает обратную отправку и событие ItemClick (пункт становится выбранным, если AllowSelectItem).
 	/// Шаблон пункта выводится внутри пункта. Пункты, добавленные кодом, хранятся в ViewState.
 	/// </summary>
 	public class ASPxMenu : ASPxWebControl, IPostBackEventHandler
@@ -27,6 +27,13 @@ namespace DevExpress.Web
 
 		[PersistenceMode(PersistenceMode.InnerProperty)]
 		public MenuItemCollection Items { get; }
+
+		/// <summary>Пункт, по которому щелкнули, становится выбранным.</summary>
+		public bool AllowSelectItem
+		{
+			get { return (bool?)ViewState["AllowSelectItem"] ?? false; }
+			set { ViewState["AllowSelectItem"] = value; }
+		}
 
 		public MenuItem SelectedItem
 		{
@@ -102,7 +109,8 @@ namespace DevExpress.Web
 		{
 			if (!item.Enabled)
 				return;
-			item.Selected = true;
+			if (AllowSelectItem)
+				item.Selected = true;
 			OnItemClick(new MenuItemEventArgs(item));
 		}
 

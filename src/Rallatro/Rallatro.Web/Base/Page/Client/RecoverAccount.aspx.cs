@@ -48,7 +48,8 @@ namespace Rallatro.Web
             AccountRecovery accountRecovery = CreateAccountRecoveryInstanceAndConnect();
             if (accountRecovery == null) return;
 
-            accountRecovery.RecoverAccount(userNameTextBox.Text.Trim());
+            try { accountRecovery.RecoverAccount(userNameTextBox.Text.Trim()); }
+            catch (Rallatro.RallatroException ex) { MessageWindow.ShowErrorMessage(ex.Message); return; }
 
             message.Text = String.Format(
                     "На адрес электронной почты, указанный в параметрах учетной записи, " +

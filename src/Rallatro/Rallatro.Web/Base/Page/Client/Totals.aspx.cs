@@ -50,7 +50,7 @@ namespace Rallatro.Web
             }
 
             roomsListBox.SelectedIndexChanged += roomsListBox_SelectedIndexChanged;
-            FillRooms();
+            if (!IsPostBack) FillRooms();
 
             if (MainMaster.IsTerminating) return;
             if (!IsPostBack) InitializePeriodMenu();
