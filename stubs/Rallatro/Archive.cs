@@ -110,21 +110,32 @@ namespace Rallatro.Data
 		/// <summary>Показания на отметки времени периода (начало каждых суток).</summary>
 		internal List<ArchiveRecord> Totals(int pointId, DateTime start, DateTime end)
 		{
-			var result = new List<ArchiveRecord>();
-			DateTime now = DateTime.Now;
-			for (DateTime t = Max(start.Date, From.Date); t <= end && t <= now; t = t.AddDays(1))
-				result.Add(TotalsAt(pointId, t));
-			return result;
+			var marks = new List<DateTime>();
+			for (DateTime t = Max(start.Date, From.Date); t <= end && t <= DateTime.Now; t = t.AddDays(1))
+				marks.Add(t);
+			return TotalsAt(pointId, marks);
 		}
 
 		/// <summary>Показания накапливаемых величин на момент time.</summary>
 		internal ArchiveRecord TotalsAt(int pointId, DateTime time)
 		{
+			return TotalsAt(pointId, new List<DateTime> { time })[0];
+		}
+
+		/// <summary>Показания на моменты marks (по возрастанию): показания на начало архива плюс потребление до момента.</summary>
+		private List<ArchiveRecord> TotalsAt(int pointId, List<DateTime> marks)
+		{
+			var result = new List<ArchiveRecord>();
 			var values = StartTotals.ToDictionary(p => p.Key, p => p.Value);
-			for (DateTime t = From; t.AddHours(1) <= time; t = t.AddHours(1))
-				foreach (var hour in Hour(pointId, t).Where(h => values.ContainsKey(h.Key)))
-					values[hour.Key] += hour.Value;
-			return new ArchiveRecord { DateTime = time, Values = values.ToDictionary(v => v.Key, v => Math.Round(v.Value, 3)) };
+			DateTime t = From;
+			foreach (DateTime mark in marks)
+			{
+				for (; t.AddHours(1) <= mark; t = t.AddHours(1))
+					foreach (var hour in Hour(pointId, t).Where(h => values.ContainsKey(h.Key)))
+						values[hour.Key] += hour.Value;
+				result.Add(new ArchiveRecord { DateTime = mark, Values = values.ToDictionary(v => v.Key, v => Math.Round(v.Value, 3)) });
+			}
+			return result;
 		}
 
 		/// <summary>Запись за период [from, to): суммы и средние часовых значений.</summary>
@@ -179,9 +190,12 @@ namespace Rallatro.Data
 			unchecked
 			{
 				uint h = 2166136261;
-				foreach (char c in pointId + name + hour.Ticks.ToString(CultureInfo.InvariantCulture))
+				foreach (char c in name)
 					h = (h ^ c) * 16777619;
-				return (h % 10000) / 10000.0;
+				ulong x = h ^ ((ulong)pointId << 32) ^ (ulong)(hour.Ticks / TimeSpan.TicksPerHour) * 0x9E3779B97F4A7C15UL;
+				x = (x ^ (x >> 30)) * 0xBF58476D1CE4E5B9UL;
+				x = (x ^ (x >> 27)) * 0x94D049BB133111EBUL;
+				return ((x ^ (x >> 31)) % 10000) / 10000.0;
 			}
 		}
 	}

@@ -42,9 +42,20 @@ namespace Rallatro.Web.Tests
 			return Directory.Exists(path) ? Directory.GetFiles(path, pattern) : new string[0];
 		}
 
-		private static string Log()
+		/// <summary>Что действие добавило в журнал.</summary>
+		private static string Logged(Action action)
 		{
-			return File.ReadAllText(Files("Logs", "*.log").OrderBy(File.GetLastWriteTime).Last());
+			var before = Files("Logs", "*.log").ToDictionary(f => f, f => new FileInfo(f).Length);
+			action();
+			return string.Concat(Files("Logs", "*.log").Select(f =>
+			{
+				long start;
+				using (var reader = new StreamReader(new FileStream(f, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
+				{
+					reader.BaseStream.Seek(before.TryGetValue(f, out start) ? start : 0, SeekOrigin.Begin);
+					return reader.ReadToEnd();
+				}
+			}));
 		}
 
 		[Fact]
@@ -71,9 +82,8 @@ namespace Rallatro.Web.Tests
 		public void UnhandledError_IsLoggedWithFullInfo_AndReportedOnlyWithSendBugReport()
 		{
 			int reports = Files("BugReports", "*.txt").Length;
-			UnhandledError();
+			Assert.Contains("Необработанное исключение в приложении.", Logged(UnhandledError));
 			Assert.Equal(reports, Files("BugReports", "*.txt").Length);
-			Assert.Contains("Необработанное исключение в приложении.", Log());
 
 			WithSetting("SendBugReport", "true", UnhandledError);
 
@@ -90,14 +100,11 @@ namespace Rallatro.Web.Tests
 				using (var client = new System.Net.Http.HttpClient())
 					client.PostAsync("http://127.0.0.1:" + site.Port + "/Api.asmx/GetMeasurePointList", new System.Net.Http.StringContent("{}", System.Text.Encoding.UTF8, "application/json")).Wait();
 			};
-			call();
-			new Browser(site).SignIn("admin", "admin");
-			Assert.DoesNotContain("[Отладка]", Log());
-			Assert.Contains("[Сообщение] Rallatro.Web.Authorization: Вход в систему под именем: admin", Log());
+			var logged = Logged(() => { call(); new Browser(site).SignIn("admin", "admin"); });
+			Assert.DoesNotContain("[Отладка]", logged);
+			Assert.Contains("[Сообщение] Rallatro.Web.Authorization: Вход в систему под именем: admin", logged);
 
-			WithSetting("DebugLog", "true", call);
-
-			Assert.Contains("[Отладка] Rallatro.Web.Api.Api: RALLATRO API. Получение списка точек учета.", Log());
+			Assert.Contains("[Отладка] Rallatro.Web.Api.Api: RALLATRO API. Получение списка точек учета.", Logged(() => WithSetting("DebugLog", "true", call)));
 		}
 	}
 }
