@@ -59,7 +59,7 @@ namespace Rallatro.Web
             type.Text = incident.Type.GetDescription();
             importanceImage.ImageUrl = Images.GetImageUrlForIncidentImportance(incident.Importance);
             importance.Text = incident.Importance.GetDescription();
-            isClosedImage.ImageUrl = "/Images/check2.png";
+            isClosedImage.ImageUrl = incident.IsClosed ? "/Images/check2.png" : "";
             isClosed.Text = incident.IsClosed ? "Закрыта" : "Открыта";
             startDate.Text = incident.StartDateTime.ToString("dd.MM.yyyy HH:mm:ss");
             endDate.Text = incident.EndDateTime.ToString("dd.MM.yyyy HH:mm:ss");

@@ -87,6 +87,14 @@ namespace Rallatro.Web
                 Redirect.ToMainPage();
                 return;
             }
+
+            MeasurePoint measurePoint = SessionContext.Server.MeasurePoints.GetById(measurePointId);
+            if (measurePoint == null)
+            {
+                Redirect.ToMainPage();
+                return;
+            }
+            SetTitle(measurePoint.FullTitle);
         }
 
         /// <summary>
