@@ -42,7 +42,7 @@ function setupNavigation(menu, getId, urls) {
         return;
     menu.querySelectorAll("li[data-name]").forEach(function (item) {
         var name = item.getAttribute("data-name");
-        if (menu["cp" + name.replace(/Item$/, "") + "Permission"] === false || !(name in urls))
+        if (menu["cp" + name.replace(/Item$/, "") + "Permission"] === false || !(name in urls) || item.classList.contains("dxnb-disabled"))
             item.classList.add("disabled");
     });
     menu.addEventListener("click", function (e) {

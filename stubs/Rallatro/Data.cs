@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
+using System.Xml.Linq;
 using Rallatro.Core;
 
 namespace Rallatro.Data
@@ -403,16 +404,17 @@ namespace Rallatro.Data
 		/// <summary>Последняя часовая запись архива; null, если архива нет.</summary>
 		public MeasurePointLastConsumptionRecord GetLastConsumption()
 		{
-			var last = Archive.Records(measurePoint.Id, DeviceDataType.Hour, DateTime.Now.AddHours(-2), DateTime.Now, 0, 1, false, false).LastOrDefault();
+			var now = DateTime.Now;
+			var hour = new DateTime(now.Year, now.Month, now.Day, now.Hour, 0, 0);
+			var last = Archive.Records(measurePoint.Id, DeviceDataType.Hour, hour.AddHours(-2), hour, 0, 1, false, false).LastOrDefault();
 			if (last == null)
 				return null;
 			var record = new MeasurePointLastConsumptionRecord { DateTime = last.DateTime };
-			foreach (var value in last.Values)
-				record.Values[value.Key] = value.Value;
+			Fill(record, last.Values);
 			// мощность за последний час: энергия за час, кВт·ч / 1 ч
 			foreach (var power in new[] { "Pp:Ap", "Pn:An", "Qp:Rp", "Qn:Rn" }.Select(p => p.Split(':')))
-				if (last.Values.ContainsKey(power[1] + "1"))
-					record.Values[power[0]] = Enumerable.Range(1, 4).Sum(i => last.Values[power[1] + i]);
+				if (record.Values.ContainsKey(power[1]))
+					record.Values[power[0]] = record.Values[power[1]];
 			return record;
 		}
 
@@ -424,19 +426,84 @@ namespace Rallatro.Data
 			var now = DateTime.Now;
 			var totals = Archive.TotalsAt(measurePoint.Id, new DateTime(now.Year, now.Month, now.Day, now.Hour, 0, 0));
 			var record = new MeasurePointLastTotalsRecord { DateTime = totals.DateTime };
-			foreach (var value in totals.Values)
-				record.Values[value.Key] = value.Value;
+			Fill(record, totals.Values);
 			return record;
 		}
 
-		public MeasurePointElectricPowerRecordCollection GetElectricPower(DateTime start, DateTime end, ElectricDataKind kind, ElectricPowerAveraging averaging)
+		/// <summary>Значения последних данных: параметры архива и суммы электроэнергии по тарифам (Ap, An, Rp, Rn).</summary>
+		private static void Fill(MeasurePointLastConsumptionRecord record, Dictionary<string, double> values)
 		{
-			throw new NotImplementedException();
+			foreach (var value in values)
+				record.Values[value.Key] = value.Value;
+			foreach (var name in new[] { "Ap", "An", "Rp", "Rn" })
+				if (values.ContainsKey(name + "1"))
+					record.Values[name] = Math.Round(Enumerable.Range(1, 4).Sum(i => values[name + i]), 3);
 		}
 
+		/// <summary>Профиль мощности за период: средняя мощность интервала (энергия за интервал / его длительность), кВт и квар.</summary>
+		public MeasurePointElectricPowerRecordCollection GetElectricPower(DateTime start, DateTime end, ElectricDataKind kind, ElectricPowerAveraging averaging)
+		{
+			var result = new MeasurePointElectricPowerRecordCollection();
+			foreach (var interval in Energy(start, end, kind, averaging))
+				result.Add(new MeasurePointElectricPowerRecord
+				{
+					DateTime = interval.Item1,
+					P = Math.Round(interval.Item3["Ap"] / interval.Item2.TotalHours, 3),
+					Q = Math.Round(interval.Item3["Rp"] / interval.Item2.TotalHours, 3)
+				});
+			return result;
+		}
+
+		/// <summary>
+		/// Документ XML 80020 (макет обмена данными коммерческого учета): энергия интервалов периода по каналам
+		/// 01 — A+, 02 — A-, 03 — R+, 04 — R- (кВт·ч, квар·ч, целые); ИНН — потребителя объекта учета. Null, если данных нет.
+		/// </summary>
 		public byte[] ExportElectricPowerToXml80020(DateTime start, DateTime end, ElectricDataKind kind, ElectricPowerAveraging averaging)
 		{
-			throw new NotImplementedException();
+			var intervals = Energy(start, end, kind, averaging);
+			if (intervals.Count == 0)
+				return null;
+			Node node = measurePoint.Node ?? (measurePoint as Communal.CommunalMeasurePoint)?.Room?.House;
+			var customer = node?.Customer ?? new Customer();
+			Func<DateTime, string> time = t => t.ToString("HHmm", System.Globalization.CultureInfo.InvariantCulture);
+			var channels = new[] { "01:Ap:Активная энергия, прием", "02:An:Активная энергия, отдача", "03:Rp:Реактивная энергия, прием", "04:Rn:Реактивная энергия, отдача" }
+				.Select(c => c.Split(':'))
+				.Select(c => new XElement("measuringchannel", new XAttribute("code", c[0]), new XAttribute("desc", c[2]),
+					intervals.Select(i => new XElement("period", new XAttribute("start", time(i.Item1)), new XAttribute("end", time(i.Item1 + i.Item2)),
+						new XElement("value", Math.Round(i.Item3[c[1]], MidpointRounding.AwayFromZero))))));
+			var message = new XElement("message", new XAttribute("class", "80020"), new XAttribute("version", "2"), new XAttribute("number", "1"),
+				new XElement("datetime",
+					new XElement("timestamp", DateTime.Now.ToString("yyyyMMddHHmmss")),
+					new XElement("daylightsavingtime", "0"),
+					new XElement("day", start.ToString("yyyyMMdd"))),
+				new XElement("sender", new XElement("inn", customer.VatId), new XElement("name", customer.Title)),
+				new XElement("area", new XElement("inn", customer.VatId), new XElement("name", node?.Title),
+					new XElement("measuringpoint", new XAttribute("code", measurePoint.Id), new XAttribute("name", measurePoint.FullTitle), channels)));
+			using (var stream = new System.IO.MemoryStream())
+			{
+				using (var writer = System.Xml.XmlWriter.Create(stream, new System.Xml.XmlWriterSettings { Encoding = new System.Text.UTF8Encoding(false), Indent = true }))
+					new XDocument(message).Save(writer);
+				return stream.ToArray();
+			}
+		}
+
+		/// <summary>
+		/// Энергия A+, A-, R+, R- (суммы по тарифам) за прошедшие интервалы периода: получасовые записи архива текущих данных,
+		/// часовые записи или сутки из часовых записей (длительность — число часов с данными). Исходные данные — деленные на коэффициент.
+		/// </summary>
+		private List<Tuple<DateTime, TimeSpan, Dictionary<string, double>>> Energy(DateTime start, DateTime end, ElectricDataKind kind, ElectricPowerAveraging averaging)
+		{
+			double ratio = kind == ElectricDataKind.Raw ? Archive.Ratio : 1;
+			bool halfHour = averaging == ElectricPowerAveraging.NotSet || averaging == ElectricPowerAveraging.ThirtyMinutes;
+			var length = TimeSpan.FromHours(halfHour ? 0.5 : 1);
+			var intervals = Archive.Records(measurePoint.Id, halfHour ? DeviceDataType.Current : DeviceDataType.Hour, start, end, 0, 1, false, false)
+				.Where(r => r.DateTime + length <= DateTime.Now)
+				.Select(r => Tuple.Create(r.DateTime, length, new[] { "Ap", "An", "Rp", "Rn" }.ToDictionary(name => name,
+					name => Enumerable.Range(1, 4).Sum(i => r.Values.ContainsKey(name + i) ? r.Values[name + i] : 0) / ratio)));
+			if (averaging == ElectricPowerAveraging.Day)
+				intervals = intervals.GroupBy(i => i.Item1.Date).Select(day => Tuple.Create(day.Key, TimeSpan.FromHours(day.Count()),
+					day.First().Item3.Keys.ToDictionary(name => name, name => day.Sum(i => i.Item3[name]))));
+			return intervals.ToList();
 		}
 	}
 }

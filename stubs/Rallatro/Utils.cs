@@ -69,11 +69,10 @@ namespace Rallatro.Utils
 
 	public static class FileUtils
 	{
-		/// <summary>Убирает из имени файла недопустимые символы.</summary>
+		/// <summary>Убирает из имени файла символы, недопустимые в именах файлов Windows.</summary>
 		public static string RemoveInvalidFileNameCharacters(string fileName)
 		{
-			var invalid = Path.GetInvalidFileNameChars();
-			return new string(fileName.Where(c => Array.IndexOf(invalid, c) < 0).ToArray());
+			return new string(fileName.Where(c => c >= ' ' && "<>:\"/\\|?*".IndexOf(c) < 0).ToArray());
 		}
 	}
 

@@ -781,7 +781,7 @@ namespace Rallatro.Web
             DevExpress.XtraPrintingLinks.CompositeLink compositeLink = CreateCompositeLink(fileName);
             using (MemoryStream ms = new MemoryStream())
             {
-                fileName = Rallatro.Utils.FileUtils.RemoveInvalidFileNameCharacters(fileName);
+                fileName = Rallatro.Utils.FileUtils.RemoveInvalidFileNameCharacters(fileName).TrimEnd('.');
 
                 Response.Clear();
                 Response.Buffer = false;

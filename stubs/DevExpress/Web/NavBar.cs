@@ -38,6 +38,13 @@ namespace DevExpress.Web
 			EnsureChildControls();
 		}
 
+		/// <summary>Содержимое групп создается при инициализации, до проверок и обработчиков страницы.</summary>
+		protected override void OnInit(EventArgs e)
+		{
+			base.OnInit(e);
+			EnsureChildControls();
+		}
+
 		protected override void CreateChildControls()
 		{
 			Controls.Clear();
