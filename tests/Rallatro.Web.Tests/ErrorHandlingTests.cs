@@ -19,7 +19,7 @@ namespace Rallatro.Web.Tests
 		}
 
 		/// <summary>Выполняет действие с измененной настройкой Web.config сайта и возвращает настройку.</summary>
-		private static void WithSetting(string key, string value, Action action)
+		private void WithSetting(string key, string value, Action action)
 		{
 			var path = Path.Combine(SiteFixture.Root, "site", "Web.config");
 			var original = File.ReadAllText(path);
@@ -28,11 +28,13 @@ namespace Rallatro.Web.Tests
 			config.Save(path);
 			try
 			{
+				site.Restart();
 				action();
 			}
 			finally
 			{
 				File.WriteAllText(path, original);
+				site.Restart();
 			}
 		}
 

@@ -41,6 +41,13 @@ namespace Rallatro.Web.Tests
 			Run("stop");
 		}
 
+		/// <summary>Перезапускает сайт на том же порту (например, после изменения Web.config).</summary>
+		public void Restart()
+		{
+			Run("stop");
+			Run(Port.ToString());
+		}
+
 		private static void Run(string argument)
 		{
 			using (var process = Process.Start(new ProcessStartInfo("/bin/sh", "run.sh " + argument) { WorkingDirectory = Root, UseShellExecute = false }))
