@@ -36,13 +36,13 @@ document.addEventListener("click", function (e) {
 // Переход по пунктам панели навигации или всплывающего меню на страницы объекта.
 // menu — элемент панели со свойствами cpXxxPermission, getId — функция, возвращающая ObjectId,
 // urls — адрес страницы по имени пункта ("{0}" заменяется на ObjectId) или функция, получающая ObjectId.
-// Пункты без права и без адреса недоступны.
+// Пункты без права, без адреса и отключенные на сервере недоступны.
 function setupNavigation(menu, getId, urls) {
     if (!menu)
         return;
     menu.querySelectorAll("li[data-name]").forEach(function (item) {
         var name = item.getAttribute("data-name");
-        if (menu["cp" + name.replace(/Item$/, "") + "Permission"] === false || !(name in urls))
+        if (menu["cp" + name.replace(/Item$/, "") + "Permission"] === false || !(name in urls) || item.classList.contains("dxnb-disabled"))
             item.classList.add("disabled");
     });
     menu.addEventListener("click", function (e) {

@@ -685,6 +685,7 @@ namespace Rallatro.Web
                 ASPxGridView grid = (ASPxGridView)sender;
                 DeviceDataType gridDataType = GetDataTypeByGridId(grid.ID);
                 DeviceDataType detailDataType = GetCheckedDataTypeForDetailGrid(gridDataType);
+                if (detailDataType == DeviceDataType.None) return;
                 string detailGridId = GetGridIdByDataType(detailDataType);
                 var details = (ASPxGridView)grid.FindDetailRowTemplateControl(e.VisibleIndex, detailGridId);
 

@@ -47,19 +47,25 @@ namespace Rallatro.Data
 		}
 	}
 
-	/// <summary>Измеряемый параметр.</summary>
+	/// <summary>Измеряемый параметр. Страницы называют одну величину по-разному: такие имена — синонимы с одним значением,
+	/// чтобы таблица и график читали одни столбцы одинаково (имена, которые один switch перечисляет вместе, различны).</summary>
 	public enum MeasuredParameter
 	{
 		Default,
 		T, T_cw, T_outdoor, T_delta, M, Q, P, P_delta, P_cw, WorkTime, Ap, Rp, V, V_delta, V_std,
-		Temperature, TemperatureCw, TemperatureOutdoor, Volume, TimeWork, Pressure, PressureCw, PressureMgVus,
-		Mass, Heat, HeatMgVus, ElectricActive, ElectricReactive,
-		HeatEnergy, PrimitiveTimer, WorkingOff, TemperatureArctic1, TemperatureArctic2, PressureArctic1, PressureArctic2,
-		VolumeAccounting, EnergyActive, EnergyReactive,
+		TemperatureCw, TemperatureOutdoor, TimeWork, PressureCw, PressureMgVus, HeatMgVus,
+		PrimitiveTimer, WorkingOff, TemperatureArctic1, TemperatureArctic2, PressureArctic1, PressureArctic2,
 		Throughput, TemperatureCelsius, TemperatureCelsiusAfterCorrect, TemperatureCelsiusBeforeCorrect, KilogramsMass,
 		LitersVolume, Joules, JoulesAccumulated, KilogramsPerSquareCentimeter, KilogramsPerSquareCentimeterAbsolute,
 		KilogramsPerSquareCentimeterDifferential, WattsElectricActive, VoltAmperesReactive, CubeMetersDay, CubeMetersHour, Density,
-		Humidity, hvs_Vl, ColdWaterSupply, HotWaterSupply, hvs_P1, hvs_P3, SoundSpeed, Active_Plus, Reactive_Plus, WaterColumn, Time
+		Humidity, hvs_Vl, ColdWaterSupply, HotWaterSupply, hvs_P1, hvs_P3, SoundSpeed, Active_Plus, Reactive_Plus, WaterColumn, Time,
+		Temperature = TemperatureCelsius,
+		Mass = KilogramsMass,
+		Volume = LitersVolume, VolumeAccounting = LitersVolume,
+		Heat = Joules, HeatEnergy = Joules,
+		Pressure = KilogramsPerSquareCentimeter,
+		ElectricActive = WattsElectricActive, EnergyActive = WattsElectricActive,
+		ElectricReactive = VoltAmperesReactive, EnergyReactive = VoltAmperesReactive
 	}
 
 	/// <summary>Единица измерения.</summary>
@@ -70,7 +76,7 @@ namespace Rallatro.Data
 		[Description("°C")] CELSIUS,
 		[Description("т")] Ton,
 		[Description("т")] T,
-		[Description("кг")] KILOGRAMS,
+		[Description("т")] KILOGRAMS,
 		[Description("Гкал")] GigaCalorie,
 		[Description("Гкал")] GIGA_CALORIE,
 		[Description("ккал")] KCal,
@@ -84,7 +90,7 @@ namespace Rallatro.Data
 		[Description("кВт·ч")] KILOWATT_HOUR,
 		[Description("квар·ч")] KiloVarHour,
 		[Description("квар·ч")] KVArh,
-		[Description("кА·ч")] KILOAMPERES_HOUR,
+		[Description("квар·ч")] KILOAMPERES_HOUR,
 		[Description("м³")] CubicMeter,
 		[Description("м³")] m3,
 		[Description("м³")] CUBE_METERS,

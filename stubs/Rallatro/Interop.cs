@@ -91,10 +91,17 @@ namespace Rallatro.Interop
 	[Serializable]
 	public class NodeConsumptionResponse
 	{
-		public Core.Node Node { get; set; }
+		public NodeInfo Node { get; set; }
 		public DataTable[] Consumption { get; set; }
 		public MeasurePoint[] ParamColumns { get; set; }
 		public Column[] Columns { get; set; }
+
+		/// <summary>Объект учета, чье потребление в ответе.</summary>
+		[Serializable]
+		public class NodeInfo
+		{
+			public string Title { get; set; }
+		}
 
 		[Serializable]
 		public class MeasurePoint

@@ -191,6 +191,7 @@ namespace Rallatro.Web
         {
             switch (dataType)
             {
+                case DeviceDataType.Halfhour:
                 case DeviceDataType.Current:    return "Current";
                 case DeviceDataType.Hour:       return "Hour";
                 case DeviceDataType.Day:        return "Day";

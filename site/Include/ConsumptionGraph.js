@@ -1,0 +1,8 @@
+// График потребления объекта учета: переход на страницы этого объекта учета.
+document.addEventListener("DOMContentLoaded", function () {
+    setupNavigation(window.navBar, function () { return getQueryParameter("ObjectId"); }, {
+        TableItem: "/Main/ConsumptionTable.aspx?ObjectId={0}",
+        LastConsumptionItem: "/Main/LastConsumption.aspx?ObjectId={0}&ObjectType=" + ObjectType.Node,
+        ReportItem: function (id) { showReportWindow(ReportEntity.Node, [id]); }
+    });
+});
