@@ -36,7 +36,7 @@ document.addEventListener("click", function (e) {
 // Переход по пунктам панели навигации или всплывающего меню на страницы объекта.
 // menu — элемент панели со свойствами cpXxxPermission, getId — функция, возвращающая ObjectId,
 // urls — адрес страницы по имени пункта ("{0}" заменяется на ObjectId) или функция, получающая ObjectId.
-// Пункты без права и без адреса недоступны.
+// Пункты без права, без адреса и отключенные на сервере недоступны.
 function setupNavigation(menu, getId, urls) {
     if (!menu)
         return;
