@@ -116,12 +116,14 @@ namespace Rallatro.Core
 		/// <summary>Подписка на уведомления сервера с кодом операции.</summary>
 		public NotificationEntry AddNotification(int operation, int entityType, int entityId, bool enabled, NotificationCallback callback, object userState)
 		{
-			throw new NotImplementedException();
+			var entry = new NotificationEntry { Operation = operation, EntityId = entityId, Callback = callback, UserState = userState };
+			ServerNotifications.Add(entry);
+			return entry;
 		}
 
 		public void RemoveNotification(NotificationEntry entry)
 		{
-			throw new NotImplementedException();
+			ServerNotifications.Remove(entry);
 		}
 	}
 
@@ -130,6 +132,10 @@ namespace Rallatro.Core
 	/// <summary>Подписка на уведомления сервера.</summary>
 	public class NotificationEntry
 	{
+		internal int Operation;
+		internal int EntityId;
+		internal NotificationCallback Callback;
+		internal object UserState;
 	}
 
 	/// <summary>Сведения о лицензии сервера.</summary>

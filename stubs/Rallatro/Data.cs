@@ -403,7 +403,7 @@ namespace Rallatro.Data
 		/// <summary>Последняя часовая запись архива; null, если архива нет.</summary>
 		public MeasurePointLastConsumptionRecord GetLastConsumption()
 		{
-			var last = Archive.Records(measurePoint.Id, DeviceDataType.Hour, DateTime.Now.AddHours(-2), DateTime.Now, 0, 1, false, false).LastOrDefault();
+			var last = Archive.Records(measurePoint.Id, DeviceDataType.Hour, DateTime.Now.Date.AddHours(DateTime.Now.Hour - 2), DateTime.Now, 0, 1, false, false).LastOrDefault();
 			if (last == null)
 				return null;
 			var record = new MeasurePointLastConsumptionRecord { DateTime = last.DateTime };

@@ -58,6 +58,9 @@ namespace Rallatro.Core
 		internal List<Incident> Incidents = new List<Incident>();
 		internal List<Room> Rooms = new List<Room>();
 		internal List<Reports.ReportTemplate> ReportTemplates = new List<Reports.ReportTemplate>();
+		internal List<Interop.MapData> Maps = new List<Interop.MapData>();
+		/// <summary>Рисунки мнемосхем по контрольной сумме.</summary>
+		internal Dictionary<uint, byte[]> MapImages = new Dictionary<uint, byte[]>();
 
 		/// <summary>Сервер работает на этой машине: другой адрес дает ошибку соединения.</summary>
 		internal static void CheckAddress(string address, int port)
@@ -76,7 +79,7 @@ namespace Rallatro.Core
 				throw new ServerConnectionException(string.Format("Не удалось установить соединение с сервером ЛЭРС УЧЕТ {0}:{1}.", address, port));
 		}
 
-		private static ServerData Load(string path)
+		internal static ServerData Load(string path)
 		{
 			XElement root = XDocument.Load(path).Root;
 			var data = new ServerData
@@ -131,7 +134,63 @@ namespace Rallatro.Core
 				Type = ParseEnum<Reports.ReportType>((string)e.Attribute("type")),
 				Entity = ParseEnum<Reports.ReportEntity>((string)e.Attribute("entity"))
 			}));
+			foreach (XElement e in root.Elements("Map"))
+				data.LoadMap(e);
 			return data;
+		}
+
+		/// <summary>Мнемосхема: объекты (тип, точка учета, положение и размер, текст метки с параметром) с внешним видом;
+		/// рисунок — SVG внутри объекта, цвета — #RRGGBB.</summary>
+		private void LoadMap(XElement e)
+		{
+			var map = new Interop.MapData { Id = (int)e.Attribute("id"), Title = (string)e.Attribute("title"), Accounts = Split((string)e.Attribute("accounts")) };
+			foreach (XElement o in e.Elements("Object"))
+			{
+				XElement svg = o.Elements().FirstOrDefault();
+				byte[] image = svg == null ? null : System.Text.Encoding.UTF8.GetBytes(svg.ToString(SaveOptions.DisableFormatting));
+				if (image != null)
+					MapImages[Interop.MapRequest.Checksum(image)] = image;
+				map.Objects.Add(new Interop.MapObject
+				{
+					Id = map.Id * 1000 + map.Objects.Count + 1,
+					MapId = map.Id,
+					Type = ParseEnum<Interop.MapObjectType>((string)o.Attribute("type")),
+					MeasurePointId = (int?)o.Attribute("measurePoint") ?? 0,
+					X = (int)o.Attribute("x"),
+					Y = (int)o.Attribute("y"),
+					dX = (int?)o.Attribute("dX") ?? 0,
+					dY = (int?)o.Attribute("dY") ?? 0,
+					Text = (string)o.Attribute("text") ?? "",
+					Tag = "",
+					Image = image == null ? (uint?)null : Interop.MapRequest.Checksum(image),
+					Parameter = (string)o.Attribute("parameter"),
+					ZOrder = map.Objects.Count,
+					Appearances = new[]
+					{
+						new Interop.MapObjectAppearance
+						{
+							Type = Interop.MapObjectAppearanceType.Default,
+							FillColor = Color((string)o.Attribute("fill")),
+							BorderColor = Color((string)o.Attribute("border")),
+							BorderWidth = (byte?)(int?)o.Attribute("borderWidth") ?? 0,
+							FontColor = Color((string)o.Attribute("fontColor") ?? "#000000"),
+							FontSize = (float?)o.Attribute("fontSize") ?? 10,
+							FontFamily = "Tahoma",
+							TextVAlignment = 1,
+							TextHAlignment = (byte?)(int?)o.Attribute("align") ?? 0,
+							Visible = true,
+							Opacity = 1
+						}
+					}
+				});
+			}
+			Maps.Add(map);
+		}
+
+		/// <summary>Цвет #RRGGBB как число ARGB; нет цвета — прозрачный.</summary>
+		private static int Color(string value)
+		{
+			return value == null ? 0 : unchecked((int)(0xFF000000 | uint.Parse(value.TrimStart('#'), NumberStyles.HexNumber)));
 		}
 
 		private void LoadNode(XElement e)

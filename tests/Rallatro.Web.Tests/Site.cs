@@ -20,10 +20,15 @@ namespace Rallatro.Web.Tests
 			listener.Start();
 			Port = ((IPEndPoint)listener.LocalEndpoint).Port;
 			listener.Stop();
+			DataFile = Path.Combine(Path.GetTempPath(), "ServerData-" + Port + ".xml");
+			File.Copy(Path.Combine(Root, "site", "bin", "ServerData.xml"), DataFile, true);
 			Run(Port.ToString());
 		}
 
 		public int Port { get; }
+
+		/// <summary>Копия файла данных сервера, которую читает сайт: тест может изменить в ней данные точек учета.</summary>
+		public string DataFile { get; }
 
 		public static string Root
 		{
@@ -39,11 +44,14 @@ namespace Rallatro.Web.Tests
 		public void Dispose()
 		{
 			Run("stop");
+			File.Delete(DataFile);
 		}
 
-		private static void Run(string argument)
+		private void Run(string argument)
 		{
-			using (var process = Process.Start(new ProcessStartInfo("/bin/sh", "run.sh " + argument) { WorkingDirectory = Root, UseShellExecute = false }))
+			var start = new ProcessStartInfo("/bin/sh", "run.sh " + argument) { WorkingDirectory = Root, UseShellExecute = false };
+			start.EnvironmentVariables["RALLATRO_SERVER_DATA"] = DataFile;
+			using (var process = Process.Start(start))
 				process.WaitForExit();
 		}
 	}
