@@ -108,6 +108,9 @@ namespace Rallatro.Web.Tests
 			Assert.Equal("Некорректный период получения данных.", Json("GetMeasurePointTotals", new { measurePointId = 1, startDate = end, endDate = start })["ErrorMessage"]);
 			var totals = Soap("GetMeasurePointTotals", "measurePointId", 5, "startDate", start, "endDate", end);
 			Assert.Equal(4, totals.Descendants(XName.Get("V_std", Ns)).Count());
+			var xml = XDocument.Parse((string)Json("ExportMeasurePointDataToXml80020", new { measurePointId = 4, startDate = start, endDate = start + "T23:59:59" })["Xml"]);
+			Assert.Equal("80020", (string)xml.Root.Attribute("class"));
+			Assert.Equal("7701234567", xml.Root.Element("sender").Element("inn").Value);
 			Assert.Equal("Экспорт данных в формат Xml80020 возможен только для системы электроснабжения.",
 				Json("ExportMeasurePointDataToXml80020", new { measurePointId = 1, startDate = start, endDate = end })["ErrorMessage"]);
 		}

@@ -69,6 +69,9 @@ namespace Rallatro.Web.Tests
 			var page = browser.Get("/Default.aspx");
 			var refused = browser.Post("/Default.aspx", page, new Dictionary<string, string> { [page.Name("userNameTextBox")] = "<b>admin</b>", [page.Name("enterButton")] = "Войти" });
 			Assert.Contains("A potentially dangerous Request.Form value was detected", refused.Html);
+
+			browser.SignIn("operator", "operator");
+			Assert.Contains("Нет разрешения на просмотр нештатных ситуаций.", browser.Get("/Main/IncidentCard.aspx?Id=1").Html);
 		}
 
 		/// <summary>Необработанная ошибка кода страницы: пункт панели навигации без обработки на сервере.</summary>

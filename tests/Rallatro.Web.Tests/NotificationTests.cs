@@ -31,5 +31,16 @@ namespace Rallatro.Web.Tests
 				Assert.Equal("image/png", image.Content.Headers.ContentType.MediaType);
 			}
 		}
+	
+		[Fact]
+		public void AccountWithoutNotifications_ShowsZeroAndAnEmptyList()
+		{
+			var browser = new Browser(site);
+			browser.SignIn("tenant", "tenant");
+			var page = browser.Get("/TenantOffice/Totals.aspx");
+
+			Assert.Contains("/GetImage.aspx?image=notification32&amp;overlaytext=0", page.Html);
+			Assert.Empty(page.Rows("notificationGrid"));
+		}
 	}
 }
