@@ -253,7 +253,7 @@ namespace Rallatro.Web.Api
         /// <param name="nodeEquipment">Объект ядра (NodeEquipment)</param>
         public static NodeEquipment ConvertToApiNodeEquipment(Rallatro.Core.NodeEquipment nodeEquipment)
         {
-            if (nodeEquipment == null) throw new ArgumentNullException("counter");
+            if (nodeEquipment == null) throw new ArgumentNullException("nodeEquipment");
 
             NodeEquipment apiItem = new NodeEquipment();
             apiItem.SerialNumber = nodeEquipment.SerialNumber;

@@ -221,7 +221,7 @@ namespace Rallatro.Web
 			}
 			else
 			{
-				info.Add("BuildDate", dt.ToString("yyyy-MM-dd hh:mm tt"));
+				info.Add("BuildDate", dt.ToString("yyyy-MM-dd HH:mm"));
 			}
 
 			try

@@ -82,7 +82,7 @@ namespace Rallatro.Web
 				case CommunicationLink.Ip:
 					return "/Images/link_Ip.png";
 				default:
-					throw new Exception("Указанное состояние точки учета не поддерживается ContingencyImportance: " + value);
+					throw new Exception("Указанный тип канала связи не поддерживается CommunicationLink: " + value);
 			}
 		}
 
