@@ -349,7 +349,7 @@ namespace Rallatro.Data
 
 		public MeasurePointConsumptionRecordCollection Get(DeviceDataType dataType)
 		{
-			return Records[dataType];
+			return Records[dataType.Normalize()];
 		}
 	}
 

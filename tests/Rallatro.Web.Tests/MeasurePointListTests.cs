@@ -29,7 +29,7 @@ namespace Rallatro.Web.Tests
 			var page = SignedIn("admin").Get(ListUrl);
 			var rows = page.Rows("measurePointGrid").ToDictionary(r => r.Key, r => r.Value);
 
-			Assert.Equal(new[] { "1", "2", "3", "4", "5", "6", "7" }, rows.Keys.OrderBy(k => k));
+			Assert.Equal(new[] { "1", "2", "3", "4", "5", "6", "7", "8" }, rows.Keys.OrderBy(k => k));
 			Assert.Equal(new[] { "Котельная № 9 — Электроэнергия", "г. Энск, ул. Заводская, 1", "EL-230", "Меркурий 230 АRT" }, rows["4"].Skip(3));
 			Assert.Equal(new[] { "700123", "Тепловычислитель ТВ7" }, rows["1"].Skip(5));
 			Assert.Matches("data-key=\"3\" style=\"background-color:#FF9B9B;\">\\s*<td[^>]*><img [^>]*src=\"/Images/syst_ColdWater.png\"[^>]*></td><td[^>]*><img [^>]*src=\"/Images/state_Error.png\"[^>]*></td><td[^>]*><img [^>]*src=\"/Images/link_Dialup.png\"", page.Html);

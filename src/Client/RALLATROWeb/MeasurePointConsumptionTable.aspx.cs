@@ -1190,6 +1190,8 @@ namespace Rallatro.Web
 
 				DeviceDataType gridConsumptionDataType = GetDataTypeByGridId(grid.ID);
 				DeviceDataType detailGridConsumptionDataType = GetCheckedDataTypeForDetailGrid(gridConsumptionDataType);
+				if(detailGridConsumptionDataType == DeviceDataType.Invalid)
+					return;
 
 				string detailGridId = GetGridIdByDataType(detailGridConsumptionDataType);
 

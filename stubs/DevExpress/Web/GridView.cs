@@ -431,7 +431,7 @@ namespace DevExpress.Web
 			if (value == null || value is DBNull)
 				return "";
 			if (value is DateTime)
-				return ((DateTime)value).ToString("o", CultureInfo.InvariantCulture);
+				return ((DateTime)value).ToString("yyyy-MM-dd'T'HH:mm:ss.fffffff", CultureInfo.InvariantCulture); // без часового пояса: ключ не зависит от DateTime.Kind
 			return Convert.ToString(value, CultureInfo.InvariantCulture);
 		}
 

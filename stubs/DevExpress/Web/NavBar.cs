@@ -38,6 +38,16 @@ namespace DevExpress.Web
 			EnsureChildControls();
 		}
 
+		/// <summary>Содержимое групп (создается из шаблонов при первом обращении).</summary>
+		public override ControlCollection Controls
+		{
+			get
+			{
+				EnsureChildControls();
+				return base.Controls;
+			}
+		}
+
 		protected override void CreateChildControls()
 		{
 			Controls.Clear();
