@@ -19,13 +19,6 @@ namespace Rallatro.Web.Tests
 			this.site = site;
 		}
 
-		private Browser SignedIn(string login)
-		{
-			var browser = new Browser(site);
-			browser.SignIn(login, login);
-			return browser;
-		}
-
 		/// <summary>Тексты рисунка диаграммы.</summary>
 		private static List<string> Texts(Page page)
 		{
@@ -41,7 +34,7 @@ namespace Rallatro.Web.Tests
 		[Fact]
 		public void Graph_DrawsAPanePerParameterGroup_ForTheDaysOfTheDefaultPeriod()
 		{
-			var page = SignedIn("admin").Get(Url);
+			var page = site.SignedIn("admin").Get(Url);
 			var texts = Texts(page);
 
 			Assert.Equal("Котельная № 9", texts[0]);
@@ -56,7 +49,7 @@ namespace Rallatro.Web.Tests
 		[Fact]
 		public void Apply_RedrawsCurrentHourAndMonthData_AndChecksThePeriod()
 		{
-			var browser = SignedIn("admin");
+			var browser = site.SignedIn("admin");
 			var page = browser.Get(Url);
 			Func<string, string, string, Page> apply = (type, start, end) => browser.Post(Url, page, new Dictionary<string, string>
 			{
@@ -75,8 +68,8 @@ namespace Rallatro.Web.Tests
 		[Fact]
 		public void WithoutTheRight_ShowsTheErrorPage_AndABadObjectIdReturnsToTheMainPage()
 		{
-			Assert.Contains("Учетная запись не обладает разрешением &quot;Просмотр данных&quot;", SignedIn("reporter").Get(Url).Html);
-			Assert.Equal("/Main/MeasurePointList.aspx", SignedIn("admin").Get("/Main/ConsumptionGraph.aspx?ObjectId=").Location);
+			Assert.Contains("Учетная запись не обладает разрешением &quot;Просмотр данных&quot;", site.SignedIn("reporter").Get(Url).Html);
+			Assert.Equal("/Main/MeasurePointList.aspx", site.SignedIn("admin").Get("/Main/ConsumptionGraph.aspx?ObjectId=").Location);
 		}
 	}
 }

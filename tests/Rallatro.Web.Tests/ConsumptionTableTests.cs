@@ -26,13 +26,6 @@ namespace Rallatro.Web.Tests
 			this.site = site;
 		}
 
-		private Browser SignedIn(string login)
-		{
-			var browser = new Browser(site);
-			browser.SignIn(login, login);
-			return browser;
-		}
-
 		private static string Day(int days, string format = "dd.MM.yyyy")
 		{
 			return DateTime.Today.AddDays(days).ToString(format, Russian);
@@ -41,7 +34,7 @@ namespace Rallatro.Web.Tests
 		[Fact]
 		public void Table_ShowsDaysOfTheLastThreeDays_WithBandsFormattedValuesAndHourDetails()
 		{
-			var browser = SignedIn("admin");
+			var browser = site.SignedIn("admin");
 			var page = browser.Get(Url);
 			var days = page.Rows("consumptionGrid");
 
@@ -63,7 +56,7 @@ namespace Rallatro.Web.Tests
 		[Fact]
 		public void Apply_ReadsEachTypeAndAllFour_SavesThePeriod_AndChecksTheInput()
 		{
-			var browser = SignedIn("admin");
+			var browser = site.SignedIn("admin");
 			var page = browser.Get(Url);
 			var boxes = new[] { "monthCheckBox", "dayCheckBox", "hourCheckBox", "currentCheckBox" };
 			Func<string[], string, string, Page> apply = (ticked, start, end) =>
@@ -101,7 +94,7 @@ namespace Rallatro.Web.Tests
 		[Fact]
 		public async Task Export_DownloadsPdfXlsXlsxAndRtfOfTheRowsShown()
 		{
-			var browser = SignedIn("admin");
+			var browser = site.SignedIn("admin");
 			var page = browser.Get(Url);
 			var formats = new[] { "pdf", "xls", "xlsx", "rtf" };
 			var magic = new[] { "%PDF", "\xD0\xCF\x11\xE0", "PK\x03\x04", "{\\rtf" };
@@ -126,9 +119,9 @@ namespace Rallatro.Web.Tests
 		[Fact]
 		public void WithoutTheRight_ShowsTheErrorPage_AndBadObjectsLeaveThePage()
 		{
-			var browser = SignedIn("admin");
+			var browser = site.SignedIn("admin");
 
-			Assert.Contains("Учетная запись не обладает разрешением &quot;Просмотр данных&quot;", SignedIn("reporter").Get(Url).Html);
+			Assert.Contains("Учетная запись не обладает разрешением &quot;Просмотр данных&quot;", site.SignedIn("reporter").Get(Url).Html);
 			Assert.Equal("/Main/MeasurePointList.aspx", browser.Get("/Main/ConsumptionTable.aspx?ObjectId=x").Location);
 			Assert.Contains("Объект учета не найден (ID 999).", browser.Get("/Main/ConsumptionTable.aspx?ObjectId=999").Html);
 		}

@@ -14,17 +14,10 @@ namespace Rallatro.Web.Tests
 			this.site = site;
 		}
 
-		private Browser SignedIn(string login)
-		{
-			var browser = new Browser(site);
-			browser.SignIn(login, login);
-			return browser;
-		}
-
 		[Fact]
 		public void ContractAnalysis_OpensForTheAllowedAccount_AndRefusesTheOthers()
 		{
-			var admin = SignedIn("admin");
+			var admin = site.SignedIn("admin");
 			var page = admin.Get(Url + "4").Html;
 
 			Assert.Contains("Котельная № 9 — Электроэнергия</text>", page);
@@ -33,13 +26,13 @@ namespace Rallatro.Web.Tests
 			Assert.Contains("/Include/ContractAnalysis.js", page);
 			Assert.Equal("/Main/MeasurePointList.aspx", admin.Get(Url + "x").Location);
 			Assert.Equal("/Main/MeasurePointList.aspx", admin.Get(Url + "99").Location);
-			Assert.Contains("разрешением &quot;Сравнение нагрузок&quot;", SignedIn("operator").Get(Url + "4").Html);
+			Assert.Contains("разрешением &quot;Сравнение нагрузок&quot;", site.SignedIn("operator").Get(Url + "4").Html);
 		}
 
 		[Fact]
 		public void AccountSettings_ShowsTheOneWindowModeFromTheCookie_AndSavesAChange()
 		{
-			var browser = SignedIn("operator");
+			var browser = site.SignedIn("operator");
 			var page = browser.Get("/AccountSettings.aspx");
 			var checkBox = page.Name("oneWindowModeCheckBox");
 			Assert.DoesNotContain("checked", page.Html.Substring(page.Html.IndexOf(checkBox)));

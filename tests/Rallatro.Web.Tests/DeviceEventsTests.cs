@@ -18,13 +18,6 @@ namespace Rallatro.Web.Tests
 			this.site = site;
 		}
 
-		private Browser SignedIn(string login)
-		{
-			var browser = new Browser(site);
-			browser.SignIn(login, login);
-			return browser;
-		}
-
 		/// <summary>Тексты ячеек строк таблицы событий (строки без ключа).</summary>
 		private static IEnumerable<string[]> Rows(Page page)
 		{
@@ -46,7 +39,7 @@ namespace Rallatro.Web.Tests
 		[Fact]
 		public void Events_OfThePeriod_WithArchiveAndLeadIn_AndApplyChecksThePeriod()
 		{
-			var browser = SignedIn("admin");
+			var browser = site.SignedIn("admin");
 			var page = browser.Get(Url);
 			string day1 = DateTime.Today.AddDays(-1).ToString("dd.MM.yyyy"), day2 = DateTime.Today.AddDays(-2).ToString("dd.MM.yyyy");
 
@@ -69,7 +62,7 @@ namespace Rallatro.Web.Tests
 		[Fact]
 		public void Export_DownloadsTheRows()
 		{
-			var browser = SignedIn("admin");
+			var browser = site.SignedIn("admin");
 			var page = browser.Get(Url);
 
 			var xlsx = Download.Export(site, browser, Url, page, "xlsx").Entry("xl/sharedStrings.xml");
@@ -88,12 +81,12 @@ namespace Rallatro.Web.Tests
 		[Fact]
 		public void PointWithoutDevice_MissingRightOrBadObjectId_EndsWhereTheCodeSendsIt()
 		{
-			var browser = SignedIn("admin");
+			var browser = site.SignedIn("admin");
 
 			Assert.Contains("У выбранной точки учета не задано устройство. Настройте устройство в свойствах точки учета.", browser.Get("/Main/DeviceEvents.aspx?ObjectId=3").Html);
 			Assert.Equal("/Main/MeasurePointList.aspx", browser.Get("/Main/DeviceEvents.aspx?ObjectId=x").Location);
 			Assert.Equal("/Main/MeasurePointList.aspx", browser.Get("/Main/DeviceEvents.aspx?ObjectId=99").Location);
-			Assert.Contains("Учетная запись не обладает разрешением &quot;Просмотр архива событий устройства&quot;", SignedIn("operator").Get(Url).Html);
+			Assert.Contains("Учетная запись не обладает разрешением &quot;Просмотр архива событий устройства&quot;", site.SignedIn("operator").Get(Url).Html);
 		}
 	}
 }

@@ -19,13 +19,6 @@ namespace Rallatro.Web.Tests
 			this.site = site;
 		}
 
-		private Browser SignedIn(string login)
-		{
-			var browser = new Browser(site);
-			browser.SignIn(login, login);
-			return browser;
-		}
-
 		/// <summary>Строки профиля: время, P, Q.</summary>
 		private static List<Tuple<DateTime, double, double>> Profile(Page page)
 		{
@@ -50,7 +43,7 @@ namespace Rallatro.Web.Tests
 		[Fact]
 		public void Profile_ShowsHalfHourPowerOfThePeriodInChartAndGrid()
 		{
-			var page = SignedIn("admin").Get(Url);
+			var page = site.SignedIn("admin").Get(Url);
 			var profile = Profile(page);
 
 			Assert.Contains(">Котельная № 9 — Электроэнергия<", page.Html);
@@ -65,7 +58,7 @@ namespace Rallatro.Web.Tests
 		[Fact]
 		public void RawDataAndAveraging_ChangeTheProfile_AndApplyChecksThePeriod()
 		{
-			var browser = SignedIn("admin");
+			var browser = site.SignedIn("admin");
 			var page = browser.Get(Url);
 			DateTime start = DateTime.Today.AddDays(-6), end = DateTime.Today.AddDays(-5);
 
@@ -84,7 +77,7 @@ namespace Rallatro.Web.Tests
 		[Fact]
 		public void Export_Xml80020ZipsADocumentPerDay_OnlyWithTheRight_AndOtherFormatsHoldTheProfile()
 		{
-			var browser = SignedIn("admin");
+			var browser = site.SignedIn("admin");
 			DateTime start = DateTime.Today.AddDays(-6), end = DateTime.Today.AddDays(-5);
 			var page = Apply(browser, browser.Get(Url), start, end, false, 1);
 			var hours = Profile(page);
@@ -93,7 +86,7 @@ namespace Rallatro.Web.Tests
 			var rtf = Download.Export(site, browser, Url, page, "rtf");
 			var xlsx = Download.Export(site, browser, Url, page, "xlsx");
 			var pdf = Download.Export(site, browser, Url, page, "pdf");
-			var denied = SignedIn("operator");
+			var denied = site.SignedIn("operator");
 			var warning = denied.Post(Url, denied.Get(Url), new Dictionary<string, string> { ["__EVENTTARGET"] = page.Target("exportMenu"), ["__EVENTARGUMENT"] = "0" });
 
 			Assert.Contains("filename=xml80020_" + start.ToString("ddMMyyyy") + "_" + end.ToString("ddMMyyyy") + "_7701234567.zip", zip.Disposition);
@@ -114,12 +107,12 @@ namespace Rallatro.Web.Tests
 		[Fact]
 		public void NonElectricPointOrBadObjectId_EndsWhereTheCodeSendsIt()
 		{
-			var browser = SignedIn("admin");
+			var browser = site.SignedIn("admin");
 
 			Assert.Contains("Просмотр профиля мощности возможен только для точек учета с системой Электроснабжение.", browser.Get("/Main/ElectricPower.aspx?ObjectId=1").Html);
 			Assert.Equal("/Main/MeasurePointList.aspx", browser.Get("/Main/ElectricPower.aspx?ObjectId=x").Location);
 			Assert.Equal("/Main/MeasurePointList.aspx", browser.Get("/Main/ElectricPower.aspx?ObjectId=99").Location);
-			Assert.Contains("Учетная запись не обладает разрешением &quot;Просмотр данных&quot;", SignedIn("guest").Get(Url).Html);
+			Assert.Contains("Учетная запись не обладает разрешением &quot;Просмотр данных&quot;", site.SignedIn("guest").Get(Url).Html);
 		}
 	}
 }

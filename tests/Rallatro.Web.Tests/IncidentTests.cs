@@ -16,13 +16,6 @@ namespace Rallatro.Web.Tests
 			this.site = site;
 		}
 
-		private Browser SignedIn(string login)
-		{
-			var browser = new Browser(site);
-			browser.SignIn(login, login);
-			return browser;
-		}
-
 		private static string Day(int days, string format = "dd.MM.yyyy")
 		{
 			return DateTime.Today.AddDays(days).ToString(format);
@@ -41,7 +34,7 @@ namespace Rallatro.Web.Tests
 		[Fact]
 		public void List_ShowsNewOrPeriodIncidents_OfAllNodesOrOneGroup()
 		{
-			var browser = SignedIn("admin");
+			var browser = site.SignedIn("admin");
 			var page = browser.Get(ListUrl);
 
 			var rows = page.Rows("contingencyGrid");
@@ -64,10 +57,10 @@ namespace Rallatro.Web.Tests
 		[Fact]
 		public void List_NeedsTheIncidentRight_ThatAlsoEnablesTheMenuItem()
 		{
-			Assert.Contains("Учетная запись не обладает разрешением &quot;Просмотр нештатных ситуаций&quot;", SignedIn("operator").Get(ListUrl).Html);
-			Assert.Contains("class=\"dxm-item dxm-disabled\" data-name=\"Incident\"", SignedIn("operator").Get("/Main/NodeList.aspx").Html);
+			Assert.Contains("Учетная запись не обладает разрешением &quot;Просмотр нештатных ситуаций&quot;", site.SignedIn("operator").Get(ListUrl).Html);
+			Assert.Contains("class=\"dxm-item dxm-disabled\" data-name=\"Incident\"", site.SignedIn("operator").Get("/Main/NodeList.aspx").Html);
 
-			var admin = SignedIn("admin").Get(ListUrl).Html;
+			var admin = site.SignedIn("admin").Get(ListUrl).Html;
 			Assert.Contains("class=\"dxm-item\" data-name=\"Incident\"", admin);
 			Assert.Contains("/Include/IncidentList.js", admin);
 		}
@@ -75,7 +68,7 @@ namespace Rallatro.Web.Tests
 		[Fact]
 		public void Card_ShowsTheIncidentAndItsLog_AndABadIdReturnsToTheMainPage()
 		{
-			var browser = SignedIn("admin");
+			var browser = site.SignedIn("admin");
 			var card = browser.Get("/Main/IncidentCard.aspx?Id=2");
 
 			foreach (var text in new[] { "Точка учета", "Котельная № 9 — Отопление", "г. Энск, ул. Заводская, 1", "Выход параметра за границы", "Предупреждение", "Закрыта",

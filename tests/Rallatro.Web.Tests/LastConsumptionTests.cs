@@ -22,13 +22,6 @@ namespace Rallatro.Web.Tests
 			this.site = site;
 		}
 
-		private Browser SignedIn(string login)
-		{
-			var browser = new Browser(site);
-			browser.SignIn(login, login);
-			return browser;
-		}
-
 		/// <summary>Списки последних данных точки учета: потребление, затем показания (тексты элементов).</summary>
 		private static List<string[]> Lists(Page page, int measurePointId)
 		{
@@ -45,7 +38,7 @@ namespace Rallatro.Web.Tests
 		[Fact]
 		public void Node_ShowsEveryPointsLastConsumptionAndReadings_WithTheParametersOfItsSystem()
 		{
-			var browser = SignedIn("admin");
+			var browser = site.SignedIn("admin");
 			var page = browser.Get(Url + "?ObjectId=1&ObjectType=1");
 			var heat = Lists(page, 1);
 			var power = Lists(page, 4);
@@ -70,7 +63,7 @@ namespace Rallatro.Web.Tests
 		[Fact]
 		public void MeasurePoint_ShowsItsOwnLastData_WithTheDatesAsHeaders()
 		{
-			var page = SignedIn("admin").Get(Url + "?ObjectId=4&ObjectType=2");
+			var page = site.SignedIn("admin").Get(Url + "?ObjectId=4&ObjectType=2");
 
 			Assert.Contains("class=\"last_consumption_title\">Котельная № 9 — Электроэнергия<", page.Html);
 			Assert.Matches("dxrp-header last_consumption_label\">\\s*Последнее потребление на: ", page.Html);
@@ -82,7 +75,7 @@ namespace Rallatro.Web.Tests
 		[Fact]
 		public void Export_DownloadsTheShownValuesInEachFormat()
 		{
-			var browser = SignedIn("admin");
+			var browser = site.SignedIn("admin");
 			var page = browser.Get(Url + "?ObjectId=4&ObjectType=2");
 			var shown = Lists(page, 4).SelectMany(list => list).ToArray();
 			var name = Uri.EscapeDataString("Последние данные потребления по Котельная № 9 — Электроэнергия");
@@ -103,13 +96,13 @@ namespace Rallatro.Web.Tests
 		[Fact]
 		public void BadObjectOrMissingRight_EndsWhereTheCodeSendsIt()
 		{
-			var browser = SignedIn("admin");
+			var browser = site.SignedIn("admin");
 
 			Assert.Equal("/Main/MeasurePointList.aspx", browser.Get(Url + "?ObjectId=x&ObjectType=1").Location);
 			Assert.Equal("/Main/MeasurePointList.aspx", browser.Get(Url + "?ObjectId=1&ObjectType=x").Location);
 			Assert.Equal("/Main/MeasurePointList.aspx", browser.Get(Url + "?ObjectId=99&ObjectType=2").Location);
 			Assert.Equal("/Main/MeasurePointList.aspx", browser.Get(Url + "?ObjectId=99&ObjectType=1").Location);
-			Assert.Contains("Учетная запись не обладает разрешением &quot;Просмотр данных&quot;", SignedIn("guest").Get(Url + "?ObjectId=1&ObjectType=1").Html);
+			Assert.Contains("Учетная запись не обладает разрешением &quot;Просмотр данных&quot;", site.SignedIn("guest").Get(Url + "?ObjectId=1&ObjectType=1").Html);
 		}
 	}
 

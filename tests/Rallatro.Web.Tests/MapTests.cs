@@ -20,13 +20,6 @@ namespace Rallatro.Web.Tests
 			this.site = site;
 		}
 
-		private Browser SignedIn(string login)
-		{
-			var browser = new Browser(site);
-			browser.SignIn(login, login);
-			return browser;
-		}
-
 		/// <summary>Вызов метода страницы, как его делает PageMethods: JSON с ключом кэша.</summary>
 		private string Call(string method, string cacheKey)
 		{
@@ -47,7 +40,7 @@ namespace Rallatro.Web.Tests
 		[Fact]
 		public void Map_ListsTheMapsShowsTheFirst_AndApplyShowsTheChosenOne()
 		{
-			var browser = SignedIn("admin");
+			var browser = site.SignedIn("admin");
 			var page = browser.Get(MapUrl);
 
 			Assert.Contains("<option value=\"0\" selected=\"selected\">Котельная № 9</option><option value=\"1\">Котельная № 10</option>", page.Html);
@@ -67,8 +60,8 @@ namespace Rallatro.Web.Tests
 		[Fact]
 		public void WithoutMapsAMessage_WithoutTheRightTheErrorPage()
 		{
-			var none = SignedIn("dispatcher").Get(MapUrl);
-			var denied = SignedIn("operator").Get(MapUrl);
+			var none = site.SignedIn("dispatcher").Get(MapUrl);
+			var denied = site.SignedIn("operator").Get(MapUrl);
 
 			Assert.Equal("Нет мнемосхем доступных для просмотра.", none.Message);
 			Assert.DoesNotContain("CacheKey", none.Html);
@@ -78,7 +71,7 @@ namespace Rallatro.Web.Tests
 		[Fact]
 		public void ChangesOfStateAndLastData_ReachThePageByItsCacheKey()
 		{
-			var page = SignedIn("admin").Get(MapUrl);
+			var page = site.SignedIn("admin").Get(MapUrl);
 			var key = Regex.Match(page.Html, "CacheKey =  new Array\\(\"([^\"]+)\"\\)").Groups[1].Value;
 			var data = File.ReadAllText(site.DataFile);
 			try
@@ -101,8 +94,8 @@ namespace Rallatro.Web.Tests
 		[Fact]
 		public void NavigationRights_FollowTheAccount()
 		{
-			var admin = SignedIn("admin").Get(MapUrl).Html;
-			var dispatcher = SignedIn("dispatcher").Get(MapUrl).Html;
+			var admin = site.SignedIn("admin").Get(MapUrl).Html;
+			var dispatcher = site.SignedIn("dispatcher").Get(MapUrl).Html;
 
 			Assert.Contains("window[\"navBar\"]=o;o[\"cpTablePermission\"]=true;o[\"cpGraphPermission\"]=true;o[\"cpLastConsumptionPermission\"]=true;o[\"cpReportPermission\"]=true;", admin);
 			Assert.Contains("window[\"navBar\"]=o;o[\"cpTablePermission\"]=true;o[\"cpGraphPermission\"]=true;o[\"cpLastConsumptionPermission\"]=true;o[\"cpReportPermission\"]=false;", dispatcher);

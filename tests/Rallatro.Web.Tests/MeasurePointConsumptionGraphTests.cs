@@ -18,13 +18,6 @@ namespace Rallatro.Web.Tests
 			this.site = site;
 		}
 
-		private Browser SignedIn(string login)
-		{
-			var browser = new Browser(site);
-			browser.SignIn(login, login);
-			return browser;
-		}
-
 		/// <summary>Заголовки осей Y (по одной на область графика).</summary>
 		private static string[] Panes(Page page)
 		{
@@ -57,7 +50,7 @@ namespace Rallatro.Web.Tests
 		[Fact]
 		public void Graph_DrawsAPanePerParameterGroup_ForDaysOfTheDefaultPeriod()
 		{
-			var browser = SignedIn("admin");
+			var browser = site.SignedIn("admin");
 
 			var heat = browser.Get(Url + "1");
 			var electricity = browser.Get(Url + "4");
@@ -77,7 +70,7 @@ namespace Rallatro.Web.Tests
 		[Fact]
 		public void Apply_RedrawsEachDataTypeWithItsLabels_AndChecksThePeriodAndType()
 		{
-			var browser = SignedIn("admin");
+			var browser = site.SignedIn("admin");
 			var page = browser.Get(Url + "4");
 			var today = DateTime.Today;
 
@@ -101,13 +94,13 @@ namespace Rallatro.Web.Tests
 		[Fact]
 		public void FlatPointBadObjectIdOrMissingRight_EndWhereTheCodeSendsThem()
 		{
-			var browser = SignedIn("admin");
+			var browser = site.SignedIn("admin");
 
 			Assert.Equal("/Main/MeasurePointList.aspx", browser.Get(Url + "8").Location);
 			Assert.Contains("Rallatro.Web.MeasurePointConsumptionGraph: График потребления не доступна для квартирной точки учета.", File.ReadAllText(Directory.GetFiles(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "RALLATRO", "Logs"), "*.log").OrderBy(File.GetLastWriteTime).Last()));
 			Assert.Equal("/Main/MeasurePointList.aspx", browser.Get(Url + "x").Location);
 			Assert.Equal("/Main/MeasurePointList.aspx", browser.Get(Url + "99").Location);
-			Assert.Contains("Учетная запись не обладает разрешением &quot;Просмотр данных&quot;", SignedIn("guest").Get(Url + "1").Html);
+			Assert.Contains("Учетная запись не обладает разрешением &quot;Просмотр данных&quot;", site.SignedIn("guest").Get(Url + "1").Html);
 		}
 	}
 }

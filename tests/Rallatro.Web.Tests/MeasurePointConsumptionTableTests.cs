@@ -22,13 +22,6 @@ namespace Rallatro.Web.Tests
 			this.site = site;
 		}
 
-		private Browser SignedIn(string login)
-		{
-			var browser = new Browser(site);
-			browser.SignIn(login, login);
-			return browser;
-		}
-
 		private static string Key(DateTime time)
 		{
 			return time.ToString("yyyy-MM-dd'T'HH:mm:ss.fffffff");
@@ -65,7 +58,7 @@ namespace Rallatro.Web.Tests
 		[Fact]
 		public void Table_ShowsDaysExpandingToHours_WithIncidentsDeviceEventsAndMarkedValues()
 		{
-			var browser = SignedIn("admin");
+			var browser = site.SignedIn("admin");
 			var page = browser.Get(Url + "1");
 			var yesterday = DateTime.Today.AddDays(-1);
 
@@ -89,12 +82,12 @@ namespace Rallatro.Web.Tests
 		[Fact]
 		public void Marks_FollowThePointAndTheTick_AndColumnsTheRights()
 		{
-			var admin = SignedIn("admin");
+			var admin = site.SignedIn("admin");
 			var point = admin.Get(Url + "1");
 
 			var unticked = Apply(admin, Url + "1", point, "calculatedDataCheckBox", "startDateEdit=" + Date(-6));
-			var hidden = SignedIn("admin").Get(Url + "2");
-			var user = SignedIn("operator").Get(Url + "1").Html;
+			var hidden = site.SignedIn("admin").Get(Url + "2");
+			var user = site.SignedIn("operator").Get(Url + "1").Html;
 
 			Assert.Equal(Enumerable.Repeat("-", 18), unticked.Rows("consumptionGrid")[4].Value.Skip(2).Take(18));
 			Assert.Equal("Выход параметра за границы", unticked.Rows("consumptionGrid")[1].Value[20]);
@@ -107,7 +100,7 @@ namespace Rallatro.Web.Tests
 		[Fact]
 		public void ReportingDayAndHour_BoundTheNestedMonthDayAndHourRows()
 		{
-			var browser = SignedIn("admin");
+			var browser = site.SignedIn("admin");
 			var page = browser.Get(Url + "7");
 
 			var months = Apply(browser, Url + "7", page, "monthCheckBox=" + page.Name("monthCheckBox"), "currentCheckBox=" + page.Name("currentCheckBox"), "startDateEdit=" + DateTime.Today.AddMonths(-2).ToString("yyyy-MM-dd"));
@@ -132,7 +125,7 @@ namespace Rallatro.Web.Tests
 		[Fact]
 		public void Readings_ShowTheTotalsFlat_RealOrRawForElectricity()
 		{
-			var browser = SignedIn("admin");
+			var browser = site.SignedIn("admin");
 			var page = browser.Get(Url + "4");
 
 			var real = Apply(browser, Url + "4", page, "DataMode:readingsRadioButton");
@@ -149,7 +142,7 @@ namespace Rallatro.Web.Tests
 		[Fact]
 		public void Apply_ChecksThePeriodAndTypes_AndExportDownloadsTheRows()
 		{
-			var browser = SignedIn("admin");
+			var browser = site.SignedIn("admin");
 			var page = browser.Get(Url + "1");
 
 			var wrong = Apply(browser, Url + "1", page, "startDateEdit=" + Date(1));
@@ -181,13 +174,13 @@ namespace Rallatro.Web.Tests
 		[Fact]
 		public void FlatPointBadObjectIdOrMissingRight_EndWhereTheCodeSendsThem()
 		{
-			var browser = SignedIn("admin");
+			var browser = site.SignedIn("admin");
 
 			Assert.Equal("/Main/MeasurePointList.aspx", browser.Get(Url + "8").Location);
 			Assert.Contains("Rallatro.Web.MeasurePointConsumptionTable: Таблица потребления не доступна для квартирной точки учета.", File.ReadAllText(Directory.GetFiles(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "RALLATRO", "Logs"), "*.log").OrderBy(File.GetLastWriteTime).Last()));
 			Assert.Equal("/Main/MeasurePointList.aspx", browser.Get(Url + "x").Location);
 			Assert.Equal("/Main/MeasurePointList.aspx", browser.Get(Url + "99").Location);
-			Assert.Contains("Учетная запись не обладает разрешением &quot;Просмотр данных&quot;", SignedIn("guest").Get(Url + "1").Html);
+			Assert.Contains("Учетная запись не обладает разрешением &quot;Просмотр данных&quot;", site.SignedIn("guest").Get(Url + "1").Html);
 		}
 	}
 }

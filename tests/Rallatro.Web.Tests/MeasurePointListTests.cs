@@ -16,17 +16,10 @@ namespace Rallatro.Web.Tests
 			this.site = site;
 		}
 
-		private Browser SignedIn(string login)
-		{
-			var browser = new Browser(site);
-			browser.SignIn(login, login);
-			return browser;
-		}
-
 		[Fact]
 		public void List_ShowsEveryPointWithIconsStateColourAndMeter()
 		{
-			var page = SignedIn("admin").Get(ListUrl);
+			var page = site.SignedIn("admin").Get(ListUrl);
 			var rows = page.Rows("measurePointGrid").ToDictionary(r => r.Key, r => r.Value);
 
 			Assert.Equal(new[] { "1", "2", "3", "4", "5", "6", "7", "8" }, rows.Keys.OrderBy(k => k));
@@ -39,7 +32,7 @@ namespace Rallatro.Web.Tests
 		[Fact]
 		public void NodeGroupAndNaturalSort_ChooseAndOrderThePoints()
 		{
-			var browser = SignedIn("admin");
+			var browser = site.SignedIn("admin");
 			var page = browser.Get(ListUrl);
 			var grid = page.Target("measurePointGrid");
 
@@ -52,8 +45,8 @@ namespace Rallatro.Web.Tests
 		[Fact]
 		public void NavigationRights_FollowTheAccount()
 		{
-			var admin = SignedIn("admin").Get(ListUrl).Html;
-			var user = SignedIn("operator").Get(ListUrl).Html;
+			var admin = site.SignedIn("admin").Get(ListUrl).Html;
+			var user = site.SignedIn("operator").Get(ListUrl).Html;
 
 			Assert.Contains("window[\"navBar\"]=o;o[\"cpTablePermission\"]=true;", admin);
 			Assert.Contains("o[\"cpReportPermission\"]=true;", admin);
@@ -65,7 +58,7 @@ namespace Rallatro.Web.Tests
 		[Fact]
 		public void Card_ShowsThePoint_AndABadObjectIdReturnsToTheMainPage()
 		{
-			var browser = SignedIn("admin");
+			var browser = site.SignedIn("admin");
 			var card = browser.Get("/Main/MeasurePointCard.aspx?ObjectId=4").Html;
 
 			foreach (var text in new[] { "Котельная № 9 — Электроэнергия", "г. Энск, ул. Заводская, 1", ">4<", "Электроэнергия", "Счетчик Меркурий 230", "2301001", "Меркурий 230 АRT", "EL-230" })

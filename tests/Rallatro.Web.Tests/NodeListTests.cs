@@ -16,17 +16,10 @@ namespace Rallatro.Web.Tests
 			this.site = site;
 		}
 
-		private Browser SignedIn(string login)
-		{
-			var browser = new Browser(site);
-			browser.SignIn(login, login);
-			return browser;
-		}
-
 		[Fact]
 		public void List_ShowsSystemsOfEachNode_AndExpandsToItsPoints()
 		{
-			var browser = SignedIn("admin");
+			var browser = site.SignedIn("admin");
 			var page = browser.Get(ListUrl);
 
 			Assert.Equal(new[] { "3", "1", "2", "4" }, page.Rows("nodeGrid").Select(r => r.Key));
@@ -47,8 +40,8 @@ namespace Rallatro.Web.Tests
 		[Fact]
 		public void NavigationRights_FollowTheAccount()
 		{
-			var admin = SignedIn("admin").Get(ListUrl).Html;
-			var user = SignedIn("operator").Get(ListUrl).Html;
+			var admin = site.SignedIn("admin").Get(ListUrl).Html;
+			var user = site.SignedIn("operator").Get(ListUrl).Html;
 
 			Assert.Contains("o[\"cpGraphPermission\"]=true;o[\"cpLastConsumptionPermission\"]=true;o[\"cpReportPermission\"]=true;", admin);
 			Assert.Contains("o[\"cpGraphPermission\"]=true;o[\"cpLastConsumptionPermission\"]=true;o[\"cpReportPermission\"]=false;", user);
@@ -57,7 +50,7 @@ namespace Rallatro.Web.Tests
 		[Fact]
 		public void Card_ShowsTheNodeAndItsPoints_AndABadObjectIdReturnsToTheMainPage()
 		{
-			var browser = SignedIn("admin");
+			var browser = site.SignedIn("admin");
 			var card = browser.Get("/Main/NodeCard.aspx?ObjectId=1");
 
 			foreach (var text in new[] { "Котельная № 9", "г. Энск, ул. Заводская, 1", ">101<", "Основная котельная", "МУП &#171;Теплосеть&#187;", "Петров Петр Петрович", "+7 (900) 111-22-33", "ООО &#171;Сервис-Учет&#187;", "Иванов Иван Иванович" })

@@ -47,6 +47,14 @@ namespace Rallatro.Web.Tests
 			File.Delete(DataFile);
 		}
 
+		/// <summary>Браузер, вошедший в систему под учетной записью с паролем, равным имени.</summary>
+		public Browser SignedIn(string login)
+		{
+			var browser = new Browser(this);
+			browser.SignIn(login, login);
+			return browser;
+		}
+
 		/// <summary>Перезапускает сайт на том же порту (например, после изменения Web.config).</summary>
 		public void Restart()
 		{
