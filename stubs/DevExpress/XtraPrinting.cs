@@ -346,7 +346,8 @@ namespace DevExpress.XtraPrinting
 	[Flags]
 	public enum BorderSide
 	{
-		None = 0
+		None = 0,
+		All = 15
 	}
 
 	/// <summary>Раздел документа.</summary>
