@@ -21,13 +21,6 @@ namespace Rallatro.Web.Tests
 			this.site = site;
 		}
 
-		private Browser SignedIn(string login)
-		{
-			var browser = new Browser(site);
-			browser.SignIn(login, login);
-			return browser;
-		}
-
 		/// <summary>Адрес отчета, как его открывает окно формирования отчетов: период — сутки назад от сегодняшнего дня.</summary>
 		private static string Url(int reportId, int entity, string ids, int dataType, int fromDays, int toDays)
 		{
@@ -50,9 +43,9 @@ namespace Rallatro.Web.Tests
 		[Fact]
 		public void ReportWindow_ListsTemplates_AndTwoNodesGiveOneReportWithContinuousPages()
 		{
-			var browser = SignedIn("reporter");
+			var browser = site.SignedIn("reporter");
 			Assert.Contains("SummaryReportList =  new Array({id:1,tt:'Сводный отчет по потреблению'});", browser.Get("/Main/NodeList.aspx").Html);
-			Assert.DoesNotContain("SummaryReportList", SignedIn("operator").Get("/Main/NodeList.aspx").Html);
+			Assert.DoesNotContain("SummaryReportList", site.SignedIn("operator").Get("/Main/NodeList.aspx").Html);
 			using (var client = new HttpClient(new HttpClientHandler { CookieContainer = browser.Cookies }))
 				Assert.Equal("{\"d\":[{\"id\":2,\"tt\":\"Ведомость учета параметров\"}]}", client.PostAsync("http://127.0.0.1:" + site.Port + ReportUrl + "/GetReportTemplateList",
 					new StringContent("{\"reportEntity\":1}", Encoding.UTF8, "application/json")).Result.Content.ReadAsStringAsync().Result);
@@ -77,7 +70,7 @@ namespace Rallatro.Web.Tests
 		[Fact]
 		public void EntityWithoutData_GivesTheInfoMessage_AndTheOthersTheReport()
 		{
-			var browser = SignedIn("admin");
+			var browser = site.SignedIn("admin");
 			var empty = browser.Get(Url(1, 0, "4", 4, 5, 1));
 			var mixed = browser.Get(Url(2, 1, "6,5", 4, 5, 1));
 
@@ -93,7 +86,7 @@ namespace Rallatro.Web.Tests
 		[Fact]
 		public void SystemState_ShowsEveryNodeAndPoint_OnlyForAdministratorsWithTheReportRight()
 		{
-			var browser = SignedIn("admin");
+			var browser = site.SignedIn("admin");
 			Assert.Contains("<li class=\"dxm-item\" data-name=\"SystemStateReport\"><a href=\"/Main/ConsumptionReport.aspx?ReportType=1\"", browser.Get("/Main/NodeList.aspx").Html);
 			var rows = Rows(browser.Get(ReportUrl + "?ReportType=1"));
 
@@ -101,12 +94,12 @@ namespace Rallatro.Web.Tests
 			Assert.Contains(rows, r => Regex.IsMatch(r, "^Котельная № 9\\|ХВС\\|Ошибка\\|\\d\\d\\.\\d\\d\\.\\d{4} \\d\\d:00$"));
 			Assert.Contains("Котельная № 10|Пар|Нет данных|Нет данных", rows);
 			Assert.Contains("Склад|Нет точек учета||", rows);
-			Assert.Equal("Точек учета: 7; Нет данных: 1, Норма: 4, Предупреждение: 1, Ошибка: 1", rows.Last());
+			Assert.Equal("Точек учета: 8; Нет данных: 1, Норма: 5, Предупреждение: 1, Ошибка: 1", rows.Last());
 
-			var reporter = SignedIn("reporter");
+			var reporter = site.SignedIn("reporter");
 			Assert.Contains("<li class=\"dxm-item dxm-disabled\" data-name=\"SystemStateReport\">", reporter.Get("/Main/NodeList.aspx").Html);
 			Assert.Contains("Нет разрешения на формирование отчета о состоянии системы.", reporter.Get(ReportUrl + "?ReportType=1").Html);
-			Assert.Contains("Нет разрешения на формирование отчетов.", SignedIn("operator").Get(Url(1, 0, "1", 4, 5, 1)).Html);
+			Assert.Contains("Нет разрешения на формирование отчетов.", site.SignedIn("operator").Get(Url(1, 0, "1", 4, 5, 1)).Html);
 		}
 	}
 }
