@@ -29,7 +29,7 @@
 </asp:Content>
 <asp:Content ContentPlaceHolderID="RightColumnContent" runat="server">
     <dx:ASPxPanel ID="toolbox" runat="server" CssClass="toolbox">
-        Группа объектов: <dx:ASPxComboBox ID="nodeGroupList" runat="server" ClientInstanceName="nodeGroupList" TextField="Title" ValueField="Id" />
+        Группа объектов: <dx:ASPxComboBox ID="nodeGroupList" runat="server" AllowNull="true" ClientInstanceName="nodeGroupList" TextField="Title" ValueField="Id" />
     </dx:ASPxPanel>
     <dx:ASPxGridView ID="contingencyGrid" runat="server" ClientInstanceName="contingencyGrid" KeyFieldName="Id" AutoGenerateColumns="False" Width="100%"
         OnHtmlRowCreated="contingencyGrid_HtmlRowCreated" OnCustomCallback="contingencyGrid_CustomCallback"

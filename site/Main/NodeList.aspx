@@ -17,7 +17,7 @@
 </asp:Content>
 <asp:Content ContentPlaceHolderID="RightColumnContent" runat="server">
     <dx:ASPxPanel ID="toolbox" runat="server" CssClass="toolbox">
-        Группа объектов: <dx:ASPxComboBox ID="nodeGroupList" runat="server" ClientInstanceName="nodeGroupList" TextField="Title" ValueField="Id" />
+        Группа объектов: <dx:ASPxComboBox ID="nodeGroupList" runat="server" AllowNull="true" ClientInstanceName="nodeGroupList" TextField="Title" ValueField="Id" />
     </dx:ASPxPanel>
     <dx:ASPxGridView ID="nodeGrid" runat="server" ClientInstanceName="nodeGrid" KeyFieldName="Id" AutoGenerateColumns="False" Width="100%"
         OnHtmlRowCreated="nodeGrid_HtmlRowCreated" OnDetailRowGetButtonVisibility="nodeGrid_DetailRowGetButtonVisibility"

@@ -133,9 +133,16 @@ namespace DevExpress.Web
 				writer.AddAttribute(HtmlTextWriterAttribute.Disabled, "disabled");
 		}
 
+		/// <summary>Можно снять выбор: пустой вариант выводится и при выбранном элементе.</summary>
+		public bool AllowNull
+		{
+			get { return (bool?)ViewState["AllowNull"] ?? false; }
+			set { ViewState["AllowNull"] = value; }
+		}
+
 		protected override void RenderContents(HtmlTextWriter writer)
 		{
-			if (SelectedItem == null && ListSize == 0)
+			if ((SelectedItem == null || AllowNull) && ListSize == 0)
 				writer.Write("<option value=\"-1\"></option>");
 			for (int i = 0; i < Items.Count; i++)
 			{
