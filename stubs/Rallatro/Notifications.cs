@@ -42,7 +42,14 @@ namespace Rallatro.Core
 		internal static void Remove(NotificationEntry entry)
 		{
 			lock (entries)
+			{
 				entries.Remove(entry);
+				if (entries.Count == 0 && timer != null)
+				{
+					timer.Dispose();
+					timer = null;
+				}
+			}
 		}
 
 		/// <summary>Сравнивает состояние и последние данные точек учета с прежними и уведомляет об изменениях.</summary>
