@@ -56,13 +56,14 @@ namespace Rallatro.Web.Tests
 				[Panel + "dataType"] = Panel + type, [Panel + "startDateEdit"] = start, [Panel + "endDateEdit"] = end, [Panel + "applyButton"] = "Применить"
 			});
 			string from = Day(-2, "yyyy-MM-dd"), to = Day(-1, "yyyy-MM-dd");
+			var month = new DateTime(DateTime.Today.Year, DateTime.Today.Month, 1);
 
 			Assert.Contains(Texts(apply("currentRadioButton", from, to)), text => Regex.IsMatch(text, "^\\d\\d:\\d\\d$"));
 			Assert.Contains(Day(-2, "dd.MM 00") + "ч", Texts(apply("hourRadioButton", from, to)));
-			Assert.Contains(DateTime.Today.AddMonths(-2).ToString("MMM yy", new CultureInfo("ru-RU")), Texts(apply("monthRadioButton", Day(-70, "yyyy-MM-dd"), to)));
+			Assert.Contains(month.AddMonths(-2).ToString("MMM yy", new CultureInfo("ru-RU")), Texts(apply("monthRadioButton", month.AddMonths(-2).ToString("yyyy-MM-dd"), to)));
 
 			Assert.Contains("Дата окончания периода должна быть больше даты начала", apply("dayRadioButton", to, to).Message);
-			Assert.Contains("Конечный месяц должен быть больше начального месяца.", apply("monthRadioButton", Day(0, "yyyy-MM-01"), Day(0, "yyyy-MM-dd")).Message);
+			Assert.Contains("Конечный месяц должен быть больше начального месяца.", apply("monthRadioButton", month.ToString("yyyy-MM-dd"), month.AddDays(1).ToString("yyyy-MM-dd")).Message);
 		}
 
 		[Fact]
