@@ -431,9 +431,9 @@ namespace Rallatro.Core
 			{
 				var last = Totals.OrderBy(t => t.Date).LastOrDefault();
 				if (last != null && value1 < last.Value1)
-					throw new RallatroException(string.Format("Показание {0} меньше предыдущего показания {1}, введенного {2:dd.MM.yyyy HH:mm}.", value1, last.Value1, last.Date));
+					throw new RallatroException(string.Format("Показание {0} меньше предыдущего показания {1:0.###}, введенного {2:dd.MM.yyyy HH:mm}.", value1, last.Value1, last.Date));
 				if (last != null && value2 < last.Value2)
-					throw new RallatroException(string.Format("Показание тарифа 2 {0} меньше предыдущего показания {1}, введенного {2:dd.MM.yyyy HH:mm}.", value2, last.Value2, last.Date));
+					throw new RallatroException(string.Format("Показание тарифа 2 {0} меньше предыдущего показания {1:0.###}, введенного {2:dd.MM.yyyy HH:mm}.", value2, last.Value2, last.Date));
 				Totals.Add(new CounterTotals { Date = DateTime.Now, Value1 = value1, Value2 = value2 });
 			}
 		}

@@ -99,6 +99,18 @@ namespace Rallatro.Web.Tests
 		}
 
 		[Fact]
+		public void AReadingTypedWithAPoint_IsStoredAndShownAfterReload()
+		{
+			var browser = new Browser(site);
+			browser.SignIn("tenant", "tenant");
+			var page = browser.Get(Url);
+
+			browser.Post(Url, page, new Dictionary<string, string> { [page.Name("inputTotalsPopup")] = "1", [page.Name("value1TextBox_11")] = "65.4", [page.Name("inputButton")] = "Ввести" });
+
+			Assert.Equal(new[] { "ГВ-1001", "61,200", "65,400", "4,200" }, Totals(browser.Get(Url))[1].Skip(1));
+		}
+
+		[Fact]
 		public void AccountWithoutTenantAccess_GetsTheErrorPage_AndATenantOnlyOneIsSignedOut()
 		{
 			var tenant = new Browser(site);

@@ -2,6 +2,8 @@
 using System;
 using System.Collections.Specialized;
 using System.Globalization;
+using System.Linq;
+using System.Text.RegularExpressions;
 using System.Web;
 using System.Web.UI;
 using System.Web.UI.WebControls;
@@ -96,10 +98,14 @@ namespace DevExpress.Web
 			set { ViewState["Text"] = value; }
 		}
 
-		/// <summary>Введенное значение; null, если поле пусто.</summary>
+		/// <summary>Введенное значение, каким его пропускает маска; null, если поле пусто.</summary>
 		public object Value
 		{
-			get { return Text.Length == 0 ? null : Text; }
+			get
+			{
+				var text = MaskSettings.Apply(Text);
+				return text.Length == 0 ? null : text;
+			}
 		}
 
 		/// <summary>Поле пароля: значение не выводится в страницу и не хранится в ViewState.</summary>
@@ -154,7 +160,31 @@ namespace DevExpress.Web
 	/// <summary>Маска ввода.</summary>
 	public class MaskSettings
 	{
+		/// <summary>Числовая маска вида &lt;0..9999999g&gt;.&lt;0..999&gt;: наибольшие целая и дробная части.</summary>
+		private static readonly Regex Numeric = new Regex("^<0\\.\\.(9+)g?>\\.<0\\.\\.(9+)>$");
+
 		public string Mask { get; set; } = "";
+
+		/// <summary>
+		/// Текст, который пропускает маска: у числовой маски — цифры целой и дробной частей в пределах маски
+		/// и один десятичный разделитель ("." или ","), записанный разделителем текущей культуры.
+		/// </summary>
+		internal string Apply(string text)
+		{
+			var match = Numeric.Match(Mask);
+			if (!match.Success)
+				return text;
+			int separator = text.IndexOfAny(new[] { '.', ',' });
+			string integer = Digits(separator < 0 ? text : text.Substring(0, separator), match.Groups[1].Length);
+			string fraction = separator < 0 ? "" : Digits(text.Substring(separator + 1), match.Groups[2].Length);
+			return fraction.Length == 0 ? integer : integer + CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator + fraction;
+		}
+
+		private static string Digits(string text, int length)
+		{
+			var digits = new string(text.Where(char.IsDigit).ToArray());
+			return digits.Length > length ? digits.Substring(0, length) : digits;
+		}
 	}
 
 	/// <summary>Настройки проверки ввода.</summary>
