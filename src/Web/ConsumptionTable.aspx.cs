@@ -653,7 +653,7 @@ namespace Rallatro.Web
                             Caption = column.Caption,
                             FieldName = ((GridViewDataTextColumn)column).FieldName,
                             Width = column.Width,
-                            VisibleIndex = column.VisibleIndex,
+                            VisibleIndex = detailGrid.Columns.Count,
                             Visible = column.Visible
                         };
                         detailGrid.Columns.Add(textEditColumn);

@@ -115,6 +115,19 @@ namespace Rallatro.Web.Tests
 			Assert.Equal(24, hours.Count);
 		}
 
+		[Fact]
+		public void NestedHourRows_PutEachValueUnderItsHeaderColumn()
+		{
+			var browser = site.SignedIn("admin");
+			var page = browser.Get(Url + "4");
+			var leaves = Regex.Matches(page.Html, "consumptionGrid&quot;,&quot;\\|SORT\\|(\\d+)&quot;\\)\">([^<]*)</a>").Cast<Match>().ToDictionary(m => m.Groups[2].Value, m => int.Parse(m.Groups[1].Value));
+
+			var hour = Expand(browser, Url + "4", page, DateTime.Today.AddDays(-1)).Rows("hourDataGrid")[12].Value;
+
+			Func<string, double> value = caption => double.Parse(hour[leaves[caption]], new System.Globalization.CultureInfo("ru-RU"));
+			Assert.Equal(Enumerable.Range(1, 4).Sum(t => value("A+ (Т" + t + "), кВт·ч")), value("∑A+, кВт·ч"), 2);
+		}
+
 		/// <summary>Раскрытие строки с ключом key (в любой вложенной таблице).</summary>
 		private static Page Expand(Browser browser, string url, Page page, DateTime key)
 		{

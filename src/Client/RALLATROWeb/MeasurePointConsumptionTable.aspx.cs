@@ -1169,7 +1169,7 @@ namespace Rallatro.Web
 						                             		FieldName = ((GridViewDataTextColumn) column).FieldName,
 						                             		Name = column.Name,
 						                             		Width = column.Width,
-						                             		VisibleIndex = column.VisibleIndex,
+						                             		VisibleIndex = detailGrid.Columns.Count,
 						                             		Visible = column.Visible,
 						                             		UnboundType = ((GridViewDataTextColumn) column).UnboundType
 						                             	};
