@@ -13,12 +13,14 @@ namespace Rallatro.Data
 {
 	internal class PointArchive
 	{
-		/// <summary>Сколько суток хранится архив текущих данных.</summary>
+		/// <summary>Сколько суток хранится архив текущих данных (кроме профиля мощности счетчика электроэнергии).</summary>
 		private const int CurrentDays = 3;
 
 		private static readonly string[] Derived = { "T_delta", "M_delta", "V_delta", "Q_delta", "P_delta" };
 
 		internal DateTime From;
+		/// <summary>Получасовой профиль мощности счетчика электроэнергии: архив текущих данных начинается с начала архива.</summary>
+		internal bool PowerProfile;
 		/// <summary>Параметры: среднее часовое значение и относительный суточный размах.</summary>
 		internal Dictionary<string, Tuple<double, double>> Parameters = new Dictionary<string, Tuple<double, double>>();
 		/// <summary>Показания накапливаемых величин на начало архива.</summary>
@@ -74,7 +76,7 @@ namespace Rallatro.Data
 			switch (dataType)
 			{
 				case DeviceDataType.Current:
-					for (DateTime t = Max(start, last.AddDays(-CurrentDays)); t <= end && t < now; t = t.AddMinutes(30))
+					for (DateTime t = Max(start, PowerProfile ? From : last.AddDays(-CurrentDays)); t <= end && t < now; t = t.AddMinutes(30))
 					{
 						var record = Period(pointId, t.AddMinutes(-t.Minute), t.AddMinutes(-t.Minute).AddHours(1), absent, calculated);
 						if (record == null)
@@ -93,6 +95,8 @@ namespace Rallatro.Data
 					for (DateTime t = Max(start.Date, From.Date); t <= end; t = t.AddDays(1))
 						if (t.AddDays(1).AddHours(reportingHour) <= last)
 							Add(result, Period(pointId, t.AddHours(reportingHour), t.AddDays(1).AddHours(reportingHour), true, true), t);
+						else if (absent && t.AddHours(reportingHour) < now)
+							result.Add(new ArchiveRecord { DateTime = t });
 					break;
 				case DeviceDataType.Month:
 					var first = new DateTime(From.Year, From.Month, 1);
@@ -101,6 +105,8 @@ namespace Rallatro.Data
 						DateTime from = t.AddDays(Math.Max(reportingDay, 1) - 1).AddHours(reportingHour);
 						if (from.AddMonths(1) <= last && from >= From)
 							Add(result, Period(pointId, from, from.AddMonths(1), true, true), t);
+						else if (absent && from < now)
+							result.Add(new ArchiveRecord { DateTime = t });
 					}
 					break;
 			}

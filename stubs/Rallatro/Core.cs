@@ -534,7 +534,7 @@ namespace Rallatro.Core
 		public MeasurePoint[] GetListByNodeGroup(int nodeGroupId, MeasurePointType type, MeasurePointInfoFlags flags)
 		{
 			var nodes = server.Nodes.GetList(nodeGroupId, NodeInfoFlags.None);
-			return GetList(type, flags).Where(mp => nodes.Contains(mp.Node)).ToArray();
+			return GetList(type, flags).Where(mp => nodes.Contains(mp.Node ?? (mp as CommunalMeasurePoint)?.Room?.House)).ToArray();
 		}
 
 		public MeasurePoint[] GetListByNode(int nodeId, MeasurePointInfoFlags flags)

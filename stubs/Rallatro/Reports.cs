@@ -117,9 +117,11 @@ namespace Rallatro.Reports
 					9, true, BorderSide.All, "Объект учета", "Точка учета", "Состояние", "Последние данные");
 				foreach (var node in server.Nodes.GetList().OrderBy(n => n.Title, Comparer<string>.Create(SortUtils.NaturalCompareStrings)))
 				{
-					if (node.Systems.GetAllMeasurePoints().Length == 0)
+					// точки учета объекта и квартир дома
+					var nodePoints = points.Where(p => (p.Node ?? (p as Communal.CommunalMeasurePoint)?.Room?.House) == node).ToArray();
+					if (nodePoints.Length == 0)
 						y = Row(graph, y, 9, false, BorderSide.All, node.Title, "Нет точек учета", "", "");
-					foreach (var point in node.Systems.GetAllMeasurePoints())
+					foreach (var point in nodePoints)
 					{
 						var last = point.Data.GetLastConsumption();
 						y = Row(graph, y, 9, false, BorderSide.All, node.Title, point.Title, point.State.GetDescription(), last == null ? "Нет данных" : last.DateTime.ToString("dd.MM.yyyy HH:mm"));

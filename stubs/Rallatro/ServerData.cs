@@ -277,7 +277,8 @@ namespace Rallatro.Core
 		/// недостоверные значения (Bad) и пропущенные часы (Missing).</summary>
 		private Data.PointArchive LoadArchive(XElement e)
 		{
-			var archive = new Data.PointArchive { From = archiveFrom, Ratio = (double?)e.Attribute("ratio") ?? 1 };
+			var archive = new Data.PointArchive { From = archiveFrom, Ratio = (double?)e.Attribute("ratio") ?? 1,
+				PowerProfile = ParseEnum<SystemType>((string)e.Attribute("systemType")) == SystemType.Electricity };
 			foreach (var value in Split((string)e.Attribute("values")).Select(v => v.Split('=', '~')))
 				archive.Parameters[value[0]] = Tuple.Create(double.Parse(value[1], CultureInfo.InvariantCulture), value.Length > 2 ? double.Parse(value[2], CultureInfo.InvariantCulture) : 0);
 			foreach (var value in Split((string)e.Attribute("totals")).Select(v => v.Split('=')))

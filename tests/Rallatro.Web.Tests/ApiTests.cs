@@ -114,5 +114,16 @@ namespace Rallatro.Web.Tests
 			Assert.Equal("Экспорт данных в формат Xml80020 возможен только для системы электроснабжения.",
 				Json("ExportMeasurePointDataToXml80020", new { measurePointId = 1, startDate = start, endDate = end })["ErrorMessage"]);
 		}
+
+		[Fact]
+		public void Xml80020_OfADayOfLastMonth_HoldsItsHalfHours()
+		{
+			Json("Login", new { userName = "admin", password = "admin" });
+			var day = DateTime.Today.AddMonths(-1).ToString("yyyy-MM-dd");
+
+			var xml = XDocument.Parse((string)Json("ExportMeasurePointDataToXml80020", new { measurePointId = 4, startDate = day, endDate = day + "T23:59:59" })["Xml"]);
+
+			Assert.Equal(48, xml.Descendants("measuringchannel").First().Elements("period").Count());
+		}
 	}
 }

@@ -62,8 +62,8 @@ namespace Rallatro.Web.Tests
 			var page = browser.Get(Url + "1");
 			var yesterday = DateTime.Today.AddDays(-1);
 
-			Assert.Equal(new[] { -3, -2, -1 }.Select(d => Key(DateTime.Today.AddDays(d))), page.Rows("consumptionGrid").Select(r => r.Key));
-			Assert.Equal(yesterday.ToString("dd.MM.yyyy"), page.Rows("consumptionGrid").Last().Value[1]);
+			Assert.Equal(new[] { -3, -2, -1, 0 }.Select(d => Key(DateTime.Today.AddDays(d))), page.Rows("consumptionGrid").Select(r => r.Key));
+			Assert.Equal(yesterday.ToString("dd.MM.yyyy"), page.Rows("consumptionGrid")[2].Value[1]);
 			foreach (var caption in new[] { "Котельная № 9 — Отопление", "T1, °C", "ΔP, мбар", "Работа, мин", "Нештатные ситуации</a>", "События устройства", "Описание" })
 				Assert.Contains(caption, page.Html);
 			var badDay = Cells(page, "consumptionGrid", yesterday);
@@ -91,7 +91,7 @@ namespace Rallatro.Web.Tests
 
 			Assert.Equal(Enumerable.Repeat("-", 18), unticked.Rows("consumptionGrid")[4].Value.Skip(2).Take(18));
 			Assert.Equal("Выход параметра за границы", unticked.Rows("consumptionGrid")[1].Value[20]);
-			Assert.Equal("-", hidden.Rows("consumptionGrid").Last().Value[2]);
+			Assert.Equal("-", hidden.Rows("consumptionGrid")[2].Value[2]);
 			Assert.DoesNotContain("IndianRed", hidden.Html);
 			Assert.DoesNotContain("Нештатные ситуации</a>", user);
 			Assert.DoesNotContain("События устройства", user);
@@ -104,15 +104,30 @@ namespace Rallatro.Web.Tests
 			var page = browser.Get(Url + "7");
 
 			var months = Apply(browser, Url + "7", page, "monthCheckBox=" + page.Name("monthCheckBox"), "currentCheckBox=" + page.Name("currentCheckBox"), "startDateEdit=" + DateTime.Today.AddMonths(-2).ToString("yyyy-MM-dd"));
-			var month = DateTime.Parse(months.Rows("consumptionGrid").Last().Key);
+			var completed = months.Rows("consumptionGrid")[months.Rows("consumptionGrid").Count - 2];
+			var month = DateTime.Parse(completed.Key);
 			var days = Expand(browser, Url + "7", months, month).Rows("dayDataGrid").Select(r => r.Key).ToList();
 			var day = month.AddMonths(1).AddDays(23);
 			var hours = Expand(browser, Url + "7", Expand(browser, Url + "7", months, month), day).Rows("hourDataGrid").Select(r => r.Key).ToList();
 
-			Assert.Equal(month.ToString("MMMM yyyy", new System.Globalization.CultureInfo("ru-RU")) + " г.", months.Rows("consumptionGrid").Last().Value[1]);
+			Assert.Equal(month.ToString("MMMM yyyy", new System.Globalization.CultureInfo("ru-RU")) + " г.", completed.Value[1]);
 			Assert.Equal(new[] { Key(month.AddDays(24)), Key(day) }, new[] { days.First(), days.Last() });
 			Assert.Equal(new[] { Key(day.AddHours(1)), Key(day.AddDays(1)) }, new[] { hours.First(), hours.Last() });
 			Assert.Equal(24, hours.Count);
+		}
+
+		[Fact]
+		public void MonthOfTheLastTwoDays_ShowsTheMonthRow_AndItsDaysUpToToday()
+		{
+			var browser = site.SignedIn("admin");
+			var page = browser.Get(Url + "1");
+			var first = new DateTime(DateTime.Today.Year, DateTime.Today.Month, 1);
+
+			var months = Apply(browser, Url + "1", page, "monthCheckBox=" + page.Name("monthCheckBox"), "startDateEdit=" + Date(-1));
+			var days = Expand(browser, Url + "1", months, first).Rows("dayDataGrid").Select(r => r.Key);
+
+			Assert.Equal(Key(first), months.Rows("consumptionGrid").Last().Key);
+			Assert.Equal(Enumerable.Range(0, DateTime.Today.Day).Select(d => Key(first.AddDays(d))), days);
 		}
 
 		[Fact]
@@ -170,7 +185,7 @@ namespace Rallatro.Web.Tests
 				Assert.Equal(format[1], BitConverter.ToString(file.Value, 0, 4).Replace("-", ""));
 			}
 			var rtf = Encoding.ASCII.GetString(Export(browser, page, "rtf").Value);
-			Assert.Equal(3, page.Rows("consumptionGrid").Count(row => rtf.Contains(row.Value[1])));
+			Assert.Equal(4, page.Rows("consumptionGrid").Count(row => rtf.Contains(row.Value[1])));
 		}
 
 		/// <summary>Выгрузка пунктом format меню экспорта: заголовок Content-Disposition и файл.</summary>
