@@ -322,6 +322,8 @@ namespace Rallatro.Core
 		public int ReportingDay { get; set; }
 		public MeasurePointData Data { get; private set; }
 		internal Node Node { get; set; }
+		/// <summary>Объект учета точки; у квартирной точки учета — дом ее квартиры.</summary>
+		internal Node Owner { get { return Node ?? (this as CommunalMeasurePoint)?.Room?.House; } }
 		internal List<IncidentLogRecord> IncidentLog = new List<IncidentLogRecord>();
 		internal PointArchive Archive;
 
@@ -534,7 +536,7 @@ namespace Rallatro.Core
 		public MeasurePoint[] GetListByNodeGroup(int nodeGroupId, MeasurePointType type, MeasurePointInfoFlags flags)
 		{
 			var nodes = server.Nodes.GetList(nodeGroupId, NodeInfoFlags.None);
-			return GetList(type, flags).Where(mp => nodes.Contains(mp.Node ?? (mp as CommunalMeasurePoint)?.Room?.House)).ToArray();
+			return GetList(type, flags).Where(mp => nodes.Contains(mp.Owner)).ToArray();
 		}
 
 		public MeasurePoint[] GetListByNode(int nodeId, MeasurePointInfoFlags flags)

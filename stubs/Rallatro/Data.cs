@@ -477,7 +477,7 @@ namespace Rallatro.Data
 			var intervals = Energy(start, end, kind, averaging);
 			if (intervals.Count == 0)
 				return null;
-			Node node = measurePoint.Node ?? (measurePoint as Communal.CommunalMeasurePoint)?.Room?.House;
+			Node node = measurePoint.Owner;
 			var customer = node?.Customer ?? new Customer();
 			Func<DateTime, string> time = t => t.ToString("HHmm", System.Globalization.CultureInfo.InvariantCulture);
 			var channels = new[] { "01:Ap:Активная энергия, прием", "02:An:Активная энергия, отдача", "03:Rp:Реактивная энергия, прием", "04:Rn:Реактивная энергия, отдача" }

@@ -118,7 +118,7 @@ namespace Rallatro.Reports
 				foreach (var node in server.Nodes.GetList().OrderBy(n => n.Title, Comparer<string>.Create(SortUtils.NaturalCompareStrings)))
 				{
 					// точки учета объекта и квартир дома
-					var nodePoints = points.Where(p => (p.Node ?? (p as Communal.CommunalMeasurePoint)?.Room?.House) == node).ToArray();
+					var nodePoints = points.Where(p => p.Owner == node).ToArray();
 					if (nodePoints.Length == 0)
 						y = Row(graph, y, 9, false, BorderSide.All, node.Title, "Нет точек учета", "", "");
 					foreach (var point in nodePoints)

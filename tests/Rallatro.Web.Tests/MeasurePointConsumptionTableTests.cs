@@ -104,7 +104,8 @@ namespace Rallatro.Web.Tests
 			var page = browser.Get(Url + "7");
 
 			var months = Apply(browser, Url + "7", page, "monthCheckBox=" + page.Name("monthCheckBox"), "currentCheckBox=" + page.Name("currentCheckBox"), "startDateEdit=" + DateTime.Today.AddMonths(-2).ToString("yyyy-MM-dd"));
-			var completed = months.Rows("consumptionGrid")[months.Rows("consumptionGrid").Count - 2];
+			var rows = months.Rows("consumptionGrid");
+			var completed = rows[rows.Count - 2];
 			var month = DateTime.Parse(completed.Key);
 			var days = Expand(browser, Url + "7", months, month).Rows("dayDataGrid").Select(r => r.Key).ToList();
 			var day = month.AddMonths(1).AddDays(23);
