@@ -80,7 +80,7 @@ namespace Rallatro.Web.Tests
 
 				Assert.Equal("{\"d\":[{\"id\":3,\"st\":2}]}", Poll("GetChangedMeasurePointStateList", key));
 				var lastData = Poll("GetChangedMeasurePointLastDataList", key);
-				Assert.InRange(double.Parse(Regex.Match(lastData, "\\{\"id\":1,\"T_in\":([\\d.]+)").Groups[1].Value, CultureInfo.InvariantCulture), 190, 210);
+				Assert.InRange(double.Parse(Regex.Match(lastData, "\\{\"id\":1,\"T_in\":([\\d.]+)", RegexOptions.RightToLeft).Groups[1].Value, CultureInfo.InvariantCulture), 190, 210);
 				Assert.Equal("{\"d\":null}", Call("GetChangedMeasurePointStateList", key));
 				Assert.Equal("{\"d\":null}", Call("GetChangedMeasurePointStateList", "other"));
 			}
