@@ -267,7 +267,7 @@ namespace Rallatro.Core
 					Description = v.Value
 				}));
 			if (e.Attribute("values") != null)
-				point.Archive = LoadArchive(e);
+				point.Archive = LoadArchive(e, point.SystemType);
 			point.Counter = Read(e.Element("Counter"), LoadEquipment);
 			MeasurePoints.Add(point);
 			return point;
@@ -275,10 +275,10 @@ namespace Rallatro.Core
 
 		/// <summary>Архив точки учета: параметры "имя=среднее~размах", показания на начало архива "имя=значение",
 		/// недостоверные значения (Bad) и пропущенные часы (Missing).</summary>
-		private Data.PointArchive LoadArchive(XElement e)
+		private Data.PointArchive LoadArchive(XElement e, SystemType systemType)
 		{
 			var archive = new Data.PointArchive { From = archiveFrom, Ratio = (double?)e.Attribute("ratio") ?? 1,
-				PowerProfile = ParseEnum<SystemType>((string)e.Attribute("systemType")) == SystemType.Electricity };
+				PowerProfile = systemType == SystemType.Electricity };
 			foreach (var value in Split((string)e.Attribute("values")).Select(v => v.Split('=', '~')))
 				archive.Parameters[value[0]] = Tuple.Create(double.Parse(value[1], CultureInfo.InvariantCulture), value.Length > 2 ? double.Parse(value[2], CultureInfo.InvariantCulture) : 0);
 			foreach (var value in Split((string)e.Attribute("totals")).Select(v => v.Split('=')))
