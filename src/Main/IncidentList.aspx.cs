@@ -257,7 +257,8 @@ namespace Rallatro.Web
                 foreach (FilterValue value in e.Values)
                 {
                     v = value;
-                    v.DisplayText = EnumUtils.GetDescription((IncidentImportance)Enum.Parse(typeof(IncidentImportance), v.Value));
+                    if (v.IsFilterByValue)
+                        v.DisplayText = EnumUtils.GetDescription((IncidentImportance)Enum.Parse(typeof(IncidentImportance), v.Value));
                 }
             }
 

@@ -19,8 +19,8 @@ namespace Rallatro.Web
 		protected void Page_Load(object sender, EventArgs e)
 		{
 			string name = Request.QueryString["image"] ?? "";
-			string path = Server.MapPath("~/Images/" + name + ".png");
-			if (!Regex.IsMatch(name, @"^\w+$") || !File.Exists(path))
+			string path = Regex.IsMatch(name, @"^\w+$") ? Server.MapPath("~/Images/" + name + ".png") : null;
+			if (path == null || !File.Exists(path))
 			{
 				Response.StatusCode = 404;
 				Response.End();

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Runtime.CompilerServices;
 using System.Web;
 using System.Web.Caching;
 using Rallatro.Interop;
@@ -36,6 +37,7 @@ namespace Rallatro.Web
             Parameter = mapObject.Parameter;
             Locked = mapObject.Locked;
             ZOrder = mapObject.ZOrder;
+            NodeSignalingId = mapObject.NodeSignalingId;
             Appearances = mapObject.Appearances;
             foreach (MapObjectAppearance a in Appearances)
                 if (a.Type == MapObjectAppearanceType.Default)
@@ -106,6 +108,7 @@ namespace Rallatro.Web
             }
         }
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         internal static void AddMeasurePointStateInCache(RallatroServer rallatroServer, 
             NotificationEntry measurePointStateNotification,
             NotificationEntry lastConsumptionNotification,
@@ -135,6 +138,7 @@ namespace Rallatro.Web
             }
         }
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         internal static void AddMeasurePointLastDataInCache(RallatroServer rallatroServer,
             NotificationEntry measurePointStateNotification,
             NotificationEntry lastConsumptionNotification,
@@ -164,6 +168,7 @@ namespace Rallatro.Web
             }
         }
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         internal static AjaxMeasurePointState[] ExtractMeasurePointState(string cacheKey)
         {
             CachedObject co = (CachedObject)HttpContext.Current.Cache[cacheKey];
@@ -176,6 +181,7 @@ namespace Rallatro.Web
             return result;
         }
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         internal static AjaxMeasurePointLastData[] ExtractMeasurePointLastData(string cacheKey)
         {
             CachedObject co = (CachedObject)HttpContext.Current.Cache[cacheKey];

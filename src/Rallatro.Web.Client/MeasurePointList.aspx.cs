@@ -302,7 +302,8 @@ namespace Rallatro.Web
 			{
 				foreach (FilterValue value in e.Values)
 				{
-					value.DisplayText = ((SystemType)Enum.Parse(typeof(SystemType), value.Value)).GetDescription();
+					if (!value.IsEmpty)
+						value.DisplayText = ((SystemType)Enum.Parse(typeof(SystemType), value.Value)).GetDescription();
 				}
 			}
 
@@ -310,7 +311,8 @@ namespace Rallatro.Web
 			{
 				foreach (FilterValue value in e.Values)
 				{
-					value.DisplayText = ((MeasurePointState)Enum.Parse(typeof(MeasurePointState), value.Value)).GetDescription();
+					if (!value.IsEmpty)
+						value.DisplayText = ((MeasurePointState)Enum.Parse(typeof(MeasurePointState), value.Value)).GetDescription();
 				}
 			}
 

@@ -220,7 +220,7 @@ namespace Rallatro.Web
 
             var dataType = GetDataTypeForConsumptionGrid();
             var detailLevel = GetTableDetailLevel(dataType);
-            consumptionGrid.Columns["DataDate"].Width = new Unit(110 + 23 * (detailLevel - 1));
+            consumptionGrid.Columns["DataDate"].Width = new Unit(detailLevel == 0 ? 109 : 110 + 23 * (detailLevel - 1));
             consumptionGrid.DetailRows.CollapseAllRows();
         }
 

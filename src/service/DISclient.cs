@@ -417,6 +417,8 @@ namespace Rallatro.Web {
 			printingSystem = new DevExpress.XtraPrinting.PrintingSystem();
 			string title = "Профиль мощности " + measurePoint.FullTitle;
 			DevExpress.XtraPrintingLinks.CompositeLink CompositeLink = CreateCompositeLink(title);
+			using (printingSystem)
+			using (CompositeLink)
 			using (MemoryStream ms = new MemoryStream())
 			{
 				// Задаем имя файла
@@ -468,7 +470,6 @@ namespace Rallatro.Web {
 				Response.BinaryWrite(ms.ToArray());
 				Response.End();
 			}
-			printingSystem.Dispose();
 		}
 
 		/// <summary>

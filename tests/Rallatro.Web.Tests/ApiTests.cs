@@ -85,6 +85,9 @@ namespace Rallatro.Web.Tests
 			Assert.Equal(4, List(((Dictionary<string, object>)nodes[0]["Systems"])["MeasurePoints"]).Count);
 			Assert.Equal("МУП «Теплосеть»", ((Dictionary<string, object>)nodes[0]["Customer"])["Title"]);
 			Assert.Null(nodes[1]["Serviceman"]);
+			var node = (Dictionary<string, object>)Json("GetNodeByIdExtended", new { nodeId = 1, flags = "SystemInfo, CustomerInfo" })["Node"];
+			Assert.Equal(4, List(((Dictionary<string, object>)node["Systems"])["MeasurePoints"]).Count);
+			Assert.Equal("МУП «Теплосеть»", ((Dictionary<string, object>)node["Customer"])["Title"]);
 			var room = Soap("GetRoomByIdExtended", "roomId", 1, "roomFlags", "Counters");
 			Assert.Equal("Кв. 1", Value(room, "Title"));
 			Assert.Equal(new[] { "ХВ-1001", "ГВ-1001", "ЭЛ-1001" }, room.Descendants(XName.Get("Counters", Ns)).Elements().Select(c => c.Element(XName.Get("SerialNumber", Ns)).Value));

@@ -59,7 +59,9 @@ namespace Rallatro.Web.Tests
 			var month = new DateTime(DateTime.Today.Year, DateTime.Today.Month, 1);
 
 			Assert.Contains(Texts(apply("currentRadioButton", from, to)), text => Regex.IsMatch(text, "^\\d\\d:\\d\\d$"));
-			Assert.Contains(Day(-2, "dd.MM 00") + "ч", Texts(apply("hourRadioButton", from, to)));
+			var hours = Texts(apply("hourRadioButton", from, to));
+			Assert.Contains(Day(-2, "dd.MM 00") + "ч", hours);
+			Assert.Contains(Day(-1, "dd.MM 12") + "ч", hours);
 			Assert.Contains(month.AddMonths(-2).ToString("MMM yy", new CultureInfo("ru-RU")), Texts(apply("monthRadioButton", month.AddMonths(-2).ToString("yyyy-MM-dd"), to)));
 
 			Assert.Contains("Дата окончания периода должна быть больше даты начала", apply("dayRadioButton", to, to).Message);

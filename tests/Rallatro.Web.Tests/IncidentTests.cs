@@ -41,6 +41,7 @@ namespace Rallatro.Web.Tests
 			Assert.Equal(new[] { "1", "4" }, rows.Select(r => r.Key));
 			Assert.Equal(new[] { "Котельная № 9 — ХВС", "Нет данных от счетчика холодной воды", Day(-1), Day(-1) }, rows[0].Value.Skip(2));
 			Assert.Matches("data-key=\"1\"[^>]*>\\s*<td[^>]*><img [^>]*src=\"/Images/importance_error.png\"[^>]*></td><td[^>]*>&nbsp;</td>", page.Html);
+			Assert.Matches(">\\s*\\(Все\\)\\s*</option><option value=\"Warning\">\\s*Предупреждение\\s*</option><option value=\"Error\">\\s*Ошибка\\s*<", page.Html);
 
 			var month = Apply(browser, page, "month", new Dictionary<string, string> { [page.Name("nodeGroupList")] = "0" });
 			Assert.Equal(new[] { "1", "2", "3" }, month.Rows("contingencyGrid").Select(r => r.Key));

@@ -83,6 +83,7 @@ namespace Rallatro.Web.Tests
 
 			Assert.Contains("00:00", LabelsX(current));
 			Assert.Contains(today.AddDays(-1).ToString("dd.MM") + " 12ч", LabelsX(hours));
+			Assert.Contains(today.ToString("dd.MM") + " 12ч", LabelsX(hours));
 			Assert.Contains(today.AddMonths(-1).ToString("MMM yy", new System.Globalization.CultureInfo("ru-RU")), LabelsX(months));
 			Assert.True(Points(hours, "A+ (Т1)") > 48 && Points(current, "A+ (Т1)") > Points(hours, "A+ (Т1)"));
 			Assert.StartsWith("Период задан неверно. Проверьте правильность задания периода.", wrong.Message);

@@ -553,7 +553,7 @@ namespace Rallatro.Web
 
 				int detailLevel = GetTableDetailLevel(consumptionDataType);
 
-				consumptionGrid.Columns["DateTime"].Width = (110 + 23 * (detailLevel - 1));
+				consumptionGrid.Columns["DateTime"].Width = detailLevel == 0 ? 109 : (110 + 23 * (detailLevel - 1));
 			}
 		}
 
@@ -812,6 +812,7 @@ namespace Rallatro.Web
 						break;
 
 					case MeasuredParameter.V:
+					case MeasuredParameter.V_std:
 						bandColumn = volumeBandColumn;
 						break;
 
@@ -920,8 +921,9 @@ namespace Rallatro.Web
 				case "V_in":
 				case "V_out":
 				case "V_delta":
-				case "V_std":
 					return MeasuredParameter.V;
+				case "V_std":
+					return MeasuredParameter.V_std;
 				case "WorkTime":
 					return MeasuredParameter.WorkTime;
 				case "P":

@@ -988,16 +988,19 @@ namespace Rallatro.Web
             foreach (Series series in this.consumptionChart.Series)
             {
                 AxisXBase axisX = ((LineSeriesView)series.View).AxisX;
+                DateTime axisEndDate = this.endDate;
 
                 switch (this.consumptionDataType)
                 {
                     case DeviceDataType.ConsumptionCurrent:
                         axisX.DateTimeMeasureUnit = DateTimeMeasurementUnit.Second;
                         axisX.DateTimeGridAlignment = DateTimeMeasurementUnit.Second;
+                        axisEndDate = new DateTime(this.endDate.Year, this.endDate.Month, this.endDate.Day, 23, 59, 59);
                         break;
                     case DeviceDataType.ConsumptionInHours:
                         axisX.DateTimeMeasureUnit = DateTimeMeasurementUnit.Hour;
                         axisX.DateTimeGridAlignment = DateTimeMeasurementUnit.Hour;
+                        axisEndDate = new DateTime(this.endDate.Year, this.endDate.Month, this.endDate.Day, 23, 59, 59);
                         break;
                     case DeviceDataType.ConsumptionInDays:
                         axisX.DateTimeMeasureUnit = DateTimeMeasurementUnit.Day;
@@ -1012,7 +1015,7 @@ namespace Rallatro.Web
                 }
 
                 axisX.Range.Auto = false;
-                axisX.Range.SetMinMaxValues(this.startDate, this.endDate);
+                axisX.Range.SetMinMaxValues(this.startDate, axisEndDate);
             }
         }
         #endregion // Методы

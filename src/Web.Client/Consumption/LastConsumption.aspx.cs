@@ -115,6 +115,9 @@ namespace Rallatro.Web
                     objectName.Text = measurepoint.FullTitle;
                     measurePoints = new MeasurePoint[] { measurepoint };
                     break;
+                default:
+                    Redirect.ToMainPage();
+                    return;
             }
             if (measurePoints.Length > 0)
             {
@@ -779,6 +782,8 @@ namespace Rallatro.Web
             printingSystem = new DevExpress.XtraPrinting.PrintingSystem();
             string fileName = string.Format("Последние данные потребления по \"{0}\".", title);
             DevExpress.XtraPrintingLinks.CompositeLink compositeLink = CreateCompositeLink(fileName);
+            using (printingSystem)
+            using (compositeLink)
             using (MemoryStream ms = new MemoryStream())
             {
                 fileName = Rallatro.Utils.FileUtils.RemoveInvalidFileNameCharacters(fileName).TrimEnd('.');
@@ -836,7 +841,6 @@ namespace Rallatro.Web
                 Response.BinaryWrite(ms.ToArray());
                 Response.End();
             }
-            printingSystem.Dispose();
         }
 
         /// <summary>

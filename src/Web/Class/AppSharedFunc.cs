@@ -171,8 +171,8 @@ namespace Rallatro.Web
 							cca = (System.Runtime.InteropServices.ComCompatibleVersionAttribute)attribute;
 							strAttributeValue = cca.MajorVersion.ToString() + "." +
 								cca.MinorVersion.ToString() + "." +
-								cca.RevisionNumber.ToString() + "." +
-								cca.BuildNumber.ToString();
+								cca.BuildNumber.ToString() + "." +
+								cca.RevisionNumber.ToString();
 							break;
 						case "System.Runtime.InteropServices.ComVisibleAttribute":
 							strAttributeValue = ((System.Runtime.InteropServices.ComVisibleAttribute)attribute).
@@ -319,8 +319,9 @@ namespace Rallatro.Web
 
                 System.Management.ObjectQuery q = new System.Management.ObjectQuery("SELECT * FROM Win32_Process");
                 using (System.Management.ManagementObjectSearcher searcher = new System.Management.ManagementObjectSearcher(q))
+                using (System.Management.ManagementObjectCollection processes = searcher.Get())
                 {
-                    foreach (System.Management.ManagementObject process in searcher.Get())
+                    foreach (System.Management.ManagementObject process in processes)
                     {
                         uint processId = (uint)process["ProcessId"];
                         if (processId == 0) 

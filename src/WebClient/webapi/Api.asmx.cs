@@ -243,7 +243,22 @@ namespace Rallatro.Web.Api
 
             if (node == null)
               return new ResponseGetNode() { Node = null };
-            return new ResponseGetNode() { Node = ObjectConverter.ConvertToApiNode(node) };
+            var apiNode = ObjectConverter.ConvertToApiNode(node);
+            if (flags.HasFlag(NodeInfoFlags.SystemInfo))
+            {
+              var measurePointsInNode = node.Systems.GetAllMeasurePoints();
+              MeasurePoint[] measurePoints = new MeasurePoint[measurePointsInNode.Length];
+              for (int i = 0; i < measurePointsInNode.Length; i++)
+                measurePoints[i] = ObjectConverter.ConvertToApiMeasurePoint(measurePointsInNode[i]);
+              apiNode.Systems = new NodeSytemsInformation(measurePoints);
+            }
+            if (flags.HasFlag(NodeInfoFlags.CustomerInfo) && node.Customer != null)
+              apiNode.Customer = ObjectConverter.ConvertToApiCustomer(node.Customer);
+            if (flags.HasFlag(NodeInfoFlags.ServicemanInfo) && node.Serviceman != null)
+              apiNode.Serviceman = ObjectConverter.ConvertToApiServiceman(node.Serviceman);
+            if (flags.HasFlag(NodeInfoFlags.ServiceCompanyInfo) && node.ServiceCompany != null)
+              apiNode.ServiceCompany = ObjectConverter.ConvertToApiServiceCompany(node.ServiceCompany);
+            return new ResponseGetNode() { Node = apiNode };
           }
           catch (Exception ex)
           {

@@ -1176,10 +1176,10 @@ namespace DevExpress.Web
 			if (!HasHeaderFilter(column))
 				return;
 
-			var values = (rows ?? new List<GridRow>()).Select(row => Value(row, column.FieldName, false))
+			var values = new[] { new FilterValue("(Все)", "", false) }.Concat((rows ?? new List<GridRow>()).Select(row => Value(row, column.FieldName, false))
 				.GroupBy(InvariantString).Select(group => group.First()).OrderBy(value => value, Comparer<object>.Create(CompareValues))
 				.Select(value => new FilterValue(value == null || value is DBNull || InvariantString(value).Length == 0 ? "(Пустые)" : FormatValue(column, value),
-					InvariantString(value), true)).ToList();
+					InvariantString(value), true))).ToList();
 			OnHeaderFilterFillItems(new ASPxGridViewHeaderFilterEventArgs(column, values));
 			string current;
 			filters.TryGetValue(number, out current);
@@ -1187,9 +1187,8 @@ namespace DevExpress.Web
 			writer.AddAttribute(HtmlTextWriterAttribute.Class, "dxgvHeaderFilter");
 			writer.AddAttribute("onchange", PostBackScript("FILTER|" + number, "+(this.selectedIndex?'|'+this.value:'')"));
 			writer.RenderBeginTag(HtmlTextWriterTag.Select);
-			RenderOption(writer, "", "(Все)", current == null);
 			foreach (var value in values)
-				RenderOption(writer, value.Value, value.DisplayText, current == value.Value);
+				RenderOption(writer, value.Value, value.DisplayText, value.IsFilterByValue ? current == value.Value : current == null);
 			writer.RenderEndTag();
 		}
 
@@ -2124,10 +2123,10 @@ namespace DevExpress.Web
 		/// <summary>true — фильтр по значению поля (а не особый пункт вроде «все»).</summary>
 		public bool IsFilterByValue { get; }
 
-		/// <summary>true — пункт для пустых значений.</summary>
+		/// <summary>true — пункт без значения поля: для пустых значений или «все».</summary>
 		public bool IsEmpty
 		{
-			get { return IsFilterByValue && string.IsNullOrEmpty(Value); }
+			get { return string.IsNullOrEmpty(Value); }
 		}
 	}
 

@@ -452,15 +452,18 @@ namespace Rallatro.Web {
             foreach (Series series in consumptionChart.Series)
             {
                 AxisXBase axisX = ((LineSeriesView)series.View).AxisX;
+                DateTime axisEndDate = endDate;
                 switch (consumptionDataType)
                 {
                     case DeviceDataType.Halfhour:
                         axisX.DateTimeMeasureUnit = DateTimeMeasurementUnit.Second;
                         axisX.DateTimeGridAlignment = DateTimeMeasurementUnit.Second;
+                        axisEndDate = endDate.Date.Add(new TimeSpan(23, 59, 59));
                         break;
                     case DeviceDataType.Hour:
                         axisX.DateTimeMeasureUnit = DateTimeMeasurementUnit.Hour;
                         axisX.DateTimeGridAlignment = DateTimeMeasurementUnit.Hour;
+                        axisEndDate = endDate.Date.Add(new TimeSpan(23, 59, 59));
                         break;
                     case DeviceDataType.Day:
                         axisX.DateTimeMeasureUnit = DateTimeMeasurementUnit.Day;
@@ -475,7 +478,7 @@ namespace Rallatro.Web {
                 }
                 
                 axisX.Range.Auto = false;
-                axisX.Range.SetMinMaxValues((object)startDate, (object)endDate);
+                axisX.Range.SetMinMaxValues((object)startDate, (object)axisEndDate);
             }
         }
 
