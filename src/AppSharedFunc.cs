@@ -595,7 +595,7 @@ namespace Rallatro.Web
 					CLASS_NAME);
 			}
 
-            // Путь к директории с журналом, используемый OBTEMEX.LogManager
+            // Путь к директории с журналом, используемый Rallatro.LogManager
             str.AppendLine("Журналы протоколирования: " + System.IO.Path.Combine(
                 System.Environment.GetFolderPath(
                     Environment.SpecialFolder.CommonApplicationData), @"RALLATRO\Logs"));
@@ -742,7 +742,7 @@ namespace Rallatro.Web
         }
 
         /// <summary>
-        /// Возвращает ссылку на синглтон для работы с текущей системой OBTEMEX.
+        /// Возвращает ссылку на синглтон для работы с текущей системой Rallatro.
         /// </summary>
         public static RallatroServer Server
         {
@@ -791,7 +791,7 @@ namespace Rallatro.Web
         /// </summary>
         private SessionContext()
         {
-            AppLogger.LogDebug("Инициализация OBTEMEX фреймворк...", CLASS_NAME);
+            AppLogger.LogDebug("Инициализация Rallatro фреймворк...", CLASS_NAME);
 
             if (server == null)
                 server = new RallatroServer();
