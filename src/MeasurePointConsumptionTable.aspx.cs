@@ -219,7 +219,7 @@ namespace Rallatro.Web
             if (!IsPostBack)
             {
                 if (!ExistControlChecker.CheckExistAndRedirectToErrorPage(
-                    Page as Page,
+                    Page,
                     "toolbox","exportMenu", "titleLabel", "gridExporter", "consumptionGrid", "navBar", "paramsBar", "panel", "startDateEdit",
                     "endDateEdit", "monthCheckBox", "dayCheckBox", "hourCheckBox", "currentCheckBox",
                     "readingsRadioButton", "consumptionRadioButton", "applyButton"))
@@ -320,8 +320,8 @@ namespace Rallatro.Web
 						}
 						else
 						{
-							start = DateTimeUtils.GetFirstTimeMarkForDay(start, (int)measurePoint.ReportingHour);
-							end = DateTimeUtils.GetLastTimeMarkForDay(end, (int)measurePoint.ReportingHour);
+							start = DateTimeUtils.GetFirstTimeMarkForDay(start, measurePoint.ReportingHour);
+							end = DateTimeUtils.GetLastTimeMarkForDay(end, measurePoint.ReportingHour);
 						}
 
 						consumptionGrid.DataSource = consumptionData.Where(x => x.DateTime >= start && x.DateTime <= end);
@@ -403,15 +403,15 @@ namespace Rallatro.Web
             if(monthCheck &&
                (dayCheck || monthCheck || currentCheck))
 			{
-                start = DateTimeUtils.GetFirstTimeMarkForMonth(start, (int)this.measurePoint.ReportingDay);
-                end = DateTimeUtils.GetLastTimeMarkForMonth(end, (int)this.measurePoint.ReportingDay);
+                start = DateTimeUtils.GetFirstTimeMarkForMonth(start, this.measurePoint.ReportingDay);
+                end = DateTimeUtils.GetLastTimeMarkForMonth(end, this.measurePoint.ReportingDay);
 			}
 
 			if(hourCheck &&
 			   (dayCheck || monthCheck))
 			{
-				start = DateTimeUtils.GetFirstTimeMarkForDay(start, (int)this.measurePoint.ReportingHour);
-				end = DateTimeUtils.GetLastTimeMarkForDay(end, (int)this.measurePoint.ReportingHour);
+				start = DateTimeUtils.GetFirstTimeMarkForDay(start, this.measurePoint.ReportingHour);
+				end = DateTimeUtils.GetLastTimeMarkForDay(end, this.measurePoint.ReportingHour);
 			}
 
 			consumption =
@@ -1217,23 +1217,23 @@ namespace Rallatro.Web
 						{
 							if(monthCheck)
 							{
-								startDate = DateTimeUtils.GetFirstTimeMarkForMonth(startDate, (int)measurePoint.ReportingDay);
-								endDate = DateTimeUtils.GetLastTimeMarkForMonth(endDate, (int)measurePoint.ReportingDay);
+								startDate = DateTimeUtils.GetFirstTimeMarkForMonth(startDate, measurePoint.ReportingDay);
+								endDate = DateTimeUtils.GetLastTimeMarkForMonth(endDate, measurePoint.ReportingDay);
 							}
 						}
 						else if(detailGridConsumptionDataType == DeviceDataType.Hourly)
 						{
 							if(dayCheck)
 							{
-								startDate = DateTimeUtils.GetFirstTimeMarkForDay(startDate, (int)measurePoint.ReportingHour);
-								endDate = DateTimeUtils.GetLastTimeMarkForDay(endDate, (int)measurePoint.ReportingHour);
+								startDate = DateTimeUtils.GetFirstTimeMarkForDay(startDate, measurePoint.ReportingHour);
+								endDate = DateTimeUtils.GetLastTimeMarkForDay(endDate, measurePoint.ReportingHour);
 							}
 							else
 							{
-								startDate = DateTimeUtils.GetFirstTimeMarkForMonth(startDate, (int)measurePoint.ReportingDay);
-								endDate = DateTimeUtils.GetLastTimeMarkForMonth(endDate, (int)measurePoint.ReportingDay);
-								startDate = DateTimeUtils.GetFirstTimeMarkForDay(startDate, (int)measurePoint.ReportingHour);
-								endDate = DateTimeUtils.GetLastTimeMarkForDay(endDate, (int)measurePoint.ReportingHour);
+								startDate = DateTimeUtils.GetFirstTimeMarkForMonth(startDate, measurePoint.ReportingDay);
+								endDate = DateTimeUtils.GetLastTimeMarkForMonth(endDate, measurePoint.ReportingDay);
+								startDate = DateTimeUtils.GetFirstTimeMarkForDay(startDate, measurePoint.ReportingHour);
+								endDate = DateTimeUtils.GetLastTimeMarkForDay(endDate, measurePoint.ReportingHour);
 							}
 						}
 						else //current
@@ -1244,13 +1244,13 @@ namespace Rallatro.Web
 							}
 							else if(dayCheck)
 							{
-								startDate = DateTimeUtils.GetFirstTimeMarkForDay(startDate, (int)measurePoint.ReportingHour);
-								endDate = DateTimeUtils.GetLastTimeMarkForDay(endDate, (int)measurePoint.ReportingHour);
+								startDate = DateTimeUtils.GetFirstTimeMarkForDay(startDate, measurePoint.ReportingHour);
+								endDate = DateTimeUtils.GetLastTimeMarkForDay(endDate, measurePoint.ReportingHour);
 							}
 							else
 							{
-								startDate = DateTimeUtils.GetFirstTimeMarkForMonth(startDate, (int)measurePoint.ReportingDay);
-								endDate = DateTimeUtils.GetLastTimeMarkForMonth(endDate, (int)measurePoint.ReportingDay);
+								startDate = DateTimeUtils.GetFirstTimeMarkForMonth(startDate, measurePoint.ReportingDay);
+								endDate = DateTimeUtils.GetLastTimeMarkForMonth(endDate, measurePoint.ReportingDay);
 							}
 						}
 					}
