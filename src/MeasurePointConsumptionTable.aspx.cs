@@ -1326,9 +1326,9 @@ namespace Rallatro.Web
 
             if (incidentLog != null)
             {
-                IEnumerable<IncidentType> apps = from r in incidentLog where r.DateTime.Year == dateTime.Year && r.DateTime.Month == dateTime.Month && r.DateTime.Day == dateTime.Day && r.ShortMessage.Length > 0 select r.Type;
+                IEnumerable<IncidentType> incidentTypes = from r in incidentLog where r.DateTime.Year == dateTime.Year && r.DateTime.Month == dateTime.Month && r.DateTime.Day == dateTime.Day && r.ShortMessage.Length > 0 select r.Type;
 
-                foreach (IncidentType type in apps.Distinct())
+                foreach (IncidentType type in incidentTypes.Distinct())
                 {
                     if (incidents != string.Empty)
                         incidents += "; ";
@@ -1345,9 +1345,9 @@ namespace Rallatro.Web
 
             if (deviceEvents != null)
             {
-                IEnumerable<int> apps = from r in deviceEvents where r.StartDateTime != null && r.EndDateTime == null && dateTime >= r.StartDateTime || r.EndDateTime != null && dateTime >= r.StartDateTime && dateTime <= r.EndDateTime select r.Code;
+                IEnumerable<int> eventCodes = from r in deviceEvents where r.StartDateTime != null && r.EndDateTime == null && dateTime >= r.StartDateTime || r.EndDateTime != null && dateTime >= r.StartDateTime && dateTime <= r.EndDateTime select r.Code;
 
-                foreach (int code in apps.Distinct())
+                foreach (int code in eventCodes.Distinct())
                 {
                     if (codes.Length != 0)
                         codes += "; ";
@@ -1364,9 +1364,9 @@ namespace Rallatro.Web
 
             if (deviceEvents != null)
             {
-                IEnumerable<string> apps = from r in deviceEvents where r.StartDateTime != null && r.EndDateTime == null && dateTime >= r.StartDateTime || r.EndDateTime != null && dateTime >= r.StartDateTime && dateTime <= r.EndDateTime select r.Description;
+                IEnumerable<string> eventDescriptions = from r in deviceEvents where r.StartDateTime != null && r.EndDateTime == null && dateTime >= r.StartDateTime || r.EndDateTime != null && dateTime >= r.StartDateTime && dateTime <= r.EndDateTime select r.Description;
 
-                foreach (string description in apps.Distinct())
+                foreach (string description in eventDescriptions.Distinct())
                 {
                     if (descriptions.Length != 0)
                         descriptions += "; ";
