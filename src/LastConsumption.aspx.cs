@@ -211,18 +211,18 @@ namespace Rallatro.Web
             lastConsumptionPanel.HeaderStyle.CssClass = "last_consumption_label";
             lastConsumptionPanel.Width = new Unit(350);
 
-            var objectName = new ASPxLabel();
-            objectName.Width = new Unit(100, UnitType.Percentage);
-            objectName.CssClass = "last_consumption_label";
+            var dateTimeLabel = new ASPxLabel();
+            dateTimeLabel.Width = new Unit(100, UnitType.Percentage);
+            dateTimeLabel.CssClass = "last_consumption_label";
 
             if (objectType != ObjectType.MeasurePoint)
-                lastConsumptionPanel.Controls.Add(objectName);
+                lastConsumptionPanel.Controls.Add(dateTimeLabel);
 
             if (lastConsumption != null)
             {
                 string lastConsumptionDateTime = "Последнее потребление на: " + lastConsumption.DateTime.ToString("dd.MM.yyyy HH:mm");
                 if (objectType == ObjectType.Node)
-                    objectName.Text = lastConsumptionDateTime;
+                    dateTimeLabel.Text = lastConsumptionDateTime;
                 else
                     lastConsumptionPanel.HeaderText = lastConsumptionDateTime;
 
@@ -297,7 +297,7 @@ namespace Rallatro.Web
             else
             {
                 if (objectType == ObjectType.Node)
-                    objectName.Text = "Нет данных потребления";
+                    dateTimeLabel.Text = "Нет данных потребления";
                 else
                     lastConsumptionPanel.HeaderText = "Нет данных потребления";
             }
@@ -322,18 +322,18 @@ namespace Rallatro.Web
             lastTotalsPanel.HeaderStyle.CssClass = "last_consumption_label";
             lastTotalsPanel.Width = new Unit(350);
 
-            var objectName = new ASPxLabel();
-            objectName.Width = new Unit(100, UnitType.Percentage);
-            objectName.CssClass = "last_consumption_label";
+            var dateTimeLabel = new ASPxLabel();
+            dateTimeLabel.Width = new Unit(100, UnitType.Percentage);
+            dateTimeLabel.CssClass = "last_consumption_label";
 
             if (objectType != ObjectType.MeasurePoint)
-                lastTotalsPanel.Controls.Add(objectName);
+                lastTotalsPanel.Controls.Add(dateTimeLabel);
 
             if (lastTotals != null)
             {
                 string lastTotalsDateTime = "Последние показания на: " + lastTotals.DateTime.ToString("dd.MM.yyyy HH:mm");
                 if (objectType == ObjectType.Node)
-                    objectName.Text = lastTotalsDateTime;
+                    dateTimeLabel.Text = lastTotalsDateTime;
                 else
                     lastTotalsPanel.HeaderText = lastTotalsDateTime;
 
@@ -366,7 +366,7 @@ namespace Rallatro.Web
             else
             {
                 if (objectType == ObjectType.Node)
-                    objectName.Text = "Нет показаний";
+                    dateTimeLabel.Text = "Нет показаний";
                 else
                     lastTotalsPanel.HeaderText = "Нет показаний";
             }
