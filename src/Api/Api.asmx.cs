@@ -584,8 +584,8 @@ namespace Rallatro.Web.Api
               return new ResponseExportMeasurePointDataToXml80020() { ErrorCode = ErrorCode.UserMessage, ErrorMessage = "Экспорт данных в формат Xml80020 возможен только для системы электроснабжения." };
 
             var bytes = measurePoint.Data.ExportElectricPowerToXml80020(startDate, endDate, ElectricDataKind.Consumption, ElectricPowerAveraging.ThirtyMinutes);
-            var Xml = System.Text.Encoding.UTF8.GetString(bytes);
-            return new ResponseExportMeasurePointDataToXml80020() { Xml = Xml };
+            var xml = System.Text.Encoding.UTF8.GetString(bytes);
+            return new ResponseExportMeasurePointDataToXml80020() { Xml = xml };
           }
           catch (Exception ex)
           {
