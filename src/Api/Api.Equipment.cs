@@ -3,12 +3,12 @@ namespace Rallatro.Web.Api
     public class EquipmentModel
     {
         /// <summary>
-        /// Идентификатор прибора.
+        /// Идентификатор модели оборудования.
         /// </summary>
         public int Id { get; set; }
 
         /// <summary>
-        /// Заводской номер прибора.
+        /// Название модели оборудования.
         /// </summary>
         public string Title { get; set; }
     }

@@ -89,9 +89,9 @@ namespace Rallatro.Web.Api
         #region Объекты
 
         /// <summary>
-        /// Получает точку учета по номеру.
+        /// Получает точку учета по идентификатору.
         /// </summary>
-        /// <param name="measurePointId">Номер точки учета</param>
+        /// <param name="measurePointId">Идентификатор точки учета</param>
         /// <returns>Объект типа ResponseGetMeasurePoint</returns>
         [WebMethod(EnableSession = true, Description = "Получает точку учета по номеру.")]
         [XmlInclude(typeof(ResponseGetMeasurePoint))]
@@ -105,9 +105,9 @@ namespace Rallatro.Web.Api
         }
 
         /// <summary>
-        /// Получает точку учета по номеру.
+        /// Получает точку учета по идентификатору.
         /// </summary>
-        /// <param name="measurePointId">Номер точки учета</param>
+        /// <param name="measurePointId">Идентификатор точки учета</param>
         /// <param name="measurePointFlags">Флаг-комбинация, определяющая состав включаемой информации</param>
         /// <returns>Объект типа ResponseGetMeasurePoint</returns>
         [WebMethod(EnableSession = true, Description = "Получает точку учета по номеру.")]
@@ -155,7 +155,7 @@ namespace Rallatro.Web.Api
         }
 
         /// <summary>
-        /// Получает объект учета по номеру.
+        /// Получает объект учета по идентификатору.
         /// </summary>
         /// <param name="nodeId">Идентификатор объекта учета</param>
         /// <returns>Объект типа ResponseGetNode</returns>
@@ -171,7 +171,7 @@ namespace Rallatro.Web.Api
         }
 
         /// <summary>
-        /// Получает объект учета по номеру.
+        /// Получает объект учета по идентификатору.
         /// </summary>
         /// <param name="nodeId">Идентификатор объекта учета</param>
         /// <param name="flags">Флаг-комбинация, определяющая состав включаемой информации</param>
