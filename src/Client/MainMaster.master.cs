@@ -16,7 +16,7 @@ using Rallatro.Networking;
 
 namespace Rallatro.Web.Client {
     /// <summary>
-    ///     Ìàòåðíåéïëåéñ.
+    ///     Мастер-страница.
     /// </summary>
     public class MainMaster :MasterPage {
         private bool isTerminating;
@@ -26,27 +26,27 @@ namespace Rallatro.Web.Client {
         protected System.Web.UI.WebControls.Literal head;
 
         /// <summary>
-        /// Úèò ñòðàíèöû.
+        /// Форма страницы.
         /// </summary>
         protected System.Web.UI.HtmlControls.HtmlForm form1;
 
         /// <summary>
-        /// Ñêðûòûé êîíòåíò.
+        /// Скрытый контент.
         /// </summary>
         protected System.Web.UI.WebControls.ContentPlaceHolder HiddenContent;
 
         /// <summary>
-        /// Îêíî ñîîáùåíèé.
+        /// Окно сообщений.
         /// </summary>
         public MessageWindow messageWindow;
 
         /// <summary>
-        /// Îêíî îò÷åòà.
+        /// Окно отчета.
         /// </summary>
         public ReportWindow reportWindow;
 
         /// <summary>
-        /// Êîíòåíò the ïàãå.
+        /// Контент вверху страницы.
         /// </summary>
         protected System.Web.UI.WebControls.ContentPlaceHolder OnTopContent;
 
@@ -82,7 +82,7 @@ namespace Rallatro.Web.Client {
         }
 
         /// <summary>
-        /// Îïîâåùåíèÿ.
+        /// Оповещения.
         /// </summary>
         public Notification[] Notifications {
             get {
@@ -93,7 +93,7 @@ namespace Rallatro.Web.Client {
         }
 
         /// <summary>
-        /// Îáðàáîò÷èê ñîáûòèÿ èíèöèàëèçàöèè ñòðàíèöû.
+        /// Обработчик события инициализации страницы.
         /// </summary>
         /// <param name="sender">The source of the event.</param>
         /// <param name="e">The <see cref="System.EventArgs"/> instance containing the event data.</param>
