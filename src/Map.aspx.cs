@@ -69,7 +69,7 @@ namespace Rallatro.Web
 
         protected void Page_Load(object sender, EventArgs e)
         {
-            if (!SessionContext.Server.IsOperationAllowed(20123))
+            if (!SessionContext.Server.IsOperationAllowed(OperationID.Map_View))
             {
                 Redirect.ToErrorPage("Учетная запись не обладает разрешением \"Получение мнемосхемы / списка мнемосхем\", обратитесь к администратору.");
                 return;
