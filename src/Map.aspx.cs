@@ -463,8 +463,7 @@ namespace Rallatro.Web
         {
             if (mapEl.MeasurePoint == null) throw new Exception(string.Format("Не найдена точка учета с указанным идентификатором: ID={0}.", mapEl.MeasurePointId));
 
-            string js ="{" + string.Format("id:{0},tt:'{1}',tp:{2},st:{3},x:{4},y:{5}", mapEl.MeasurePointId, HttpUtility.HtmlEncode(mapEl.MeasurePoint.FullTitle), (byte)mapEl.MeasurePoint.Type, (byte)mapEl.MeasurePoint.State, mapEl.X, mapEl.Y) + "}";
-            return js;
+            return "{" + string.Format("id:{0},tt:'{1}',tp:{2},st:{3},x:{4},y:{5}", mapEl.MeasurePointId, HttpUtility.HtmlEncode(mapEl.MeasurePoint.FullTitle), (byte)mapEl.MeasurePoint.Type, (byte)mapEl.MeasurePoint.State, mapEl.X, mapEl.Y) + "}";
         }
 
         /// <summary>Формирует строку кода на JavaScript для создания объекта class Primitive.</summary>
@@ -511,11 +510,10 @@ namespace Rallatro.Web
                 else value = string.Format(mapEl.Text, "-");
             }
 
-            string js = "{" + string.Format("id:{0},x:{1},y:{2},dx:{3},dy:{4},temtx:'{5}',par:'{6}',tx:'{7}',fc:{8},bc:{9},bw:{10},fnc:{11},fns:'{12}',ta:{13}",
+            return "{" + string.Format("id:{0},x:{1},y:{2},dx:{3},dy:{4},temtx:'{5}',par:'{6}',tx:'{7}',fc:{8},bc:{9},bw:{10},fnc:{11},fns:'{12}',ta:{13}",
                                 mapEl.MeasurePointId, mapEl.X, mapEl.Y, mapEl.dX, mapEl.dY, HttpUtility.HtmlEncode(mapEl.Text), HttpUtility.HtmlEncode(mapEl.Parameter), HttpUtility.HtmlEncode(value),
                                 mapEl.DefaultAppearance.FillColor, mapEl.DefaultAppearance.BorderColor, mapEl.DefaultAppearance.BorderWidth,
                                 mapEl.DefaultAppearance.FontColor, mapEl.DefaultAppearance.FontSize, mapEl.DefaultAppearance.TextHAlignment) + "}";
-            return js;
         }
 
         #endregion
