@@ -244,7 +244,7 @@ namespace Rallatro.Web {
 			DeviceEventRecord item = ((DeviceEventRecord[])((ASPxGridView)sender).DataSource)[e.ListSourceRowIndex];
 			if (e.Column.FieldName == "ArchiveType1")
 			{
-				e.Value = Utils.EnumUtils.GetDescription((Enum)item.ArchiveType);
+				e.Value = Utils.EnumUtils.GetDescription(item.ArchiveType);
 			}
 			if (e.Column.FieldName == "HeatLeadInNumber1")
 			{
