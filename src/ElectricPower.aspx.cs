@@ -318,14 +318,14 @@ namespace Rallatro.Web {
 			DevExpress.XtraPrinting.PrintableComponentLink ExportLink = new DevExpress.XtraPrinting.PrintableComponentLink(printingSystem);
 			ExportLink.Component = this.gridExporter;
 
-			DevExpress.XtraPrinting.PrintableComponentLink Link1 = new DevExpress.XtraPrinting.PrintableComponentLink(printingSystem);
+			DevExpress.XtraPrinting.PrintableComponentLink ChartLink = new DevExpress.XtraPrinting.PrintableComponentLink(printingSystem);
 			this.electricPowerChart.DataBind();
-			Link1.Component = this.electricPowerChart.Chart;
+			ChartLink.Component = this.electricPowerChart.Chart;
 			// Объединение ссылок в одну составную
 			DevExpress.XtraPrintingLinks.CompositeLink CompositeLink = new DevExpress.XtraPrintingLinks.CompositeLink(printingSystem);
 			CompositeLink.PageHeaderFooter = phf;
 			CompositeLink.Landscape = true;
-			CompositeLink.Links.AddRange(new object[] { Link1, ExportLink });
+			CompositeLink.Links.AddRange(new object[] { ChartLink, ExportLink });
 			CompositeLink.CreateDocument();
 
 			return CompositeLink;
