@@ -87,7 +87,7 @@ namespace Rallatro.Web
 		}
 
 		/// <summary>
-		/// Заполняет список групп точек учета.
+		/// Заполняет список групп объектов учета.
 		/// </summary>
 		private void FillNodeGroupList()
 		{

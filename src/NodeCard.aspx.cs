@@ -11,12 +11,12 @@ using System.Web.UI.WebControls;
 namespace Rallatro.Web
 {
 	/// <summary>
-	/// Страница карточки точки учета
+	/// Страница карточки объекта учета
 	/// </summary>
 	public class NodeCard : BasePage
 	{
 		/// <summary>
-		/// Идентификатор точки учета
+		/// Идентификатор объекта учета
 		/// </summary>
 		private int objectId;
 
@@ -64,7 +64,7 @@ namespace Rallatro.Web
 		/// </summary>
 		protected void Page_LoadComplete(object sender, EventArgs e)
 		{
-			// Получить точку учета
+			// Получить объект учета
 			Node node = SessionContext.Server.Nodes.GetById(objectId, NodeInfoFlags.CommInfo | NodeInfoFlags.CustomerInfo);
 
 			if (node == null)

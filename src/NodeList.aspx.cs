@@ -12,7 +12,7 @@ using Rallatro.Web.Session;
 namespace Rallatro.Web
 {
 	/// <summary>
-	/// Страница списка точек учета
+	/// Страница списка объектов учета
 	/// </summary>
 	public class NodeList : BasePage
 	{
@@ -54,7 +54,7 @@ namespace Rallatro.Web
 		{
 			if (!IsPostBack)
 				FillNodeGroupList();
-			// Заполнить список точек учета
+			// Заполнить список объектов учета
 			nodeGrid.DataSource = SessionContext.Server.Nodes.GetList((int?)nodeGroupList.Value, NodeInfoFlags.MeasurePointsInfo);
 			nodeGrid.DataBind();
 		}
@@ -82,11 +82,11 @@ namespace Rallatro.Web
 		#region Служебные методы страницы
 
 		/// <summary>
-		/// Заполнить список групп точек учета
+		/// Заполнить список групп объектов учета
 		/// </summary>
 		private void FillNodeGroupList()
 		{
-			// Заполнить список групп точек учета
+			// Заполнить список групп объектов учета
 			nodeGroupList.DataSource = SessionContext.Server.NodeGroups.GetList();
 			nodeGroupList.DataBind();
 		}
@@ -173,7 +173,7 @@ namespace Rallatro.Web
 
 		#endregion
 
-		#region Обработчики событий таблицы точек учета "nodeGrid"
+		#region Обработчики событий таблицы объектов учета "nodeGrid"
 
 		/// <summary>
 		/// Обработчик события "После создания строки"
@@ -342,7 +342,7 @@ namespace Rallatro.Web
 
 		#endregion
 
-		#region Обработчики событий таблицы точек учета "nodeGrid"
+		#region Обработчики событий таблицы объектов учета "nodeGrid"
 
 		/// <summary>
 		/// Обработчик события "После раскрытия детальной строки"
