@@ -127,16 +127,16 @@ namespace Rallatro.Web
 			if (e.RowType != GridViewRowType.Data)
 				return;
 
-			SetCellImageForSystemType(e.VisibleIndex, (byte)(SystemType)e.GetValue("SystemType"));
+			SetCellImageForSystemType(e.VisibleIndex, (SystemType)e.GetValue("SystemType"));
 		}
 
 		/// <summary>
 		/// Задать изображение в ячейке таблицы системы учета
 		/// </summary>
-		private void SetCellImageForSystemType(int visibleIndex, byte value)
+		private void SetCellImageForSystemType(int visibleIndex, SystemType systemType)
 		{
-			string imageUrl = Images.GetImageUrlForSystemType((SystemType)value);
-			SetCellImage(visibleIndex, "SystemTypeIDImage", imageUrl, ((SystemType)value).GetDescription());
+			string imageUrl = Images.GetImageUrlForSystemType(systemType);
+			SetCellImage(visibleIndex, "SystemTypeIDImage", imageUrl, systemType.GetDescription());
 		}
 
 		/// <summary>
