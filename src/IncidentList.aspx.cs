@@ -253,24 +253,20 @@ namespace Rallatro.Web
         {
             if (e.Column.Name == "Importance")
             {
-                FilterValue v; 
                 foreach (FilterValue value in e.Values)
                 {
-                    v = value;
-                    if (v.IsFilterByValue)
-                        v.DisplayText = EnumUtils.GetDescription((IncidentImportance)Enum.Parse(typeof(IncidentImportance), v.Value));
+                    if (value.IsFilterByValue)
+                        value.DisplayText = EnumUtils.GetDescription((IncidentImportance)Enum.Parse(typeof(IncidentImportance), value.Value));
                 }
             }
 
             if (e.Column.Name == "IsClosed")
             {
-                FilterValue v;
                 foreach (FilterValue value in e.Values)
                 {
-                    v = value;
-                    if (v.IsFilterByValue)
+                    if (value.IsFilterByValue)
                     {
-                        if (v.Value == "True") v.DisplayText = "Закрыта"; else v.DisplayText = "Открыта";
+                        if (value.Value == "True") value.DisplayText = "Закрыта"; else value.DisplayText = "Открыта";
                     }
                 }
             }
