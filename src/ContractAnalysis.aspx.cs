@@ -73,7 +73,7 @@ namespace Rallatro.Web
         }
 
         /// <summary>
-        /// Производит разбор входных параметров, передаваемых в string запроса
+        /// Производит разбор входных параметров, передаваемых в строке запроса
         /// </summary>
         private void ParseInputParams()
         {
@@ -103,11 +103,11 @@ namespace Rallatro.Web
         /// <param name="title">Текст заголовка</param>
         private void SetTitle(string title)
         {
-            ChartTitle titleText = new ChartTitle();
-            titleText.Text = title;
-            titleText.Font = new System.Drawing.Font("Arial", 15);
-            titleText.WordWrap = true;
-            chartControl.Titles.Add(titleText);
+            ChartTitle chartTitle = new ChartTitle();
+            chartTitle.Text = title;
+            chartTitle.Font = new System.Drawing.Font("Arial", 15);
+            chartTitle.WordWrap = true;
+            chartControl.Titles.Add(chartTitle);
         }
 
         /// <summary>
@@ -138,7 +138,7 @@ namespace Rallatro.Web
         }
 
         /// <summary>
-        /// Формирование навбаров.
+        /// Обработчик нажатия пункта панели навигации.
         /// </summary>
         /// <param name="source">Источник события.</param>
         /// <param name="e">Значение события.</param>
