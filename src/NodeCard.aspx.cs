@@ -11,12 +11,12 @@ using System.Web.UI.WebControls;
 namespace Rallatro.Web
 {
 	/// <summary>
-	/// Страница карточки точки учета
+	/// Страница карточки объекта учета
 	/// </summary>
 	public class NodeCard : BasePage
 	{
 		/// <summary>
-		/// Идентификатор точки учета
+		/// Идентификатор объекта учета
 		/// </summary>
 		private int objectId;
 
@@ -64,7 +64,7 @@ namespace Rallatro.Web
 		/// </summary>
 		protected void Page_LoadComplete(object sender, EventArgs e)
 		{
-			// Получить точку учета
+			// Получить объект учета
 			Node node = SessionContext.Server.Nodes.GetById(objectId, NodeInfoFlags.CommInfo | NodeInfoFlags.CustomerInfo);
 
 			if (node == null)
@@ -127,16 +127,16 @@ namespace Rallatro.Web
 			if (e.RowType != GridViewRowType.Data)
 				return;
 
-			SetCellImageForSystemType(e.VisibleIndex, (byte)(SystemType)e.GetValue("SystemType"));
+			SetCellImageForSystemType(e.VisibleIndex, (SystemType)e.GetValue("SystemType"));
 		}
 
 		/// <summary>
 		/// Задать изображение в ячейке таблицы системы учета
 		/// </summary>
-		private void SetCellImageForSystemType(int visibleIndex, byte value)
+		private void SetCellImageForSystemType(int visibleIndex, SystemType systemType)
 		{
-			string imageUrl = Images.GetImageUrlForSystemType((SystemType)value);
-			SetCellImage(visibleIndex, "SystemTypeIDImage", imageUrl, ((SystemType)value).GetDescription());
+			string imageUrl = Images.GetImageUrlForSystemType(systemType);
+			SetCellImage(visibleIndex, "SystemTypeIDImage", imageUrl, systemType.GetDescription());
 		}
 
 		/// <summary>
