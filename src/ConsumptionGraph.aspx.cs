@@ -217,8 +217,8 @@ namespace Rallatro.Web {
                 }
             }
             XYDiagram2D diagram = (XYDiagram)consumptionChart.Diagram;
-            int n = diagram.Panes.Count;
-            consumptionChart.Height = n > 1 ? n * 300 : 500;
+            int paneCount = diagram.Panes.Count;
+            consumptionChart.Height = paneCount > 1 ? paneCount * 300 : 500;
         }
         private void AddAxisX(NodeConsumptionResponse.Column column) {
             SecondaryAxisX axisX = null;
@@ -478,7 +478,7 @@ namespace Rallatro.Web {
                 }
                 
                 axisX.Range.Auto = false;
-                axisX.Range.SetMinMaxValues((object)startDate, (object)axisEndDate);
+                axisX.Range.SetMinMaxValues(startDate, axisEndDate);
             }
         }
 
