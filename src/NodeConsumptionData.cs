@@ -240,8 +240,7 @@ namespace Rallatro.Web
             }
 
             //десериализуем полученный объект
-            NodeConsumptionResponse result = (NodeConsumptionResponse)Serialization.RallatroSerializer.Deserialize((byte[])serverResponse["Params"]);
-            return result;
+            return (NodeConsumptionResponse)Serialization.RallatroSerializer.Deserialize((byte[])serverResponse["Params"]);
         }
     }
 }
