@@ -187,34 +187,34 @@ namespace Rallatro.Web
 				return;
 
 			if ((bool)e.GetValue("Systems.Heat.HasMeasurePoints"))
-				SetSellImage(e.VisibleIndex, "HasHeatImage", Images.GetImageUrlForSystemType(SystemType.Heat), "Теплоснабжение");
+				SetCellImage(e.VisibleIndex, "HasHeatImage", Images.GetImageUrlForSystemType(SystemType.Heat), "Теплоснабжение");
 			else
-				SetSellImage(e.VisibleIndex, "HasHeatImage", "", "");
+				SetCellImage(e.VisibleIndex, "HasHeatImage", "", "");
 
 			if ((bool)e.GetValue("Systems.HotWater.HasMeasurePoints"))
-				SetSellImage(e.VisibleIndex, "HasHotWaterImage", Images.GetImageUrlForSystemType(SystemType.HotWater), "ГВС");
+				SetCellImage(e.VisibleIndex, "HasHotWaterImage", Images.GetImageUrlForSystemType(SystemType.HotWater), "ГВС");
 			else
-				SetSellImage(e.VisibleIndex, "HasHotWaterImage", "", "");
+				SetCellImage(e.VisibleIndex, "HasHotWaterImage", "", "");
 
 			if ((bool)e.GetValue("Systems.ColdWater.HasMeasurePoints"))
-				SetSellImage(e.VisibleIndex, "HasColdWaterImage", Images.GetImageUrlForSystemType(SystemType.ColdWater), "ХВС");
+				SetCellImage(e.VisibleIndex, "HasColdWaterImage", Images.GetImageUrlForSystemType(SystemType.ColdWater), "ХВС");
 			else
-				SetSellImage(e.VisibleIndex, "HasColdWaterImage", "", "");
+				SetCellImage(e.VisibleIndex, "HasColdWaterImage", "", "");
 
 			if ((bool)e.GetValue("Systems.Steam.HasMeasurePoints"))
-				SetSellImage(e.VisibleIndex, "HasSteamImage", Images.GetImageUrlForSystemType(SystemType.Steam), "Пароснабжение");
+				SetCellImage(e.VisibleIndex, "HasSteamImage", Images.GetImageUrlForSystemType(SystemType.Steam), "Пароснабжение");
 			else
-				SetSellImage(e.VisibleIndex, "HasSteamImage", "", "");
+				SetCellImage(e.VisibleIndex, "HasSteamImage", "", "");
 
 			if ((bool)e.GetValue("Systems.Gas.HasMeasurePoints"))
-				SetSellImage(e.VisibleIndex, "HasGasImage", Images.GetImageUrlForSystemType(SystemType.Gas), "Газоснабжение");
+				SetCellImage(e.VisibleIndex, "HasGasImage", Images.GetImageUrlForSystemType(SystemType.Gas), "Газоснабжение");
 			else
-				SetSellImage(e.VisibleIndex, "HasGasImage", "", "");
+				SetCellImage(e.VisibleIndex, "HasGasImage", "", "");
 
 			if ((bool)e.GetValue("Systems.Electricity.HasMeasurePoints"))
-				SetSellImage(e.VisibleIndex, "HasElectricityImage", Images.GetImageUrlForSystemType(SystemType.Electricity), "Электроснабжение");
+				SetCellImage(e.VisibleIndex, "HasElectricityImage", Images.GetImageUrlForSystemType(SystemType.Electricity), "Электроснабжение");
 			else
-				SetSellImage(e.VisibleIndex, "HasElectricityImage", "", "");
+				SetCellImage(e.VisibleIndex, "HasElectricityImage", "", "");
 		}
 
 		/// <summary>
@@ -320,7 +320,7 @@ namespace Rallatro.Web
 		/// <summary>
 		/// Задать изображение в ячейке
 		/// </summary>
-		private void SetSellImage(int visibleIndex, string controlId, string imageUrl, string alternateText)
+		private void SetCellImage(int visibleIndex, string controlId, string imageUrl, string alternateText)
 		{
 			ASPxImage img = nodeGrid.FindRowCellTemplateControl(visibleIndex, null, controlId) as ASPxImage;
 
