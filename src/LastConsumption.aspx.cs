@@ -657,17 +657,17 @@ namespace Rallatro.Web
 
             DevExpress.XtraPrintingLinks.CompositeLink compositeLink = new DevExpress.XtraPrintingLinks.CompositeLink(printingSystem);
             compositeLink.PageHeaderFooter = pageHeaderFooter;
-            DevExpress.XtraPrinting.Link linkGrid = null;
+            DevExpress.XtraPrinting.Link textLink = null;
 
             foreach (Control containerControl in lastConsumptionPanel.Controls)
             {
                 if (containerControl is ASPxLabel)
                 {
-                    linkGrid = new DevExpress.XtraPrinting.Link();
+                    textLink = new DevExpress.XtraPrinting.Link();
                     text.Add(((ASPxLabel)containerControl).Text);
                     isMeasurePointTitleFlags.Add(false);
-                    linkGrid.CreateDetailArea += new DevExpress.XtraPrinting.CreateAreaEventHandler(linkGrid2Report_CreateDetailArea);
-                    compositeLink.Links.Add(linkGrid);
+                    textLink.CreateDetailArea += new DevExpress.XtraPrinting.CreateAreaEventHandler(textLink_CreateDetailArea);
+                    compositeLink.Links.Add(textLink);
                 }
                 else if (containerControl is ASPxPanel)
                 {
@@ -689,23 +689,23 @@ namespace Rallatro.Web
         /// <param name="compositeLink">Композитный линк.</param>
         private void AddLastDataRoundPanelIntoCompositeLink(Control control, DevExpress.XtraPrintingLinks.CompositeLink compositeLink)
         {
-            DevExpress.XtraPrinting.Link linkGrid = new DevExpress.XtraPrinting.Link();
+            DevExpress.XtraPrinting.Link textLink = new DevExpress.XtraPrinting.Link();
             text.Add(((ASPxRoundPanel)control).HeaderText);
             if (objectType == ObjectType.Node)
                 isMeasurePointTitleFlags.Add(true);
             else
                 isMeasurePointTitleFlags.Add(false);
-            linkGrid.CreateDetailArea += new DevExpress.XtraPrinting.CreateAreaEventHandler(linkGrid2Report_CreateDetailArea);
-            compositeLink.Links.Add(linkGrid);
+            textLink.CreateDetailArea += new DevExpress.XtraPrinting.CreateAreaEventHandler(textLink_CreateDetailArea);
+            compositeLink.Links.Add(textLink);
 
             ASPxLabel label = (ASPxLabel)FindControlByType(typeof(ASPxLabel), control);
             if (label != null)
             {
-                linkGrid = new DevExpress.XtraPrinting.Link();
+                textLink = new DevExpress.XtraPrinting.Link();
                 text.Add(label.Text);
                 isMeasurePointTitleFlags.Add(false);
-                linkGrid.CreateDetailArea += new DevExpress.XtraPrinting.CreateAreaEventHandler(linkGrid2Report_CreateDetailArea);
-                compositeLink.Links.Add(linkGrid);
+                textLink.CreateDetailArea += new DevExpress.XtraPrinting.CreateAreaEventHandler(textLink_CreateDetailArea);
+                compositeLink.Links.Add(textLink);
             }
 
             ASPxListBox listBox = (ASPxListBox)FindControlByType(typeof(ASPxListBox), control);
@@ -717,11 +717,11 @@ namespace Rallatro.Web
             }
             else
             {
-                linkGrid = new DevExpress.XtraPrinting.Link();
+                textLink = new DevExpress.XtraPrinting.Link();
                 text.Add(" ");
                 isMeasurePointTitleFlags.Add(false);
-                linkGrid.CreateDetailArea += new DevExpress.XtraPrinting.CreateAreaEventHandler(linkGrid2Report_CreateDetailArea);
-                compositeLink.Links.Add(linkGrid);
+                textLink.CreateDetailArea += new DevExpress.XtraPrinting.CreateAreaEventHandler(textLink_CreateDetailArea);
+                compositeLink.Links.Add(textLink);
             }
         }
 
@@ -750,7 +750,7 @@ namespace Rallatro.Web
         /// </summary>
         /// <param name="sender">Источник события.</param>
         /// <param name="e">Данные события.</param>
-        private void linkGrid2Report_CreateDetailArea(object sender, DevExpress.XtraPrinting.CreateAreaEventArgs e)
+        private void textLink_CreateDetailArea(object sender, DevExpress.XtraPrinting.CreateAreaEventArgs e)
         {
             if (mainTitle)
             {
