@@ -212,22 +212,22 @@ namespace Rallatro.Web
 
             //название
             cell = new TableCell();
-            string countMeasurement = "";
+            string measureUnit = "";
             if (counter.Model.SystemTypes == SystemType.Heat)
-                countMeasurement = "Гкал";
+                measureUnit = "Гкал";
             else if (counter.Model.SystemTypes == SystemType.Electro)
-                countMeasurement = "кВт*ч";
+                measureUnit = "кВт*ч";
             else
-                countMeasurement = "м³";
+                measureUnit = "м³";
 
             if (counter.Model.SystemTypes == SystemType.Electro)
             {
                 cell.Text = "<div class='totals_text'>" + counter.Model.Title +
-                    "<br/><div style='margin-left: 20px;' >Тариф 1, " + countMeasurement + ":" +
-                    "<br/>Тариф 2, " + countMeasurement + ":</div></div>";
+                    "<br/><div style='margin-left: 20px;' >Тариф 1, " + measureUnit + ":" +
+                    "<br/>Тариф 2, " + measureUnit + ":</div></div>";
             }
             else
-                cell.Text = counter.Model.Title + ", " + countMeasurement + ":";
+                cell.Text = counter.Model.Title + ", " + measureUnit + ":";
 
             tr.Cells.Add(cell);
 
